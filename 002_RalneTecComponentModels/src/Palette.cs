@@ -1,0 +1,90 @@
+using RalneTec.Core;
+
+namespace RalneTec.ComponentModels;
+
+public static class Palette
+{
+    public static readonly PaletteColor Activity = PaletteColor.Blue;
+
+    /// <summary>
+    /// Any mode without its own case falls back to QuaternaryLabel.
+    /// </summary>
+    public static PaletteColor Color(Mode mode) => mode switch
+    {
+        Mode.FocusClean => PaletteColor.Blue,
+        Mode.Asap => PaletteColor.Purple,
+        Mode.FocusScattered => PaletteColor.Teal,
+        Mode.FocusRepetitive => PaletteColor.Brown,
+        Mode.Longform => PaletteColor.Yellow,
+        Mode.Noisy => PaletteColor.Red,
+        Mode.Idle => PaletteColor.SystemGray,
+        Mode.Scroll => PaletteColor.TertiaryLabel,
+        _ => PaletteColor.QuaternaryLabel
+    };
+
+    /// <summary>
+    /// Unclassified gets TertiaryLabel, and any purpose without its own case gets QuaternaryLabel.
+    /// </summary>
+    public static PaletteColor Color(Purpose purpose) => purpose switch
+    {
+        Purpose.Social => PaletteColor.Blue,
+        Purpose.Communication => PaletteColor.Pink,
+        Purpose.Productivity => PaletteColor.Indigo,
+        Purpose.Education => PaletteColor.Orange,
+        Purpose.Entertainment => PaletteColor.Yellow,
+        Purpose.News => PaletteColor.Purple,
+        Purpose.Creative => PaletteColor.Teal,
+        Purpose.Utilities => PaletteColor.Cyan,
+        Purpose.Music => PaletteColor.Mint,
+        Purpose.Gaming => PaletteColor.Green,
+        Purpose.Finance => PaletteColor.Brown,
+        Purpose.Health => PaletteColor.Red,
+        Purpose.Reference => PaletteColor.SystemGray,
+        Purpose.Unclassified => PaletteColor.TertiaryLabel,
+        _ => PaletteColor.QuaternaryLabel
+    };
+
+    /// <summary>
+    /// Any meter other than the three named ones falls through to Yellow, matching the "Chaos"
+    /// label below.
+    /// </summary>
+    public static PaletteColor Color(Meter meter) => meter switch
+    {
+        Meter.LockedIn => PaletteColor.RedOrange,
+        Meter.Productivity => PaletteColor.Green,
+        Meter.DeepInThought => PaletteColor.Purple,
+        _ => PaletteColor.Yellow
+    };
+
+    /// <summary>
+    /// Any row type other than App and Window, System included, is gray.
+    /// </summary>
+    public static PaletteColor Color(TableRowType rowType) => rowType switch
+    {
+        TableRowType.App => PaletteColor.Blue,
+        TableRowType.Window => PaletteColor.Teal,
+        _ => PaletteColor.SystemGray
+    };
+
+    /// <summary>
+    /// The label is the enum member name as written, such as "FocusClean", with no spacing or
+    /// translation.
+    /// </summary>
+    public static string Label(Mode mode) => mode.ToString();
+
+    public static string Label(Purpose purpose) => purpose.ToString();
+
+    /// <summary>
+    /// Only meters have hand-written labels, and the default case is "Chaos" to match the Yellow
+    /// fallback color.
+    /// </summary>
+    public static string Label(Meter meter) => meter switch
+    {
+        Meter.LockedIn => "Locked-in",
+        Meter.Productivity => "Productivity",
+        Meter.DeepInThought => "Deep in thought",
+        _ => "Chaos"
+    };
+
+    public static string Label(TableRowType rowType) => rowType.ToString();
+}

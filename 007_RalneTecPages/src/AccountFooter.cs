@@ -1,0 +1,30 @@
+using RalneTec.Components;
+using RalneTec.PageModels;
+
+namespace RalneTec.Pages;
+
+/// <summary>
+/// The status column's footer: a dot + "Connected" / "Not connected" label,
+/// tracking the account's sign-in state live.
+/// </summary>
+public sealed class AccountFooter : PageView
+{
+    readonly AccountPageModel model;
+    readonly StatusLight statusLight = new(StatusLightState.Offline);
+
+    public AccountFooter(AccountPageModel model) : base(model)
+    {
+        // Both the light and the label come from IsSignedIn, so they can never disagree.
+        this.model = model;
+        Child = statusLight;
+        // Fill in the light before the page is loaded. Observing, and later refreshes, start only
+        // on Loaded.
+        Update();
+    }
+
+    protected override void Update()
+    {
+        statusLight.State = model.IsSignedIn ? StatusLightState.Connected : StatusLightState.Offline;
+        statusLight.Label = model.IsSignedIn ? "Connected" : "Not connected";
+    }
+}

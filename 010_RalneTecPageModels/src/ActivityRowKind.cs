@@ -1,0 +1,6 @@
+namespace RalneTec.PageModels;
+
+/// <summary>
+/// Categories of activity rows.
+/// </summary>
+public enum ActivityRowKind { Apps, Windows, Media, System }
