@@ -41,6 +41,8 @@ internal sealed class AppDelegate
         UpdateInstallation.RemovePreviousVersion();
         var container = AppContainer.Shared;
         container.Start();
+        // The one-year retention runs once per launch, off the UI thread.
+        container.PruneOldDataInBackground();
         // Handlers are removed at terminate; static SystemEvents would otherwise keep them alive.
         SystemEvents.SessionEnding += OnSessionEnding;
         SystemEvents.TimeChanged += OnTimeChanged;

@@ -16,7 +16,7 @@ internal sealed class ReportProblemWindow : System.Windows.Window
 		RalneTec.Components.ThemePalette.SetPaletteBrush(
 			page,
 			System.Windows.Documents.TextElement.ForegroundProperty,
-			RalneTec.ComponentModels.PaletteColor.Secondary);
+			RalneTec.ComponentModels.PaletteColor.SecondaryLabel);
 		Content = page;
 		this.ShowsDockIcon();
 	}

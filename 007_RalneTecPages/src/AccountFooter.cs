@@ -10,7 +10,7 @@ namespace RalneTec.Pages;
 public sealed class AccountFooter : PageView
 {
     readonly AccountPageModel model;
-    readonly StatusLight statusLight = new(StatusLightState.Offline);
+    readonly StatusLight statusLight = new(StatusLightState.Neutral);
 
     public AccountFooter(AccountPageModel model) : base(model)
     {
@@ -24,7 +24,7 @@ public sealed class AccountFooter : PageView
 
     protected override void Update()
     {
-        statusLight.State = model.IsSignedIn ? StatusLightState.Connected : StatusLightState.Offline;
+        statusLight.State = model.IsSignedIn ? StatusLightState.Good : StatusLightState.Neutral;
         statusLight.Label = model.IsSignedIn ? "Connected" : "Not connected";
     }
 }

@@ -46,7 +46,7 @@ public sealed class AccountPage : PageView
         var details = new List<UIElement>();
         if (model.SyncSummary is { } syncSummary)
         {
-            details.Add(TextStyles.SecondaryCaptionStyle(TextStyles.Text(syncSummary, TextStyle.CalloutRegular)));
+            details.Add(TextStyles.SecondaryCaptionStyle(TextStyles.Text(syncSummary, TextStyle.Callout)));
         }
         if (model.UpdateMessage is { } updateMessage)
         {

@@ -31,6 +31,12 @@ public sealed class ReportProblemPage : PageView
     public ReportProblemPage(ReportProblemModel model, Action dismiss) : base(model)
     {
         this.model = model;
+        messageArea = new TextArea(model.Message, "Describe the problem");
+        messageLengthWarning = new ErrorText(string.Empty);
+        emailField = new EmailField(model.Email, "Your email address");
+        diagnosticsToggle = new CheckboxToggle("Include diagnostics", model.IncludesDiagnostics);
+        diagnosticsText = new DisclosedText("What gets sent", model.Diagnostics ?? string.Empty);
+        failureText = new ErrorText(string.Empty);
 
         // Edits go straight into the model. Update writes model values back only when they differ.
         messageArea.TextChanged += (_, text) => model.Message = text;
@@ -50,7 +56,7 @@ public sealed class ReportProblemPage : PageView
             [
                 TextStyles.Wrapping(TextStyles.BodyTextStyle(TextStyles.Text(
                     "Tell us what went wrong and we'll get back to you by email.",
-                    TextStyle.CalloutRegular))),
+                    TextStyle.Callout))),
                 messageArea,
                 messageLengthWarning,
                 emailField,
@@ -63,7 +69,7 @@ public sealed class ReportProblemPage : PageView
         sentDialog = new DialogLayout(
             "Report sent",
             [TextStyles.Wrapping(TextStyles.BodyTextStyle(
-                TextStyles.Text("Thanks — we'll get back to you by email.", TextStyle.CalloutRegular)))],
+                TextStyles.Text("Thanks — we'll get back to you by email.", TextStyle.Callout)))],
             [new PrimaryButton("Done", () => { model.StartOver(); dismiss(); }) { IsDefault = true }]);
 
         Update();
