@@ -146,7 +146,7 @@ public sealed class AppShell : Decorator
         var sidebar = new DockPanel { Width = SidebarWidth, LastChildFill = true };
         sidebar.Children.Add(sidebarFoot);
         sidebar.Children.Add(sidebarList);
-        ThemePalette.SetPaletteBrush(sidebar, Panel.BackgroundProperty, PaletteColor.Sunken);
+        ThemePalette.SetPaletteBrush(sidebar, Panel.BackgroundProperty, PaletteColor.SidebarBackground);
 
         // The cap sits on the inner grid and the palette background on the outer one, so the
         // background fills the full column past 900.
@@ -158,7 +158,7 @@ public sealed class AppShell : Decorator
         Grid.SetRow(contentHost, 1);
         var column = new Grid();
         column.Children.Add(content);
-        ThemePalette.SetPaletteBrush(column, Panel.BackgroundProperty, PaletteColor.Background);
+        ThemePalette.SetPaletteBrush(column, Panel.BackgroundProperty, PaletteColor.ContentBackground);
 
         var divider = Divider.Vertical();
         Grid.SetColumn(divider, 1);

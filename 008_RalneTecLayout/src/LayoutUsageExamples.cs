@@ -20,20 +20,20 @@ internal sealed partial class LayoutUsageExamples : Decorator
     {
         // Sample page compositions with placeholder text, for display only.
         shell = new AppShell(NavigationItem.Activity,
-            new StatusLight(StatusLightState.Disconnected, "Not connected"), new Banner("a", "b", () => { }, "c", () => { }, () => { }),
+            new StatusLight(StatusLightState.Neutral, "Not connected"), new Banner("a", "b", () => { }, "c", () => { }, () => { }),
             ActivityPage());
         shell.SelectionChanged += OnSelectionChanged;
         Child = shell;
     }
 
     private static UIElement ActivityPage() => new ActivityPageLayout(
-        new MeterDialRow([new("Locked in", 4.2, Palette.Color(Core.Meter.Attendance), null, null)]),
+        new MeterDialRow([new("Locked in", 4.2, Palette.Color(Core.Meter.LockedIn), null, null)]),
         new FilterBar(new SearchField(string.Empty, "Search"), [
             new FilterToggle("Apps", true),
             new MenuPicker<string>("Hide under", ["10 s"], "10 s", value => value)],
             new FilterSummary("Hiding 3 rows", () => { })),
         new DataTable([new TableRow("a", System.DateTimeOffset.UtcNow,
-            "a", TableRowType.Application, null, null, null, null, null, null)], null));
+            "a", TableRowType.App, null, null, null, null, null, null)], null));
 
     private static UIElement TrendsPage() => new TrendsPageLayout(
         [

@@ -53,7 +53,7 @@ internal abstract class ChartPlot : FrameworkElement
         var plot = new Rect(0, labelHeight / 2, Math.Max(0, RenderSize.Width - labelsWidth),
             Math.Max(0, RenderSize.Height - labelHeight / 2 - bottomInset));
 
-        var axisPen = new Pen(ThemePalette.Brush(PaletteColor.MutedSeparator), 1);
+        var axisPen = new Pen(ThemePalette.Brush(PaletteColor.Separator), 1);
         var range = yMaximum - yMinimum;
         for (var index = 0; index < yTicks.Count; index++)
         {

@@ -28,7 +28,7 @@ public abstract class ComponentView : Decorator
     /// Declares a dependency property whose change triggers <see cref="Refresh"/>, so every write path - setter,
     /// direct <c>SetValue</c> or a binding - rebuilds the component.
     /// </summary>
-    protected static DependencyProperty Property<TOwner, TValue>(string name, TValue defaultValue)
+    protected static DependencyProperty Property<TOwner, TValue>(string name, TValue defaultValue = default!)
         where TOwner : ComponentView => DependencyProperty.Register(name, typeof(TValue), typeof(TOwner),
             new PropertyMetadata(defaultValue, (element, _) => ((ComponentView)element).Refresh()));
 }

@@ -50,7 +50,7 @@ public sealed class ConnectionStatusView : ComponentView
     {
         var accountLabel = AccountLabel;
         return new VStack(4,
-            new StatusLight(IsConnected ? StatusLightState.On : StatusLightState.Off,
+            new StatusLight(IsConnected ? StatusLightState.Good : StatusLightState.Neutral,
                 IsConnected ? "Signed in" : "Not signed in"),
             accountLabel != null ? TextStyles.Secondary(TextStyles.Text(accountLabel, TextStyle.Callout)) : null)
         {

@@ -13,7 +13,7 @@ public sealed class DestructiveButton : Button
     /// </summary>
     public DestructiveButton() : this(string.Empty, null) { }
 
-    private readonly TextBlock label = TextStyles.Foreground(new TextBlock(), PaletteColor.Destructive);
+    private readonly TextBlock label = TextStyles.Foreground(new TextBlock(), PaletteColor.Red);
 
     public DestructiveButton(string title, System.Action action)
     {

@@ -1,3 +1,6 @@
+using System.Windows.Controls;
+using RalneTec.ComponentModels;
+
 namespace RalneTec.Components;
 
 public static class Divider

@@ -1,3 +1,5 @@
+using System.Windows;
+
 namespace RalneTec.Components;
 
 public sealed class FilterSummary : ComponentView

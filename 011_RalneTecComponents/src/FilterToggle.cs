@@ -1,3 +1,6 @@
+using System.Windows;
+using System.Windows.Controls.Primitives;
+
 namespace RalneTec.Components;
 
 /// <summary>

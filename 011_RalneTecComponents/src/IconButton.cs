@@ -13,7 +13,7 @@ public sealed class IconButton : Button
 
     private readonly SymbolImage image = TextStyles.Secondary(new SymbolImage());
 
-    public IconButton(string systemImage, string help, System.Action action)
+    public IconButton(string systemImage, string help, System.Action action = null)
     {
         ThemePalette.Install();
         // Resource reference rather than a direct lookup, so the style follows later theme

@@ -28,7 +28,7 @@ static class ListCard
         // The 4-point vertical padding adds to each row's own 8, so the first and last rows sit 12
         // points from the card edge.
         var card = new Border { CornerRadius = new CornerRadius(10), Padding = new Thickness(14, 4, 14, 4), Child = stack };
-        ThemePalette.SetPaletteBrush(card, Border.BackgroundProperty, PaletteColor.Surface);
+        ThemePalette.SetPaletteBrush(card, Border.BackgroundProperty, PaletteColor.QuaternaryFill);
         return card;
     }
 }

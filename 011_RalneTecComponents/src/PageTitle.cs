@@ -13,6 +13,6 @@ public sealed class PageTitle : TextBlock
     {
         Text = text;
         // Applied after the text is set, and the same way for both constructors.
-        this.PageTitleStyle().Foreground(PaletteColor.PrimaryText);
+        this.PageTitleStyle().Foreground(PaletteColor.Label);
     }
 }

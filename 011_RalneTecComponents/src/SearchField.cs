@@ -79,7 +79,7 @@ public sealed class SearchField : Decorator
             Padding = new Thickness(8, 5, 8, 5),
             Child = stack,
         };
-        framedField.SetPaletteBrush(Border.BackgroundProperty, PaletteColor.BackgroundField);
+        framedField.SetPaletteBrush(Border.BackgroundProperty, PaletteColor.TertiaryFill);
         Child = framedField;
         // Set last, after the clear button exists, because OnTextChanged touches both the box and
         // the clear button.

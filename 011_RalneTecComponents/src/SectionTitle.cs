@@ -14,6 +14,6 @@ public sealed class SectionTitle : TextBlock
         Text = text;
         // Uses the same styling path as the other text components, so headline metrics stay in one
         // place.
-        this.SectionTitleStyle().Foreground(PaletteColor.PrimaryText);
+        this.SectionTitleStyle().Foreground(PaletteColor.Label);
     }
 }

@@ -35,13 +35,13 @@ public sealed class SettingsSection : ComponentView
 
     public SettingsSection(
         string title,
-        string? group = null,
+        string? caption = null,
         string? footer = null,
-        params UIElement[] content
+        params UIElement[] children
     )
     {
         // Refresh runs after all four properties are set so Build sees the final values.
-        Title = title; Group = group; Footer = footer; Content = content; Refresh();
+        Title = title; Group = caption; Footer = footer; Content = children; Refresh();
     }
 
     public string Title { get => (string) GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
@@ -63,7 +63,7 @@ public sealed class SettingsSection : ComponentView
                 TextStyles.Text(group, TextStyle.Title),
                 TextStyle.Title,
                 FontWeights.Bold
-            ), PaletteColor.Foreground);
+            ), PaletteColor.Label);
             header.Margin = new Thickness(0, GroupTopPadding, 0, 0);
             stack.Children.Add(header);
             stack.Children.Add(Divider.Horizontal());
@@ -97,8 +97,8 @@ public sealed class SettingsSection : ComponentView
             BorderThickness = new Thickness(1),
             Child = rows,
         };
-        container.SetPaletteBrush(Border.BackgroundProperty, PaletteColor.BackgroundElement);
-        container.SetPaletteBrush(Border.BorderBrushProperty, PaletteColor.BorderCard);
+        container.SetPaletteBrush(Border.BackgroundProperty, PaletteColor.QuaternaryFill);
+        container.SetPaletteBrush(Border.BorderBrushProperty, PaletteColor.Separator);
 
         // Zero spacing here; the 6 bottom margin on the title stack sets the gap to the container.
         VStack section = new VStack(0f, stack, container);

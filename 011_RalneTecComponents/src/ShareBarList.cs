@@ -129,7 +129,7 @@ public sealed class ShareBarList : ComponentView
         bar.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1 - share, GridUnitType.Star) });
 
         var track = new Border { CornerRadius = new CornerRadius(BarHeight / 2) };
-        ThemePalette.SetPaletteBrush(track, Border.BackgroundProperty, PaletteColor.DividerSoft);
+        ThemePalette.SetPaletteBrush(track, Border.BackgroundProperty, PaletteColor.TertiaryFill);
         // The track spans both columns and is added first, so the fill draws over it.
         Grid.SetColumnSpan(track, 2);
 

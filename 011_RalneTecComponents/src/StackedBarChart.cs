@@ -107,11 +107,11 @@ public sealed class StackedBarChart : ComponentView
       double domainMaximum;
       IReadOnlyList<AxisTick> domainTicks;
 
-      // Lifetime bars are shares, so their amounts are expected between 0 and 1 against a fixed
-      // maximum of 1.
-      if (range == TrendRange.Lifetime)
+      // Hour bars are per-minute heights 0…1, so their amounts are expected between 0 and 1
+      // against a fixed maximum of 1.
+      if (range == TrendRange.Hour)
       {
-        // Each day is a share of total activity: 0–100 %, and always the
+        // The axis runs 0–100 %, always with the
         // same five ticks (0, 25, 50, 75, 100).
         domainMaximum = 1;
         var shareTicks = new List<AxisTick>();

@@ -55,7 +55,7 @@ public sealed class StatTile : ComponentView
         captionRow,
       ]),
     };
-    ThemePalette.SetPaletteBrush(tile, Border.BackgroundProperty, PaletteColor.WindowBackground);
+    ThemePalette.SetPaletteBrush(tile, Border.BackgroundProperty, PaletteColor.QuaternaryFill);
     // OfType drops a null highlight, so the spoken name has no empty entry or stray comma.
     AutomationProperties.SetName(tile, string.Join(", ", new[] {model.Title, model.Value, model.Caption, model.Highlight}.OfType<string>()));
     return tile;

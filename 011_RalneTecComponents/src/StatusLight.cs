@@ -38,8 +38,8 @@ public sealed class StatusLight : ComponentView
     var dot = new Ellipse { Width = 10, Height = 10 };
     ThemePalette.SetPaletteBrush(dot, Shape.FillProperty, State switch
     {
-      StatusLightState.Good => PaletteColor.Success,
-      StatusLightState.Bad => PaletteColor.Danger,
+      StatusLightState.Good => PaletteColor.Green,
+      StatusLightState.Bad => PaletteColor.Red,
       _ => PaletteColor.SecondaryLabel,
     });
     // Neutral is faded as well as grey, so it reads as inactive rather than as a third status

@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using RalneTec.ComponentModels;
 
 namespace RalneTec.Components;
 

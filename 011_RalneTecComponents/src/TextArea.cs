@@ -35,7 +35,7 @@ public sealed class TextArea : Decorator
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Height = MinimumHeight };
         // The hint ignores hit testing so clicks fall through to the editor beneath it.
         hint = TextStyles.Foreground(new TextBlock { IsHitTestVisible = false, VerticalAlignment = VerticalAlignment.Top,
-            TextWrapping = TextWrapping.Wrap }, PaletteColor.TextSecondary);
+            TextWrapping = TextWrapping.Wrap }, PaletteColor.SecondaryLabel);
         ThemePalette.Install();
         // Binding the font size keeps the hint the same size as the editor text under any theme.
         hint.SetBinding(TextBlock.FontSizeProperty, new System.Windows.Data.Binding(nameof(TextBox.FontSize)) { Source = textBox });
@@ -202,11 +202,11 @@ public sealed class DisclosedText : Expander
         ThemePalette.Install();
         SetResourceReference(StyleProperty, typeof(Expander));
         textBox.SetResourceReference(StyleProperty, "PlainTextBoxStyle");
-        TextStyles.Foreground(TextStyles.Font(textBox, TextStyle.Caption), PaletteColor.TextPrimary);
+        TextStyles.Foreground(TextStyles.Font(textBox, TextStyle.Caption), PaletteColor.Label);
         System.Windows.Automation.AutomationProperties.SetName(textBox, title);
         var region = new Border { CornerRadius = new System.Windows.CornerRadius(CornerRadius),
             Padding = new Thickness(Inset), Margin = new Thickness(0, Inset - 2, 0, 0), Child = textBox };
-        ThemePalette.SetPaletteBrush(region, Border.BackgroundProperty, PaletteColor.GroupBackground);
+        ThemePalette.SetPaletteBrush(region, Border.BackgroundProperty, PaletteColor.QuaternaryFill);
         Header = titleText; Content = region; IsExpanded = false;
         Title = title; Text = text;
     }

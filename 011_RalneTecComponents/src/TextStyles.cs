@@ -30,7 +30,7 @@ public static class TextStyles
 
     /// A `TextBlock` already set to a palette color, for static text.
     public static TextBlock Text(string text, TextStyle style = TextStyle.Body)
-        => new TextBlock { Text = text }.Font(style).Foreground(PaletteColor.PrimaryText);
+        => new TextBlock { Text = text }.Font(style).Foreground(PaletteColor.Label);
 
     /// Sizes and weights an arbitrary element by `TextStyle` - the same metrics `Text()` uses. `weight`
     /// overrides the style's default weight.
@@ -52,7 +52,7 @@ public static class TextStyles
     }
 
     /// Binds the element's foreground to the secondary text color.
-    public static T Secondary<T>(this T element) where T : FrameworkElement => element.Foreground(PaletteColor.SecondaryText);
+    public static T Secondary<T>(this T element) where T : FrameworkElement => element.Foreground(PaletteColor.SecondaryLabel);
 
     /// Gives label columns equal digit widths so an aligned numeric block doesn't jitter as its digits tick over.
     public static T MonospacedDigits<T>(this T element) where T : DependencyObject

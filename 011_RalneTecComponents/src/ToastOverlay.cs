@@ -123,7 +123,7 @@ public sealed class ToastOverlay : Decorator
     }
 
     readonly Border bubble;
-    readonly TextBlock messageText = TextStyles.Foreground(TextStyles.Font(new TextBlock(), TextStyle.Callout), PaletteColor.PrimaryText);
+    readonly TextBlock messageText = TextStyles.Foreground(TextStyles.Font(new TextBlock(), TextStyle.Callout), PaletteColor.Label);
     ToastCenter? center;
     readonly Border contentHost = new Border();  // stretched so content fills the overlay unless it self-sizes
     /// <summary>

@@ -17,21 +17,22 @@ public static class TrendAxis
         if (end <= start) return marks;
         switch (range)
         {
-            case TrendRange.LastHour:
+            case TrendRange.Hour:
                 // Steps by whole UTC minutes and then tests local time. This way zones whose
                 // offset is not a whole hour still land on local ten-minute marks.
                 AddWallClockMarks(marks, start, end, zone, TimeSpan.FromMinutes(1),
                     local => local.Second == 0 && local.Minute % 10 == 0);
                 break;
-            case TrendRange.LastDay:
+            case TrendRange.Day:
                 // Quarter-hour steps reach the local hour in zones offset by 30 or 45 minutes.
                 // Only hours divisible by 3 are kept: 0, 3, 6, ... 21.
                 AddWallClockMarks(marks, start, end, zone, TimeSpan.FromMinutes(15),
                     local => local.Minute == 0 && local.Hour % 3 == 0);
                 break;
-            case TrendRange.LastWeek:
+            case TrendRange.Week:
                 AddDayMarks(marks, start, end, zone, day => true);
                 break;
+            case TrendRange.Year: AddDayMarks(marks, start, end, zone, day => day.Day == 1); break;
             default:
                 // Longer spans mark days 1, 8, 15, 22 and 29 of each month.
                 AddDayMarks(marks, start, end, zone, day => day.Day % 7 == 1);
@@ -48,9 +49,10 @@ public static class TrendAxis
         var culture = System.Globalization.CultureInfo.CurrentCulture;
         return range switch
         {
-            TrendRange.LastHour => local.ToString("t", culture),
-            TrendRange.LastDay => HourLabel(local.DateTime),
-            TrendRange.LastWeek => local.ToString("ddd", culture),
+            TrendRange.Hour => local.ToString("t", culture),
+            TrendRange.Day => HourLabel(local.DateTime),
+            TrendRange.Week => local.ToString("ddd", culture),
+            TrendRange.Year => local.ToString("MMM", culture),
             _ => local.Day.ToString(culture),
         };
     }

@@ -32,7 +32,7 @@ public sealed class WindowTitle : ComponentView
         var content = new HStack(4,
             new Image { Source = AppIcons.TitleIcon(ThemePalette.IsDark), Width = 14, Height = 14 },
             new TextBlock { Text = Title, FontSize = 12.5, FontWeight = FontWeights.SemiBold }
-                .Foreground(PaletteColor.PrimaryText));
+                .Foreground(PaletteColor.Label));
         // The composite holds both an image and text, so the title is named explicitly for screen
         // readers.
         AutomationProperties.SetName(content, Title);
