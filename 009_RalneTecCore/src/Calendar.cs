@@ -183,13 +183,13 @@ public sealed record Calendar
         // An existing HashSet is reused to avoid a copy; any other sequence is materialized once.
         var set = components as HashSet<Component> ?? components.ToHashSet();
         return new DateComponents(
-            Year: set.Contains(Component.Year) ? wall.Year : null,
-            Month: set.Contains(Component.Month) ? wall.Month : null,
-            Day: set.Contains(Component.Day) ? wall.Day : null,
-            Hour: set.Contains(Component.Hour) ? wall.Hour : null,
-            Minute: set.Contains(Component.Minute) ? wall.Minute : null,
-            Second: set.Contains(Component.Second) ? wall.Second : null,
-            Weekday: set.Contains(Component.Weekday) ? Weekday(wall) : null);
+            year: set.Contains(Component.Year) ? wall.Year : null,
+            month: set.Contains(Component.Month) ? wall.Month : null,
+            day: set.Contains(Component.Day) ? wall.Day : null,
+            hour: set.Contains(Component.Hour) ? wall.Hour : null,
+            minute: set.Contains(Component.Minute) ? wall.Minute : null,
+            second: set.Contains(Component.Second) ? wall.Second : null,
+            weekday: set.Contains(Component.Weekday) ? Weekday(wall) : null);
     }
 
     /// <summary>True when both dates fall in the same calendar day (wall clock).</summary>

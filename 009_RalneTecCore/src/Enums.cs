@@ -26,7 +26,12 @@ namespace RalneTec.Core
 		/// The member whose raw value is 1m.
 		/// </summary>
 		[RawValue("1m")]
-		Month
+		Month,
+		/// <summary>
+		/// The member whose raw value is 1y.
+		/// </summary>
+		[RawValue("1y")]
+		Year
 	}
 
 	/// <summary>

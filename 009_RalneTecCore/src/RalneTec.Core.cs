@@ -53,6 +53,11 @@ public readonly record struct ClosedRange<T> where T: IComparable<T>
         this.LowerBound = lowerBound;
         this.UpperBound = upperBound;
     }
+
+    /// <summary>
+    /// Both bounds are inside the range.
+    /// </summary>
+    public bool Contains(T value) => value.CompareTo(this.LowerBound) >= 0 && value.CompareTo(this.UpperBound) <= 0;
 }
 
 public static class DateExtensions

@@ -25,7 +25,7 @@ public static class SessionLedger
         }
 
         var starts = ordered.Where(@event => @event.Kind == EventKind.SessionStart).ToList();
-        var loggingRestartDates = ordered.Where(@event => @event.Kind is EventKind.LoggingStarted or EventKind.LoggingResumed).Select(@event => @event.Date).ToList();
+        var loggingRestartDates = ordered.Where(@event => @event.Kind == EventKind.Started).Select(@event => @event.Date).ToList();
         return starts.Select((start, index) =>
         {
             // Only the newest start may stay open; any older start without an end event is closed.

@@ -14,6 +14,7 @@ public static class TrendRangeExtensions
         TrendRange.Day => Calendar.Component.Day,
         TrendRange.Week => Calendar.Component.WeekOfYear,
         TrendRange.Month => Calendar.Component.Month,
+        TrendRange.Year => Calendar.Component.Year,
         _ => throw new ArgumentOutOfRangeException(nameof(range), range, null),
     };
 
@@ -24,6 +25,7 @@ public static class TrendRangeExtensions
         TrendRange.Day => Calendar.Component.Hour,
         TrendRange.Week => Calendar.Component.Day,
         TrendRange.Month => Calendar.Component.Day,
+        TrendRange.Year => Calendar.Component.Month,
         _ => throw new ArgumentOutOfRangeException(nameof(range), range, null),
     };
 }

@@ -7,16 +7,16 @@ public static class ModeExtensions
     /// <summary>
     /// Exactly these four modes count as active, and they are also the four that have a family.
     /// </summary>
-    public static bool IsActive(this Mode mode) => mode is Mode.LockedIn or Mode.InTheZone or Mode.WorkingSoft or Mode.Productive;
-    public static bool IsAway(this Mode mode) => mode is Mode.Away or Mode.LostInTime;
+    public static bool IsActive(this Mode mode) => mode is Mode.Typing or Mode.Clicking or Mode.Scrolling or Mode.Navigating;
+    public static bool IsAway(this Mode mode) => mode is Mode.Absent or Mode.Idle;
 
     /// <summary>
     /// Only active modes map to a family; every other mode, including the away modes, yields null.
     /// </summary>
     public static ModeFamily? Family(this Mode mode) => mode switch
     {
-        Mode.LockedIn or Mode.InTheZone => ModeFamily.Producing,
-        Mode.WorkingSoft or Mode.Productive => ModeFamily.Consuming,
+        Mode.Typing or Mode.Clicking => ModeFamily.Producing,
+        Mode.Scrolling or Mode.Navigating => ModeFamily.Consuming,
         _ => null,
     };
 }
