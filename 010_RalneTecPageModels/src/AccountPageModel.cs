@@ -30,7 +30,7 @@ public sealed class AccountPageModel : INotifyPropertyChanged
     /// Null when signed out or when no sync has happened yet.
     /// </summary>
     public string? SyncSummary => IsSignedIn && sync.LastSyncDate is { } syncDate
-        ? $"Last synced {new DateFormats().HourMinute(syncDate)} · {sync.LastSyncedCount} new events"
+        ? $"Last synced {new DateFormats(RalneTec.Core.Calendar.Current.TimeZone).HourMinute(syncDate)} · {sync.LastSyncedCount} new events"
         : null;
     public string? UpdateMessage => updateControl.UpdateRequired
         ? updateControl.Message ?? "This version of RalneTec for Windows is no longer supported — update to resume syncing. Activity keeps logging locally."

@@ -10,7 +10,7 @@ public sealed record ActivityFilters
     public static ActivityFilters Standard { get; } = new ActivityFilters();
 
     public string SearchText { get; init; } = "";
-    public EquatableSet<ActivityRowKind> HiddenKinds { get; init; } = EquatableSet.Create<ActivityRowKind>();
+    public EquatableSet<ActivityRowKind> HiddenKinds { get; init; } = EquatableSet<ActivityRowKind>.Empty;
     public ShortSessionThreshold ShortSessionThreshold { get; init; } = ShortSessionThreshold.TenSeconds;
     /// <summary>
     /// Compares every property by value, so a copy holding the same settings also counts as
@@ -49,7 +49,7 @@ public sealed record ActivityFilters
         {
             StreamRow.Session session => session.Value.StartReason switch
             {
-                SessionStartReason.WindowChanged or SessionStartReason.ReturnedToComputer => ActivityRowKind.Windows,
+                SessionStartReason.WindowSwitch or SessionStartReason.Resumed => ActivityRowKind.Windows,
                 _ => ActivityRowKind.Apps,
             },
             StreamRow.Media => ActivityRowKind.Media,

@@ -304,8 +304,7 @@ public sealed class ActivityPageModel : INotifyPropertyChanged
                 now: currentTime
             ));
         });
-        // Media sessions with stream None produce no row and are not counted in TotalRowCount.
-        var mediaRows = SessionLedger.MediaSessions(allEvents, currentTime).Where((media) => media.Stream != MediaStream.None).Select<MediaSession, (StreamRow, TableRow)>((media) => ((StreamRow)new StreamRow.Media(media), Row(media: media)));
+        var mediaRows = SessionLedger.MediaSessions(allEvents, currentTime).Select<MediaSession, (StreamRow, TableRow)>((media) => ((StreamRow)new StreamRow.Media(media), Row(media: media)));
         var systemRows = allEvents.Select<Event, (StreamRow, TableRow)?>((@event) =>
         {
             TableRow? row = Row(@event);

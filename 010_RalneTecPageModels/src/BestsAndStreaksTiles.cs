@@ -37,9 +37,9 @@ public static class BestsAndStreaksTiles
         IReadOnlyList<PersonalBest> personalBests, DateTimeOffset now, RalneTec.Core.Calendar calendar, CultureInfo? culture = null)
     {
         var formats = new DateFormats(calendar.TimeZone, culture);
-        // The Month range decides the "New this week" highlight; a date counts when week.Start <=
+        // The Week range decides the "New this week" highlight; a date counts when week.Start <=
         // date < week.End.
-        var week = TrendsCalculator.Period(TrendRange.Month, now, calendar);
+        var week = TrendsCalculator.Period(TrendRange.Week, now, calendar);
         return personalBests.Select(personalBest =>
         {
             if (personalBest.Date is not { } date)

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using RalneTec.Core;
+using Calendar = RalneTec.Core.Calendar;
 using RalneTec.Storage;
 namespace RalneTec.PageModels;
 /// <summary>

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using RalneTec.Algorithm;
+using RalneTec.ComponentModels;
 using RalneTec.Core;
 namespace RalneTec.PageModels;
 /// <summary>View model for the Stats tab: a range picker, back and forward steps through periods with a label for the shown period, the content sections and the daily rhythm over the period's days. Today's minutes come from the coordinator; past days are read off disk in the background and the page refreshes as they land.
@@ -44,6 +45,14 @@ public sealed class StatsPageModel : INotifyPropertyChanged
     /// <summary>The range picker's options.</summary>
     public static IReadOnlyList<TrendRange> Ranges { get; } =
         [TrendRange.Day, TrendRange.Week, TrendRange.Month, TrendRange.Year];
+
+    /// <summary>The titles of the page's sections, in page order.</summary>
+    public static IReadOnlyList<string> SectionTitles { get; } =
+        ["Time", "Focus", "Habits", "Daily rhythm", "Modes", "Purposes", "Top apps"];
+
+    /// <summary>Skeleton tiles a section shows while the period loads, one row at the page's usual width, each reading the missing-value dash.</summary>
+    public IReadOnlyList<StatTileModel> LoadingTiles { get; } =
+        Enumerable.Range(0, 3).Select(index => new StatTileModel($"loading-{index}", "", StatsTiles.MissingValue, "")).ToList();
 
     public TrendRange Range { get; private set; } = DefaultRange;
 

@@ -2,6 +2,7 @@ using System.Globalization;
 using RalneTec.Algorithm;
 using RalneTec.ComponentModels;
 using RalneTec.Core;
+using Calendar = RalneTec.Core.Calendar;
 
 namespace RalneTec.PageModels;
 
@@ -22,10 +23,10 @@ namespace RalneTec.PageModels;
 ///     <c>peak-productivity-hour</c>, ...) so each keeps its identity.
 ///   </description></item>
 ///   <item><description>
-///     <b>The mode's bars</b> cover every mode of the period's breakdown — <see cref="Mode.Work"/>,
-///     <see cref="Mode.Entertainment"/>, <see cref="Mode.Browsing"/>, <see cref="Mode.Utilities"/>,
-///     <see cref="Mode.Other"/> — largest first, and the purpose's bars split the time between
-///     <see cref="Purpose.Creation"/> and <see cref="Purpose.Consumption"/>, each in its colour.
+///     <b>The mode's bars</b> cover every <see cref="Mode"/> of the period's breakdown except
+///     <see cref="Mode.Absent"/>, largest first, and the purpose's bars split the present time
+///     between the <see cref="Purpose"/> values other than <see cref="Purpose.Unknown"/>, each in
+///     its colour.
 ///   </description></item>
 ///   <item><description>
 ///     <b>Averages read "—"</b> — rather than zeros — until they can be computed, rather than a
@@ -78,7 +79,7 @@ internal static class StatsTiles
         // Per-day rows only make sense across several days, so a Today window drops the
         // active-days and average-active-day tiles and labels the span "Workday" rather than
         // "Typical workday".
-        bool perDay = range != TrendRange.Today;
+        bool perDay = range != TrendRange.Day;
 
         // Tile order here is the card order on the page. The ids stay fixed across refreshes so
         // each card keeps its identity; renaming one counts as a new row.
@@ -154,7 +155,7 @@ internal static class StatsTiles
 
         // A busiest weekday needs more than one day, so it is left out for Today. A null weekday,
         // or a name the formatter can't give, falls back to "—".
-        if (range != TrendRange.Today)
+        if (range != TrendRange.Day)
         {
             tiles.Add(new StatTileModel("busiest-weekday", "Busiest weekday",
                 stats.BusiestWeekday is { } weekday ? formats.WeekdayName(weekday) ?? "—" : "—",
@@ -180,7 +181,7 @@ internal static class StatsTiles
         return tiles;
     }
 
-    /// <summary>One bar per mode of the period's breakdown — Work, Entertainment, Browsing, Utilities, and Other — already ranked largest first.</summary>
+    /// <summary>One bar per mode of the period's breakdown except Absent, already ranked largest first.</summary>
     internal static List<ShareBar> ModeBars(PeriodStats stats)
     {
         // The total is the sum of the listed modes, not the present minutes, so the mode bars'
@@ -193,11 +194,11 @@ internal static class StatsTiles
             .ToList();
     }
 
-    /// <summary>One bar per purpose of the period's breakdown — Creation and Consumption — already ranked largest first.</summary>
+    /// <summary>One bar per purpose of the period's breakdown other than Unknown, already ranked largest first.</summary>
     internal static List<ShareBar> PurposeBars(PeriodStats stats)
     {
         // The total is the sum over the purposes themselves, so the bars add up to 100% of the
-        // time split between Creation and Consumption, not of the time at the computer. An empty
+        // present time split between the purposes other than Unknown, not of the time at the computer. An empty
         // breakdown sums to 0 and yields no bars.
         int total = stats.MinutesByPurpose.Sum(entry => entry.Minutes);
         return stats.MinutesByPurpose

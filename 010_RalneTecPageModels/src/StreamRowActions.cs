@@ -26,11 +26,11 @@ internal static class StreamRowActions
         var actions = new List<RowActionPlan>();
         switch (session.StartReason)
         {
-            case SessionStartReason.WindowChanged:
-                actions.Add(new RowActionPlan.DisableEventType(EventType.WindowChanged, "All window switch boundaries", "Window switches no longer start sessions"));
+            case SessionStartReason.WindowSwitch:
+                actions.Add(new RowActionPlan.DisableEventType(EventType.WindowSwitches, "All window switch boundaries", "Window switches no longer start sessions"));
                 break;
-            case SessionStartReason.WindowTitleChanged:
-                actions.Add(new RowActionPlan.DisableEventType(EventType.WindowTitleChanged, "All window title change boundaries", "Title changes no longer start sessions"));
+            case SessionStartReason.TitleChange:
+                actions.Add(new RowActionPlan.DisableEventType(EventType.TitleChanges, "All window title change boundaries", "Title changes no longer start sessions"));
                 break;
         }
 

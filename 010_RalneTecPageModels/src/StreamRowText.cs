@@ -47,7 +47,7 @@ internal static class StreamRowText
   {
     FocusSession focusSession = @for;
     if( focusSession.IsBlocked )
-      return new StreamRowContent( BlockedTitle, TableRowType.Label );
+      return new StreamRowContent( BlockedTitle, TableRowType.System );
     FocusFields fields = focusSession.Fields;
     // Hiding the title still keeps the URL host in the subtitle.
     string? title = hidesTitle || fields.Title is null ? null : Clipped( fields.Title );
@@ -57,7 +57,7 @@ internal static class StreamRowText
     // macOS attributes the lock screen to its own window ("loginwindow"); render that focus as
     // the state it represents rather than as an app.
     if( fields.App == LoginWindowProcessName )
-      return new StreamRowContent( LoginWindowTitle, TableRowType.Label, subtitle );
+      return new StreamRowContent( LoginWindowTitle, TableRowType.System, subtitle );
     // A missing app name falls back to "Unknown app", and the row style comes from the start
     // reason.
     return new StreamRowContent( fields.App ?? UnknownApp, RowType( focusSession.StartReason ), subtitle );
@@ -66,24 +66,24 @@ internal static class StreamRowText
   /// <summary>One Town row describing a closed media span — foreground video or audio activity.</summary>
   public static StreamRowContent Content( MediaSession @for ) =>
     @for.Stream switch {
-      MediaStream.Audio => new StreamRowContent( $"{@for.App} playing audio", TableRowType.Activity ),
-      MediaStream.Microphone => new StreamRowContent( $"{@for.App} using microphone", TableRowType.Activity ),
-      _ => new StreamRowContent( $"{@for.App} playing video", TableRowType.Activity ),
+      MediaStream.AudioOutput => new StreamRowContent( $"{@for.App} playing audio", TableRowType.App ),
+      MediaStream.AudioInput => new StreamRowContent( $"{@for.App} using microphone", TableRowType.App ),
+      _ => new StreamRowContent( $"{@for.App} playing video", TableRowType.App ),
     };
 
   /// <summary>One Town row describing a powerEvent, or <see langword="null"/> when there is not one to show.</summary>
   public static StreamRowContent? Content( Event @for ) =>
     @for.Kind switch {
-      EventKind.ScreenLock => new StreamRowContent( "Screen locked", TableRowType.Label ),
-      EventKind.ScreenUnlock => new StreamRowContent( "Screen unlocked", TableRowType.Label ),
-      EventKind.SystemSleep => new StreamRowContent( "Sleep", TableRowType.Label ),
-      EventKind.SystemWake => new StreamRowContent( "Wake", TableRowType.Label ),
-      EventKind.DisplaySleep => new StreamRowContent( "Display off", TableRowType.Label ),
-      EventKind.DisplayWake => new StreamRowContent( "Display on", TableRowType.Label ),
-      EventKind.ScreenSaverStart => new StreamRowContent( "Screensaver on", TableRowType.Label ),
-      EventKind.ScreenSaverStop => new StreamRowContent( "Screensaver off", TableRowType.Label ),
-      EventKind.LaunchAgentLoad => new StreamRowContent( "Started logging", TableRowType.Label ),
-      EventKind.LaunchAgentUnload => new StreamRowContent( "Stopped logging", TableRowType.Label ),
+      EventKind.ScreenLocked => new StreamRowContent( "Screen locked", TableRowType.System ),
+      EventKind.ScreenUnlocked => new StreamRowContent( "Screen unlocked", TableRowType.System ),
+      EventKind.Slept => new StreamRowContent( "Sleep", TableRowType.System ),
+      EventKind.Woke => new StreamRowContent( "Wake", TableRowType.System ),
+      EventKind.DisplaySlept => new StreamRowContent( "Display off", TableRowType.System ),
+      EventKind.DisplayWoke => new StreamRowContent( "Display on", TableRowType.System ),
+      EventKind.ScreensaverStarted => new StreamRowContent( "Screensaver on", TableRowType.System ),
+      EventKind.ScreensaverStopped => new StreamRowContent( "Screensaver off", TableRowType.System ),
+      EventKind.Started => new StreamRowContent( "Started logging", TableRowType.System ),
+      EventKind.Stopped => new StreamRowContent( "Stopped logging", TableRowType.System ),
       _ => null,
     };
 
@@ -180,12 +180,13 @@ internal static class StreamRowText
   }
 
   /// <summary>
-  /// Row type by <see cref="SessionStartReason"/>: background and fallback focus get the secondary style.
+  /// Row type by <see cref="SessionStartReason"/>, matching <see cref="ActivityFilters.Kind"/>:
+  /// sessions started by a window switch or a return to the computer show Window, all others App.
   /// </summary>
   private static TableRowType RowType( SessionStartReason reason ) =>
     reason switch {
-      SessionStartReason.Background or SessionStartReason.Fallback => TableRowType.Secondary,
-      _ => TableRowType.Activity,
+      SessionStartReason.WindowSwitch or SessionStartReason.Resumed => TableRowType.Window,
+      _ => TableRowType.App,
     };
 
   /// <summary>Fold <see cref="SessionMinute.Adding(SessionMinute)"/> over an (already ordered) list; <see langword="null"/> when empty.</summary>
@@ -225,14 +226,14 @@ internal static class StreamRowText
       ContextMetric.KeyPresses => Count( total.KeyPresses ),
       ContextMetric.ModifierPresses => Count( total.ModifierPresses ),
       ContextMetric.Clicks => Count( total.Clicks ),
-      ContextMetric.DragsStarted => Count( total.Drags ),
+      ContextMetric.Drags => Count( total.Drags ),
       ContextMetric.ScrollTicks => Count( total.ScrollTicks ),
       ContextMetric.MouseDistance => Count( (int)Math.Round( total.MouseDistance, MidpointRounding.AwayFromZero ), "pt" ),
-      ContextMetric.PasteCommands => Count( total.PasteboardChanges ),
-      ContextMetric.InputSecondsSeen => Seconds( total.SamplesWithInput ),
-      ContextMetric.DominantRole => total.DominantRole == FocusedRole.Unknown ? null : total.DominantRole.RawValue(),
+      ContextMetric.PasteboardChanges => Count( total.PasteboardChanges ),
+      ContextMetric.InputActivity => Seconds( total.SamplesWithInput ),
+      ContextMetric.FocusedRole => total.DominantRole == FocusedRole.None ? null : total.DominantRole.RawValue(),
       ContextMetric.CharactersAdded => Count( total.CharactersAdded ),
-      ContextMetric.AudioSecondsHeard => Seconds( MediaSeconds( total.SamplesWithForegroundAudio, total ) ),
+      ContextMetric.ForegroundAudio => Seconds( MediaSeconds( total.SamplesWithForegroundAudio, total ) ),
       _ => Seconds( MediaSeconds( total.SamplesWithForegroundVideo, total ) ),
     };
 

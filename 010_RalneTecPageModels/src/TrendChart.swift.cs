@@ -33,16 +33,14 @@ internal static class TrendChartBuckets
   public const Double GatedModeBarHeight = 0.25;
 
   /// The minutes the chart reads. The Signals chart keeps every minute; the
-  /// Mode bars drop the no-signal minutes, and the Purpose bars hide away time
-  /// alongside the excluded quiet-hours minutes.
+  /// Mode bars drop the absent minutes, and the Purpose bars hide away time.
   public static IReadOnlyList<DerivedMinute> RelevantMinutes(
     IReadOnlyList<DerivedMinute> minutes, TrendChart @for) =>
     @for switch
     {
-      TrendChart.Mode => minutes.Where(m => m.Mode != Mode.NoSignal).ToList(),
+      TrendChart.Mode => minutes.Where(m => m.Mode != Mode.Absent).ToList(),
       TrendChart.Signals => minutes,
-      _ => minutes.Where(m =>
-        !m.Mode.IsAway() && m.Purpose != Purpose.QuietHours).ToList(),
+      _ => minutes.Where(m => !m.Mode.IsAway()).ToList(),
     };
 
   /// The trend chart a query yields: the Signals chart's per-meter lines, or
@@ -81,7 +79,7 @@ internal static class TrendChartBuckets
   }
 
   /// The overlay's buckets for a chart: the counted bar per bucket for every
-  /// range but Today, whose buckets each draw one segment for the minute that
+  /// range but Hour, whose buckets each draw one segment for the minute that
   /// starts them.
   public static IReadOnlyList<ChartBucket> ChartBuckets(
     IReadOnlyList<TrendBucket> buckets, TrendRange range,
@@ -89,9 +87,9 @@ internal static class TrendChartBuckets
     Func<DerivedMinute, ChartSeriesKey> key,
     Func<TrendBucket, ChartBucket> counted)
   {
-    // Every range but Today returns the overlay's own counted bars; only Today builds one segment
+    // Every range but Hour returns the overlay's own counted bars; only Hour builds one segment
     // per minute below.
-    if (range != TrendRange.Today)
+    if (range != TrendRange.Hour)
       return buckets.Select(counted).ToList();
 
     // Keyed by minute start, so a bucket matches only a minute whose start equals its own start
@@ -108,7 +106,7 @@ internal static class TrendChartBuckets
       if (minutesByStart.TryGetValue(bucket.Start, out var minute))
       {
         var height = BarHeight(minute);
-        // Only a NoSignal minute yields zero here, because every other mode returns at least
+        // Only an Absent minute yields zero here, because every other mode returns at least
         // MinimumBarHeight.
         if (height > 0)
           values = new[] { new ChartBucketValue(key(minute), height) };
@@ -117,22 +115,22 @@ internal static class TrendChartBuckets
     }).ToList();
   }
 
-  /// How tall a minute's Today-bar segment draws on the shared 0...1 axis: its
-  /// score, no amount of which may drop it below a visible sliver, except a
-  /// NoSignal minute, whose bar draws not at all, Ended and RalneTec minutes,
-  /// which draw the sliver, and a gated Writing or Texting minute, which is not
+  /// How tall a minute's Hour-bar segment draws on the shared 0...1 axis: its
+  /// score, no amount of which may drop it below a visible sliver, except an
+  /// Absent minute, whose bar draws not at all, an Idle minute, which draws the
+  /// sliver, and a gated Talking, Watching or Pausing minute, which is not
   /// an arousal measurement - its own bar stops at 0.25.
   public static Double BarHeight(DerivedMinute of)
   {
     switch (of.Mode)
     {
-      case Mode.NoSignal:
+      case Mode.Absent:
         return 0;
-      case Mode.Writing:
-      case Mode.Texting:
+      case Mode.Pausing:
+      case Mode.Talking:
+      case Mode.Watching:
         return GatedModeBarHeight;
-      case Mode.Ended:
-      case Mode.RalneTec:
+      case Mode.Idle:
         return MinimumBarHeight;
       default:
         // Intensity is capped at 1 and floored at 0.1: 1.4 draws 1, 0.03 draws 0.1, and a negative
@@ -142,7 +140,7 @@ internal static class TrendChartBuckets
   }
 
   /// The Signals chart: one continuous line per meter across every trend
-  /// bucket. The Today range keeps only the buckets that have ended by now, so
+  /// bucket. The Hour range keeps only the buckets that have ended by now, so
   /// its line has no dip to zero for the still-unfinished hours after. Every
   /// other range keeps each bucket, even a quiet one's whole-zero reading.
   public static IReadOnlyList<ChartLineSeries> LineSeries(
@@ -150,10 +148,10 @@ internal static class TrendChartBuckets
     TrendRange range,
     DateTimeOffset now)
   {
-    // Today drops buckets that have not ended by now. If now falls inside a bucket, that bucket is
+    // Hour drops buckets that have not ended by now. If now falls inside a bucket, that bucket is
     // left out too, since its End is later than now.
     IReadOnlyList<MeterTrendBucket> plotted =
-      range != TrendRange.Today ? buckets : buckets.Where(b => b.End <= now).ToList();
+      range != TrendRange.Hour ? buckets : buckets.Where(b => b.End <= now).ToList();
 
     // Every Meter value gets a series, even one with no score in any bucket. A missing score reads
     // as 0, so all series have the same points in the same order.
@@ -165,14 +163,6 @@ internal static class TrendChartBuckets
         .ToList()))
       .ToList();
   }
-}
-
-/// The charts a trends page offers.
-public enum TrendChart
-{
-  Mode = 0,
-  Signals = 1,
-  Purpose = 2,
 }
 
 /// What a trend chart draws: stacked bars, or one line per meter.
@@ -270,7 +260,7 @@ internal static class TrendPeriods
     return starts;
   }
 
-  /// The label a trend page's period picker shows: the hour span for the Today
+  /// The label a trend page's period picker shows: the hour span for the Hour
   /// range, "Today"/"This week"/"This month" for the live offset,
   /// "Yesterday"/"Last week"/"Last month" one back, and the dates of the
   /// window when stepped further out.
@@ -281,7 +271,7 @@ internal static class TrendPeriods
     var format = new DateFormats(calendar.TimeZone);
     switch (@for)
     {
-      case TrendRange.Today:
+      case TrendRange.Hour:
       {
         var hours = format.Hour(period.Start) + " – " + format.Hour(period.End);
         // The date is prefixed only when the window's start falls on a different day from now.
@@ -289,22 +279,28 @@ internal static class TrendPeriods
           ? hours
           : format.MonthDay(period.Start) + ", " + hours;
       }
-      case TrendRange.Week:
-        // In this switch Week is labelled per day, and the Month case below is labelled per week.
-        // The words follow each range's stepping unit, not its name.
+      case TrendRange.Day:
         return offset switch
         {
           -1 => "Yesterday",
           0 => "Today",
           _ => format.WeekdayMonthDay(period.Start),
         };
-      case TrendRange.Month:
+      case TrendRange.Week:
         return offset switch
         {
           -1 => "Last week",
           0 => "This week",
           _ => format.MonthDay(period.Start) + " – "
                + format.MonthDay(period.End.AddingTimeInterval(-1)),
+        };
+      case TrendRange.Year:
+        return offset switch
+        {
+          -1 => "Last year",
+          0 => "This year",
+          _ => calendar.GetComponent(Calendar.Component.Year, period.Start)
+                 .ToString(System.Globalization.CultureInfo.InvariantCulture),
         };
       default:
         return offset switch

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 
 namespace RalneTec.PageModels;
 
+/// The charts a trends page offers.
 public enum TrendChart { Mode, Purpose, Signals }
 
 /// <summary>Trends tab: recommendations, streak and personal-best tiles, and per-chart period buckets.</summary>
