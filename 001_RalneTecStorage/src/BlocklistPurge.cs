@@ -25,18 +25,18 @@ public static class BlocklistPurge
       if (!blocklist.Matches(@event)) return @event;
 
       // Matched events other than a session start are dropped entirely.
-      if (@event.Kind != EventKind.SessionStarted) return null;
+      if (@event.Kind != EventKind.SessionStart) return null;
 
       // The session start survives as a purged marker with its id, date, timezone and start
       // reason, so the session still exists in the log.
       blockedSessions.Add(@event.Id);
       return new Event(
-        EventKind.SessionStarted,
+        EventKind.SessionStart,
         @event.Id,
         @event.Date,
         @event.Timezone,
         startReason: @event.StartReason,
-        isPurged: true);
+        isBlocked: true);
     });
     // Nothing matched, so the minute files are left alone.
     if (blockedSessions.Count == 0) return;

@@ -11,36 +11,37 @@ public static class Palette
     /// </summary>
     public static PaletteColor Color(Mode mode) => mode switch
     {
-        Mode.FocusClean => PaletteColor.Blue,
-        Mode.Asap => PaletteColor.Purple,
-        Mode.FocusScattered => PaletteColor.Teal,
-        Mode.FocusRepetitive => PaletteColor.Brown,
-        Mode.Longform => PaletteColor.Yellow,
-        Mode.Noisy => PaletteColor.Red,
+        Mode.Typing => PaletteColor.Blue,
+        Mode.Pausing => PaletteColor.Purple,
+        Mode.Navigating => PaletteColor.Teal,
+        Mode.Clicking => PaletteColor.Brown,
+        Mode.Watching => PaletteColor.Yellow,
+        Mode.Talking => PaletteColor.Red,
         Mode.Idle => PaletteColor.SystemGray,
-        Mode.Scroll => PaletteColor.TertiaryLabel,
+        Mode.Scrolling => PaletteColor.TertiaryLabel,
         _ => PaletteColor.QuaternaryLabel
     };
 
     /// <summary>
-    /// Unclassified gets TertiaryLabel, and any purpose without its own case gets QuaternaryLabel.
+    /// Unknown gets TertiaryLabel, and any purpose without its own case gets QuaternaryLabel.
     /// </summary>
     public static PaletteColor Color(Purpose purpose) => purpose switch
     {
-        Purpose.Social => PaletteColor.Blue,
-        Purpose.Communication => PaletteColor.Pink,
-        Purpose.Productivity => PaletteColor.Indigo,
-        Purpose.Education => PaletteColor.Orange,
+        Purpose.Build => PaletteColor.Green,
+        Purpose.Design => PaletteColor.Teal,
+        Purpose.Write => PaletteColor.Mint,
+        Purpose.Communicate => PaletteColor.Pink,
+        Purpose.Meet => PaletteColor.Red,
+        Purpose.Plan => PaletteColor.Indigo,
+        Purpose.Research => PaletteColor.SystemGray,
+        Purpose.Learn => PaletteColor.Orange,
+        Purpose.Review => PaletteColor.Purple,
+        Purpose.Analyze => PaletteColor.Brown,
+        Purpose.Admin => PaletteColor.RedOrange,
         Purpose.Entertainment => PaletteColor.Yellow,
-        Purpose.News => PaletteColor.Purple,
-        Purpose.Creative => PaletteColor.Teal,
-        Purpose.Utilities => PaletteColor.Cyan,
-        Purpose.Music => PaletteColor.Mint,
-        Purpose.Gaming => PaletteColor.Green,
-        Purpose.Finance => PaletteColor.Brown,
-        Purpose.Health => PaletteColor.Red,
-        Purpose.Reference => PaletteColor.SystemGray,
-        Purpose.Unclassified => PaletteColor.TertiaryLabel,
+        Purpose.Browse => PaletteColor.Blue,
+        Purpose.Utility => PaletteColor.Cyan,
+        Purpose.Unknown => PaletteColor.TertiaryLabel,
         _ => PaletteColor.QuaternaryLabel
     };
 
@@ -67,7 +68,7 @@ public static class Palette
     };
 
     /// <summary>
-    /// The label is the enum member name as written, such as "FocusClean", with no spacing or
+    /// The label is the enum member name as written, such as "Typing", with no spacing or
     /// translation.
     /// </summary>
     public static string Label(Mode mode) => mode.ToString();

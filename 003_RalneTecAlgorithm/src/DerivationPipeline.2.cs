@@ -42,7 +42,7 @@ public static class DerivationPipeline
                 classification.Intensity,
                 purpose,
                 input.Sample?.FocusedApp,
-                14,
+                AlgorithmVersion.Current,
                 input.Sample?.CharactersAdded ?? 0,
                 MinuteSignals.None,
                 MinuteMeters.None);
@@ -230,11 +230,11 @@ public static class DerivationPipeline
     internal static readonly IReadOnlyDictionary<EventKind, EventKind> AbsenceEndByStart =
         new Dictionary<EventKind, EventKind>
         {
-            [EventKind.DisplaySleep] = EventKind.DisplayWake,
-            [EventKind.SystemSleep] = EventKind.SystemWake,
+            [EventKind.DisplaySlept] = EventKind.DisplayWoke,
+            [EventKind.Slept] = EventKind.Woke,
             [EventKind.ScreenLocked] = EventKind.ScreenUnlocked,
-            [EventKind.SessionInactive] = EventKind.SessionActive,
-            [EventKind.HeartbeatLost] = EventKind.DaemonStarted,
+            [EventKind.ScreensaverStarted] = EventKind.ScreensaverStopped,
+            [EventKind.Stopped] = EventKind.Started,
         };
 
     private static readonly IReadOnlySet<ContextMetric> noDisabledMetrics =

@@ -87,7 +87,7 @@ public static class MeterCalculator
     /// <summary>Minutes spent doing real work, credited at the intensity it actually looked like.</summary>
     internal static double Productivity(DerivedMinute minute)
     {
-        if (minute.Mode.Family() != ModeFamily.Consuming || Weights.BreakPurposes.Contains(minute.Purpose)) return 0;
+        if (minute.Mode.Family() != ModeFamily.Producing || Weights.BreakPurposes.Contains(minute.Purpose)) return 0;
         // Intensity 0.23 maps to tanh(1), about 0.76.
         var work = Saturated(minute.Intensity / 0.23);
         // At full relevance and zero efficiency the credit drops by at most 15%. A missing
@@ -102,7 +102,7 @@ public static class MeterCalculator
     internal static double DeepInThought(int at, IReadOnlyList<DerivedMinute> minutes, Sample? sample)
     {
         var minute = minutes[at];
-        if (sample is null || minute.Mode is Mode.Break or Mode.Away or Mode.Unknown
+        if (sample is null || minute.Mode == Mode.Absent
             || Weights.BreakPurposes.Contains(minute.Purpose)) return 0;
 
         // Quiet falls with the square of input seconds. 30 active seconds give 1 - tanh(1), about
@@ -111,17 +111,17 @@ public static class MeterCalculator
 
         var before = new List<double>();
         // The window covers ten minutes on both sides, so it also looks at minutes after this one
-        // despite the list's name. Only consuming minutes contribute.
+        // despite the list's name. Only producing minutes contribute.
         var last = Math.Min(minutes.Count, at + 1 + 10);
         var first = Math.Max(0, at - 10);
         for (var position = first; position < last; position++)
         {
             if (position == at) continue;
             var family = minutes[position].Mode.Family();
-            if (family == ModeFamily.Consuming)
+            if (family == ModeFamily.Producing)
                 before.Add(minutes[position].Intensity);
         }
-        // With no consuming neighbours the mean is null, which gives zero concentration and so
+        // With no producing neighbours the mean is null, which gives zero concentration and so
         // zero for the meter.
         var concentration = Saturated((Mean(before) ?? 0) / 0.3);
 
@@ -150,13 +150,13 @@ public static class MeterCalculator
     /// </summary>
     internal static double? Chaos(int at, IReadOnlyList<DerivedMinute> minutes)
     {
-        if (minutes[at].Mode == Mode.Break) return null;
+        if (minutes[at].Mode == Mode.Absent) return null;
 
         var window = 20;
         var active = new List<int>();
         for (var position = Math.Max(0, (at + 1) - window); position <= at; position++)
         {
-            if (minutes[position].Mode != Mode.Break) active.Add(position);
+            if (minutes[position].Mode != Mode.Absent) active.Add(position);
         }
         // With fewer than 10 non-break minutes in the window, too little remains to judge, so null
         // is returned.
@@ -164,8 +164,8 @@ public static class MeterCalculator
 
         // Weight is 1 for this minute and falls by 0.05 per minute back.
         double Recency(int position) => 1.0 - (double)(at - position) / window;
-        // Purpose changes are counted only among minutes whose purpose is not Work.
-        var work = active.Where(position => minutes[position].Purpose != Purpose.Work).ToList();
+        // Purpose changes are counted only among minutes whose purpose is known.
+        var work = active.Where(position => minutes[position].Purpose != Purpose.Unknown).ToList();
         double recencyWeightedChanges = 0;
         for (var index = 1; index < work.Count; index++)
         {

@@ -36,7 +36,7 @@ internal static class MinuteSampleBuilder
 
         var dominantSession = sessionsByIdentifier.GetValueOrDefault(dominant.SessionIdentifier);
         // Seconds of the minute covered by microphone sessions.
-        var mediaSeconds = MediaCoverage.Seconds(MediaStream.Microphone, minute, mediaSessions, now);
+        var mediaSeconds = MediaCoverage.Seconds(MediaStream.AudioInput, minute, mediaSessions, now);
 
         // The sample fields are passed by position, so their order must match the Sample
         // constructor.

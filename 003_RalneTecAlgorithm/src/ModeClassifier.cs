@@ -4,7 +4,7 @@ namespace RalneTec.Algorithm;
 
 internal static class ModeClassifier
 {
-    public static readonly IReadOnlyList<Mode> ActiveModes = new[] { Mode.Keys, Mode.Pointer, Mode.Scroll, Mode.Switch };
+    public static readonly IReadOnlyList<Mode> ActiveModes = new[] { Mode.Typing, Mode.Clicking, Mode.Scrolling, Mode.Navigating };
 
     public static ModeClassification Classify(
         Sample? sample,
@@ -15,17 +15,17 @@ internal static class ModeClassifier
     {
         // Absence and a missing sample outrank everything, including a live microphone, so a call
         // is never reported while the person is away.
-        if (sample is null || isAbsent) return Gated(Mode.Nothing);
-        if (sample.MicrophoneSeconds >= 15) return Gated(Mode.Call);
+        if (sample is null || isAbsent) return Gated(Mode.Absent);
+        if (sample.MicrophoneSeconds >= 15) return Gated(Mode.Talking);
         var quiet = sample.InputActiveSeconds <= 5;
         var watchable = quiet && HasWatchableMedia(sample, isMusic);
         var watchableVideo = quiet && HasWatchableVideo(sample, isMusic);
         // Idle yields to video only: idle with audio-only output still counts as idle, while idle
         // with at least 30 seconds of focused video stays in media.
         if (isIdle && !watchableVideo) return Gated(Mode.Idle);
-        if (watchable) return Gated(Mode.Media);
+        if (watchable) return Gated(Mode.Watching);
         // Five or fewer seconds of input with no watchable media is treated as reading.
-        if (quiet) return Gated(Mode.Text);
+        if (quiet) return Gated(Mode.Pausing);
 
         var candidates = ActiveModes
             .Where(mode => WeightedSeconds(mode, sample) > 0)
@@ -33,7 +33,7 @@ internal static class ModeClassifier
         var ranked = Rank(candidates, sample, previousMode);
         // Reached when every active mode has zero weighted seconds, for example when weights zero
         // them out.
-        if (ranked.Count == 0) return Gated(Mode.Text);
+        if (ranked.Count == 0) return Gated(Mode.Pausing);
 
         var dominant = ranked[0];
         return new ModeClassification(dominant, Intensity(dominant, sample));
@@ -53,10 +53,10 @@ internal static class ModeClassifier
     /// </summary>
     public static int ActivitySeconds(Mode of, Sample @in) => of switch
     {
-        Mode.Keys => @in.KeyPressSeconds,
-        Mode.Pointer => @in.PointerSeconds,
-        Mode.Scroll => @in.ScrollSeconds,
-        Mode.Switch => @in.SwitchSeconds,
+        Mode.Typing => @in.KeyPressSeconds,
+        Mode.Clicking => @in.PointerSeconds,
+        Mode.Scrolling => @in.ScrollSeconds,
+        Mode.Navigating => @in.SwitchSeconds,
         _ => 0,
     };
 
@@ -76,10 +76,10 @@ internal static class ModeClassifier
 
     public static IReadOnlyList<(double value, double capacity)> PrimaryActivities(Mode of, Sample @in) => of switch
     {
-        Mode.Keys => [(@in.KeyPresses, 200)],
-        Mode.Pointer => [(@in.Clicks, 40), (@in.Drags, 80)],
-        Mode.Scroll => [(@in.ScrollTicks, 1_000)],
-        Mode.Switch => [(@in.FocusSwitches, 10)],
+        Mode.Typing => [(@in.KeyPresses, 200)],
+        Mode.Clicking => [(@in.Clicks, 40), (@in.Drags, 80)],
+        Mode.Scrolling => [(@in.ScrollTicks, 1_000)],
+        Mode.Navigating => [(@in.FocusSwitches, 10)],
         _ => [],
     };
 

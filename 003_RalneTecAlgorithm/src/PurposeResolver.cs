@@ -80,17 +80,18 @@ internal static class PurposeResolver
 
     public static readonly IReadOnlyDictionary<Purpose, ModeFamily> PurposeFamilies = new Dictionary<Purpose, ModeFamily>
     {
-        [Purpose.Video] = ModeFamily.Media,
-        [Purpose.Music] = ModeFamily.Media,
-        [Purpose.Streaming] = ModeFamily.Media,
-        [Purpose.Games] = ModeFamily.Media,
-        [Purpose.Entertainment] = ModeFamily.Media,
-        [Purpose.Education] = ModeFamily.Media,
-        [Purpose.Work] = ModeFamily.Focus,
-        [Purpose.Development] = ModeFamily.Focus,
-        [Purpose.Collaboration] = ModeFamily.Focus,
-        [Purpose.Communication] = ModeFamily.Focus,
-        [Purpose.Finance] = ModeFamily.Focus,
+        [Purpose.Entertainment] = ModeFamily.Consuming,
+        [Purpose.Learn] = ModeFamily.Consuming,
+        [Purpose.Build] = ModeFamily.Producing,
+        [Purpose.Review] = ModeFamily.Producing,
+        [Purpose.Communicate] = ModeFamily.Producing,
+        [Purpose.Analyze] = ModeFamily.Producing,
+        [Purpose.Design] = ModeFamily.Producing,
+        [Purpose.Write] = ModeFamily.Producing,
+        [Purpose.Meet] = ModeFamily.Producing,
+        [Purpose.Plan] = ModeFamily.Producing,
+        [Purpose.Research] = ModeFamily.Producing,
+        [Purpose.Admin] = ModeFamily.Producing,
     };
 
     public static readonly PurposeWeights UnknownWeights = new(new PurposeEntry(new Dictionary<Purpose, int>(), 0, false, false));
@@ -158,12 +159,12 @@ internal static class PurposeResolver
             return null;
 
         var purposes = PossibleKnownPurposes(@in);
-        var media = purposes.Where(purpose => IsInFamily(purpose, ModeFamily.Media)).ToList();
-        var focus = purposes.Where(purpose => IsInFamily(purpose, ModeFamily.Focus)).ToList();
+        var media = purposes.Where(purpose => IsInFamily(purpose, ModeFamily.Consuming)).ToList();
+        var focus = purposes.Where(purpose => IsInFamily(purpose, ModeFamily.Producing)).ToList();
         // Family only decides between candidates when the weights span both media and focus
         // purposes; otherwise the overall leader stands.
         if (media.Count == 0 || focus.Count == 0) return null;
-        return MostLikely(@in, @for == ModeFamily.Media ? media : focus);
+        return MostLikely(@in, @for == ModeFamily.Consuming ? media : focus);
     }
 
     public static bool IsInFamily(Purpose purpose, ModeFamily family) =>

@@ -17,16 +17,16 @@ internal static class ShippedPurposeGroups
     /// </summary>
     public static readonly PurposeEntry DeveloperTool = new PurposeEntry(new Dictionary<Purpose, int>
     {
-        [Purpose.DeepWork] = 80,
-        [Purpose.Writing] = 10,
-        [Purpose.Utilities] = 10
+        [Purpose.Build] = 80,
+        [Purpose.Write] = 10,
+        [Purpose.Utility] = 10
     });
     /// <summary>
     /// Keep-awake tools get neverStartsMode set, as they run whether or not anyone is working.
     /// </summary>
     public static readonly PurposeEntry KeepAwake = new PurposeEntry(new Dictionary<Purpose, int>
     {
-        [Purpose.SystemInteraction] = 100
+        [Purpose.Utility] = 100
     }, neverStartsMode: true);
     /// <summary>
     /// A video site minute counts as 70 entertainment and 30 learning.
@@ -34,12 +34,12 @@ internal static class ShippedPurposeGroups
     public static readonly PurposeEntry VideoSite = new PurposeEntry(new Dictionary<Purpose, int>
     {
         [Purpose.Entertainment] = 70,
-        [Purpose.LearnAndDevelop] = 30
+        [Purpose.Learn] = 30
     });
     public static readonly PurposeEntry CodeHost = new PurposeEntry(new Dictionary<Purpose, int>
     {
-        [Purpose.DeepWork] = 60,
-        [Purpose.Collaboration] = 40
+        [Purpose.Build] = 60,
+        [Purpose.Review] = 40
     });
 
     /// <summary>
@@ -51,15 +51,15 @@ internal static class ShippedPurposeGroups
         (["Spotify", "Music", "Podcasts", "TIDAL"], Music),
         (["Google Chrome", "Safari", "Firefox", "Arc", "Brave Browser", "Microsoft Edge"], PurposeEntry.Any),
         (["Terminal", "iTerm2", "Ghostty", "Warp", "Xcode", "Visual Studio Code", "Code", "Cursor", "Zed", "Sublime Text"], DeveloperTool),
-        (["Figma", "Sketch", "Keynote", "Microsoft PowerPoint", "PowerPoint"], PurposeEntry.Only(Purpose.CreativeStudio)),
-        (["Slack", "Messages", "Mail", "Discord", "WhatsApp"], PurposeEntry.Only(Purpose.Communication)),
-        (["zoom.us", "Google Meet", "FaceTime", "Microsoft Teams"], PurposeEntry.Only(Purpose.Meeting)),
-        (["Notion", "Linear", "Jira", "Calendar", "Things", "Reminders", "Todoist"], PurposeEntry.Only(Purpose.Planning)),
+        (["Figma", "Sketch", "Keynote", "Microsoft PowerPoint", "PowerPoint"], PurposeEntry.Only(Purpose.Design)),
+        (["Slack", "Messages", "Mail", "Discord", "WhatsApp"], PurposeEntry.Only(Purpose.Communicate)),
+        (["zoom.us", "Google Meet", "FaceTime", "Microsoft Teams"], PurposeEntry.Only(Purpose.Meet)),
+        (["Notion", "Linear", "Jira", "Calendar", "Things", "Reminders", "Todoist"], PurposeEntry.Only(Purpose.Plan)),
         (["Raycast", "Alfred", "Spotlight"], PurposeEntry.Any),
-        (["Finder", "System Settings", "Preview", "Activity Monitor"], PurposeEntry.Only(Purpose.SystemInteraction)),
-        (["RalneTec", "QuickBooks"], PurposeEntry.Only(Purpose.Utilities)),
-        (["Pages", "Microsoft Word"], PurposeEntry.Only(Purpose.Writing)),
-        (["Numbers", "Microsoft Excel", "Excel"], PurposeEntry.Only(Purpose.Analytics)),
+        (["Finder", "System Settings", "Preview", "Activity Monitor"], PurposeEntry.Only(Purpose.Utility)),
+        (["RalneTec", "QuickBooks"], PurposeEntry.Only(Purpose.Utility)),
+        (["Pages", "Microsoft Word"], PurposeEntry.Only(Purpose.Write)),
+        (["Numbers", "Microsoft Excel", "Excel"], PurposeEntry.Only(Purpose.Analyze)),
         (["caffeinate", "Amphetamine", "KeepingYouAwake", "Lungo", "Jiggler"], KeepAwake),
         (["Factorio", "Steam"], PurposeEntry.Only(Purpose.Entertainment))
     ];
@@ -72,19 +72,19 @@ internal static class ShippedPurposeGroups
         (["youtube.com"], VideoSite),
         (["open.spotify.com", "music.youtube.com", "soundcloud.com"], Music),
         (["github.com", "gitlab.com"], CodeHost),
-        (["docs.google.com"], PurposeEntry.Only(Purpose.Writing)),
-        (["sheets.google.com"], PurposeEntry.Only(Purpose.Analytics)),
-        (["slides.google.com"], PurposeEntry.Only(Purpose.CreativeStudio)),
-        (["mail.google.com"], PurposeEntry.Only(Purpose.Communication)),
-        (["calendar.google.com"], PurposeEntry.Only(Purpose.Planning)),
-        (["meet.google.com", "zoom.us"], PurposeEntry.Only(Purpose.Meeting)),
-        (["notion.so", "linear.app", "atlassian.net"], PurposeEntry.Only(Purpose.Planning)),
-        (["figma.com"], PurposeEntry.Only(Purpose.CreativeStudio)),
-        (["stackoverflow.com", "developer.apple.com", "wikipedia.org", "developer.mozilla.org"], PurposeEntry.Only(Purpose.Reference)),
-        (["coursera.org", "udemy.com", "khanacademy.org", "edx.org"], PurposeEntry.Only(Purpose.LearnAndDevelop)),
-        (["twitter.com", "x.com", "reddit.com", "news.ycombinator.com", "facebook.com", "instagram.com"], PurposeEntry.Only(Purpose.Social)),
+        (["docs.google.com"], PurposeEntry.Only(Purpose.Write)),
+        (["sheets.google.com"], PurposeEntry.Only(Purpose.Analyze)),
+        (["slides.google.com"], PurposeEntry.Only(Purpose.Design)),
+        (["mail.google.com"], PurposeEntry.Only(Purpose.Communicate)),
+        (["calendar.google.com"], PurposeEntry.Only(Purpose.Plan)),
+        (["meet.google.com", "zoom.us"], PurposeEntry.Only(Purpose.Meet)),
+        (["notion.so", "linear.app", "atlassian.net"], PurposeEntry.Only(Purpose.Plan)),
+        (["figma.com"], PurposeEntry.Only(Purpose.Design)),
+        (["stackoverflow.com", "developer.apple.com", "wikipedia.org", "developer.mozilla.org"], PurposeEntry.Only(Purpose.Research)),
+        (["coursera.org", "udemy.com", "khanacademy.org", "edx.org"], PurposeEntry.Only(Purpose.Learn)),
+        (["twitter.com", "x.com", "reddit.com", "news.ycombinator.com", "facebook.com", "instagram.com"], PurposeEntry.Only(Purpose.Browse)),
         (["netflix.com"], PurposeEntry.Only(Purpose.Entertainment)),
-        (["slack.com"], PurposeEntry.Only(Purpose.Communication)),
-        (["app.trackralnetec.com"], PurposeEntry.Only(Purpose.Utilities))
+        (["slack.com"], PurposeEntry.Only(Purpose.Communicate)),
+        (["app.trackralnetec.com"], PurposeEntry.Only(Purpose.Utility))
     ];
 }

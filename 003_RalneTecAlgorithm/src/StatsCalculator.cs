@@ -28,7 +28,7 @@ public static class StatsCalculator
             ActiveMinutes = active.Count,
             WorkMinutes = present.Count(minute => Weights.WorkPurposes.Contains(minute.Purpose)),
             BreakMinutes = present.Count(minute => Weights.BreakPurposes.Contains(minute.Purpose)),
-            CallMinutes = all.Count(minute => minute.Mode == Mode.InCall),
+            CallMinutes = all.Count(minute => minute.Mode == Mode.Talking),
             WatchingMinutes = all.Count(minute => minute.Mode == Mode.Watching),
             TrackedDays = days.Count(entry => entry.Minutes.Any(minute => !minute.Mode.IsAway())),
             ActiveDays = vividDayCount.Count,
@@ -49,8 +49,8 @@ public static class StatsCalculator
             PeakProductivityHour = peakHours.Count > 0 ? peakHours[0] : null,
             MostLikelyLockInHour = MostFrequent([.. lockStreaks.Select(streak => calendar.GetComponent(Calendar.Component.Hour, streak.Start))]),
             BusiestWeekday = BusiestWeekday(days, calendar),
-            MinutesByMode = Ranked(all.Where(minute => minute.Mode != Mode.AfkUnknown).Select(minute => minute.Mode), Comparer<Mode>.Default),
-            MinutesByPurpose = Ranked(present.Where(minute => minute.Purpose != Purpose.AfkUnknown).Select(minute => minute.Purpose), Comparer<Purpose>.Default),
+            MinutesByMode = Ranked(all.Where(minute => minute.Mode != Mode.Absent).Select(minute => minute.Mode), Comparer<Mode>.Default),
+            MinutesByPurpose = Ranked(present.Where(minute => minute.Purpose != Purpose.Unknown).Select(minute => minute.Purpose), Comparer<Purpose>.Default),
             TopApps = Ranked(present.Select(minute => minute.FocusedApp).OfType<string>(), StringComparer.Ordinal).Take(5).ToEquatableList()
         };
     }

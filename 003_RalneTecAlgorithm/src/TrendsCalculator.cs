@@ -53,7 +53,7 @@ public static class TrendsCalculator
         {
             // Away minutes are left out, so meter scores average only the minutes the person was
             // present.
-            if (minute.Mode == Mode.Away)
+            if (minute.Mode == Mode.Absent)
             {
                 continue;
             }
@@ -250,7 +250,7 @@ public static class TrendsCalculator
         var peakHours = PeakWorkHours(days, calendar);
         var peakHourSet = peakHours.ToHashSet();
 
-        var twilightMinutes = days.SelectMany(day => day).Count(minute => minute.Mode == Mode.Twilight && peakHourSet.Contains(calendar.GetComponent(Calendar.Component.Hour, minute.MinuteStart)));
+        var twilightMinutes = days.SelectMany(day => day).Count(minute => minute.Mode == Mode.Talking && peakHourSet.Contains(calendar.GetComponent(Calendar.Component.Hour, minute.MinuteStart)));
 
         // The 30-minute threshold is a total across all days, not a daily figure.
         if (twilightMinutes < 30)

@@ -15,10 +15,10 @@ public static class Weights
     /// </summary>
     public static readonly IReadOnlyDictionary<Mode, double> ActivitySecondsWeights = new Dictionary<Mode, double>
     {
-        [Mode.HumanInput] = 0.7,
-        [Mode.Working] = 1.0,
+        [Mode.Clicking] = 0.7,
+        [Mode.Typing] = 1.0,
         [Mode.Watching] = 1.0,
-        [Mode.TalkingMicrophone] = 1.0
+        [Mode.Talking] = 1.0
     };
 
     /// <summary>
@@ -130,15 +130,17 @@ public static class Weights
     // Purpose/context tuning.
     public static readonly IReadOnlySet<Purpose> WorkPurposes = new HashSet<Purpose>
     {
-        Purpose.Coding,
-        Purpose.ResearchWriting,
+        Purpose.Build,
+        Purpose.Write,
         Purpose.Design,
-        Purpose.Preparing,
-        Purpose.Meetings,
-        Purpose.Mail,
-        Purpose.Organization,
-        Purpose.Info,
-        Purpose.LightThinking
+        Purpose.Learn,
+        Purpose.Meet,
+        Purpose.Communicate,
+        Purpose.Plan,
+        Purpose.Research,
+        Purpose.Review,
+        Purpose.Analyze,
+        Purpose.Admin
     };
 
     /// <summary>
@@ -146,22 +148,22 @@ public static class Weights
     /// </summary>
     public static readonly IReadOnlySet<Purpose> BreakPurposes = new HashSet<Purpose>
     {
-        Purpose.Waiting,
-        Purpose.Adminning,
+        Purpose.Browse,
+        Purpose.Utility,
         Purpose.Entertainment
     };
 
     public static readonly IReadOnlySet<ContextMetric> EfficiencyMetrics = new HashSet<ContextMetric>
     {
         ContextMetric.KeyPresses,
-        ContextMetric.ModifierKeys,
+        ContextMetric.ModifierPresses,
         ContextMetric.Clicks,
         ContextMetric.PasteboardChanges,
-        ContextMetric.MouseMovement
+        ContextMetric.MouseDistance
     };
 
     /// <summary>
-    /// Every Purpose gets a weight table; anything other than Design and ResearchWriting falls back
+    /// Every Purpose gets a weight table; anything other than Design and Write falls back
     /// to the shortcut weights.
     /// </summary>
     internal static readonly IReadOnlyDictionary<Purpose, IReadOnlyDictionary<EfficiencyFeature, double>> EfficiencyWeights =
@@ -171,7 +173,7 @@ public static class Weights
                 purpose => purpose switch
                 {
                     Purpose.Design => PointerEfficiencyWeights,
-                    Purpose.ResearchWriting => ProseEfficiencyWeights,
+                    Purpose.Write => ProseEfficiencyWeights,
                     _ => ShortcutEfficiencyWeights
                 });
 

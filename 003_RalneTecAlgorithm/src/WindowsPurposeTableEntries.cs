@@ -25,23 +25,23 @@ internal static class WindowsPurposeTableEntries
         (["POWERPNT"], PurposeEntry.Only(Purpose.Design)),
 
         // Desktop curated overrides protect working display names before signing evidence applies.
-        (["Microsoft Outlook", "Outlook", "olk"], PurposeEntry.Only(Purpose.Mail)),
-        (["Zoom Workplace", "Zoom Meetings", "Zoom", "ms-teams", "Teams"], PurposeEntry.Only(Purpose.Meetings)),
-        (["Microsoft To Do", "Todo"], PurposeEntry.Only(Purpose.Organization)),
+        (["Microsoft Outlook", "Outlook", "olk"], PurposeEntry.Only(Purpose.Communicate)),
+        (["Zoom Workplace", "Zoom Meetings", "Zoom", "ms-teams", "Teams"], PurposeEntry.Only(Purpose.Meet)),
+        (["Microsoft To Do", "Todo"], PurposeEntry.Only(Purpose.Plan)),
 
         // Shell launchers and language tools remain Any: their purpose depends on the file target.
         (["PowerToys Run", "PowerToys.PowerLauncher", "Flow Launcher", "Flow.Launcher", "SearchHost", "SearchApp", "Search", "Start"], PurposeEntry.Any),
 
         // File and settings tools curated overrides prevent Microsoft Desktop and system signing from
         // outweighing their administrative purpose.
-        (["Windows Explorer", "File Explorer", "explorer", "Settings", "SystemSettings", "Task Manager", "Taskmgr", "Photos"], PurposeEntry.Only(Purpose.Adminning)),
+        (["Windows Explorer", "File Explorer", "explorer", "Settings", "SystemSettings", "Task Manager", "Taskmgr", "Photos"], PurposeEntry.Only(Purpose.Utility)),
 
         // RalneTec's own package Publisher does not match its bundle identifier, so name-based inference
         // alone is insufficient.
-        (["RalneTec", "QBW", "QBW32"], PurposeEntry.Only(Purpose.Bookkeeping)),
+        (["RalneTec", "QBW", "QBW32"], PurposeEntry.Only(Purpose.Utility)),
 
         // Apps that justify Human Input without a passive Mode
-        (["WINWORD"], PurposeEntry.Only(Purpose.ResearchWriting)),
+        (["WINWORD"], PurposeEntry.Only(Purpose.Write)),
 
         // Keep-awake tool curated overrides.
         (["PowerToys Awake", "PowerToys.Awake", "Caffeine", "caffeine64", "caffeine32", "Mouse Jiggler", "MouseJiggler"], ShippedPurposeGroups.KeepAwake)
