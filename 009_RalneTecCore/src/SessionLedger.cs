@@ -30,7 +30,7 @@ public static class SessionLedger
         {
             // Only the newest start may stay open; any older start without an end event is closed.
             var startsNewestSession = index == starts.Count - 1;
-            // A logging start or resume after this session began means the session cannot still be
+            // A logging start after this session began means the session cannot still be
             // running.
             var loggingStoppedAfterSessionStarted = loggingRestartDates.Any(date => date > start.Date);
             DateTimeOffset? end;
