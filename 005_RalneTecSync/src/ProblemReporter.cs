@@ -43,7 +43,7 @@ public sealed partial class ProblemReporter : System.ComponentModel.INotifyPrope
 	/// </para>
 	/// </summary>
 	internal sealed record Report(
-		[property: JsonIgnore] string Token,
+		[property: JsonIgnore] string? Token,
 		[property: JsonPropertyName("message")] string Message,
 		[property: JsonPropertyName("email")] string? Email,
 		[property: JsonPropertyName("app_version")] string AppVersion,
