@@ -9,7 +9,7 @@ namespace RalneTec.PageModels;
 /// </summary>
 /// <remarks>
 /// Persisted derived minutes for a day are reused only while every row carries ``<see cref="DerivedMinute.AlgorithmVersion"/>`` =
-/// ``<see cref="DerivationPipeline.Version"/>``: a row written before a derivation change is re-derived from the raw stores (from the day before,
+/// ``<see cref="AlgorithmVersion.Current"/>``: a row written before a derivation change is re-derived from the raw stores (from the day before,
 /// so day-boundary context matches), saved, and returned like a cache miss.
 /// </remarks>
 internal sealed class DayDerivation(EventStore eventStore, SessionMinuteStore minuteStore, DerivedMinuteStore derivedStore, PurposeOverrideStore purposeOverrides, Func<AppSettings> settingsProvider, Calendar calendar)
@@ -123,7 +123,7 @@ internal sealed class DayDerivation(EventStore eventStore, SessionMinuteStore mi
         var minutes = derivedStore.Minutes(day.Start);
         // An empty read counts as a miss, so a day with no stored rows is always derived; one
         // stale row is enough to re-derive the whole day.
-        if (minutes.Count == 0 || minutes.Any(minute => minute.AlgorithmVersion != DerivationPipeline.Version))
+        if (minutes.Count == 0 || minutes.Any(minute => minute.AlgorithmVersion != AlgorithmVersion.Current))
             return null;
 
         return minutes;
