@@ -100,7 +100,7 @@ AppContainer
 			? new AppUpdater(
 				updateFeedURL,
 				Path.Combine(layout.Directory, UpdatesDirectoryName),
-				new UpdateInstallation())
+				new UpdateInstallation(RalneTecApp.QuitAndRelaunch))
 			: null;
 
 		Layout = layout;
