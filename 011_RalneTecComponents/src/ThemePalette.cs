@@ -197,7 +197,7 @@ public static class ThemePalette
         track.SetValue(FrameworkElement.WidthProperty, 40d);
         track.SetValue(FrameworkElement.HeightProperty, 20d);
         track.SetValue(Border.CornerRadiusProperty, new CornerRadius(10));
-        track.SetResourceReference(Border.BackgroundProperty, PaletteColor.TertiaryFill);
+        track.SetResourceReference(Border.BackgroundProperty, PaletteColor.SystemGray);
         var knob = new FrameworkElementFactory(typeof(Ellipse), "Knob");
         knob.SetValue(FrameworkElement.WidthProperty, 14d);
         knob.SetValue(FrameworkElement.HeightProperty, 14d);
