@@ -35,7 +35,6 @@ internal sealed class WindowsReaders : IDisposable
     private readonly HookProcedure keyboardHook, mouseHook;
     private readonly PowerCallback displayCallback;
     private readonly Thread hookThread;
-    private readonly IMMDeviceEnumerator devices;
     private uint hookThreadIdentifier;
     private nint displayRegistration;
     private int keyPresses, modifierPresses, clicks, drags, scrollTicks, charactersAdded;
@@ -58,7 +57,6 @@ internal sealed class WindowsReaders : IDisposable
         displayCallback = Display;
         clipboardSequence = GetClipboardSequenceNumber();
         screensaverRunning = ScreensaverRunning();
-        devices = (IMMDeviceEnumerator)Activator.CreateInstance(Type.GetTypeFromCLSID(deviceEnumeratorClass)!)!;
         using var hooksReady = new ManualResetEventSlim();
         hookThread = new Thread(() => RunHooks(hooksReady)) { IsBackground = true, Name = "RalneTec input hooks" };
         hookThread.Start();
@@ -274,11 +272,12 @@ internal sealed class WindowsReaders : IDisposable
 
     /// <summary>
     /// Each app with an active Core Audio session on an output or input device, and each app using
-    /// the camera.
+    /// the camera. The device enumerator is made on the reading thread, so no call crosses apartments.
     /// </summary>
-    private List<(MediaStream Stream, string App)> Media()
+    private static List<(MediaStream Stream, string App)> Media()
     {
         var playing = new List<(MediaStream Stream, string App)>();
+        var devices = (IMMDeviceEnumerator)Activator.CreateInstance(Type.GetTypeFromCLSID(deviceEnumeratorClass)!)!;
         foreach (var (flow, stream) in new[] { (Render, MediaStream.AudioOutput), (Capture, MediaStream.AudioInput) })
         {
             devices.EnumAudioEndpoints(flow, ActiveDevices, out var collection);
