@@ -117,7 +117,7 @@ public sealed class AppUpdater : INotifyPropertyChanged
             return State;
         }
         catch (Exception error) when (error is HttpRequestException or TaskCanceledException or JsonException
-            or IOException or UnauthorizedAccessException or UriFormatException)
+            or IOException or InvalidDataException or UnauthorizedAccessException or UriFormatException)
         {
             FailureReason = error.Message;
             State = AppUpdateState.Failed;
