@@ -73,8 +73,7 @@ public sealed class MeterDialRow : ComponentView
     }
 
     private static TextBlock Score(MeterDialModel dial, PaletteColor color) =>
-        TextStyles.Font(TextStyles.Text(MeterDialModel.ScoreText(dial.Score), TextStyle.Headline), TextStyle.Headline)
-            .MonospacedDigits().Foreground(color);
+        TextStyles.Text(MeterDialModel.ScoreText(dial.Score), TextStyle.Headline).MonospacedDigits().Foreground(color);
 
     /// <summary>
     /// The filled part of the ring, clockwise from the top, on the ring's centre line (the track's stroke lies
