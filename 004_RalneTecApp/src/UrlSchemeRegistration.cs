@@ -13,7 +13,7 @@ internal static class UrlSchemeRegistration
     /// Writes the scheme's handler under HKEY_CURRENT_USER; repeating it only rewrites the same
     /// values, pointing them at this executable.
     /// </summary>
-    public static void Register(string scheme, string displayName, string executablePath)
+    public static void Register(string scheme, string displayName, string? executablePath)
     {
         // Without a known executable there is nothing to register.
         if (executablePath is null) return;
