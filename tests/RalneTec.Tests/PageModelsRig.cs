@@ -34,6 +34,12 @@ internal sealed class PageModelsLoop : SynchronizationContext, IDisposable
         while (queue.TryTake(out var work, 300)) work();
     }
 
+    /// Runs the work already posted.
+    public void RunPending()
+    {
+        while (queue.TryTake(out var work)) work();
+    }
+
     public void Dispose() => SetSynchronizationContext(previous);
 }
 
@@ -80,9 +86,11 @@ internal sealed class PageModelsRig : IDisposable
         Loop.Until(() => Count(nameof(DerivationCoordinator.TodayMinutes)) > before);
     }
 
+    /// Records as the logger does, whose events reach the coordinator before its next minute.
     public Event Record(Event @event)
     {
         Recorder.Record(@event);
+        Loop.RunPending();
         return @event;
     }
 
