@@ -14,14 +14,12 @@ namespace RalneTec.Components;
 public sealed class MeterDialRow : ComponentView
 {
     /// <summary>The dial's diameter.</summary>
-    public const double DialSize = 64;
+    private const double DialSize = 64;
 
     private const double RingWidth = 6;
 
     public static readonly DependencyProperty DialsProperty = Property<MeterDialRow, IReadOnlyList<MeterDialModel>>(
         nameof(Dials), Array.Empty<MeterDialModel>());
-
-    public MeterDialRow() { Refresh(); }
 
     public MeterDialRow(IReadOnlyList<MeterDialModel> dials)
     {

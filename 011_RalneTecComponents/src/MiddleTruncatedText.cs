@@ -11,20 +11,12 @@ namespace RalneTec.Components;
 /// </summary>
 public sealed class MiddleTruncatedText : FrameworkElement
 {
-    public static readonly DependencyProperty TextProperty = DependencyProperty.Register(
-        nameof(Text), typeof(string), typeof(MiddleTruncatedText),
-        new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsRender));
+    private readonly string text;
 
     /// <summary>The text as last fitted by measure, and drawn.</summary>
     private string shown = string.Empty;
 
-    public MiddleTruncatedText(string text) => Text = text;
-
-    public string Text
-    {
-        get => (string)GetValue(TextProperty);
-        set => SetValue(TextProperty, value);
-    }
+    public MiddleTruncatedText(string text) => this.text = text;
 
     protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs arguments)
     {
@@ -53,7 +45,6 @@ public sealed class MiddleTruncatedText : FrameworkElement
     /// </summary>
     private string Fitted(double width)
     {
-        var text = Text ?? string.Empty;
         if (Format(text).WidthIncludingTrailingWhitespace <= width) return text;
         int low = 0, high = text.Length - 1;
         while (low < high)

@@ -11,9 +11,9 @@ namespace RalneTec.Components;
 /// </summary>
 public sealed class MinuteActivityStrip : Decorator
 {
-    public const double StripHeight = 12;
-    public const double BarWidth = 3;
-    public const double MaximumWidth = 240;
+    private const double StripHeight = 12;
+    private const double BarWidth = 3;
+    private const double MaximumWidth = 240;
 
     public MinuteActivityStrip(IReadOnlyList<MinuteActivity> activity)
     {

@@ -6,9 +6,6 @@ namespace RalneTec.Components;
 /// A notice that needs the reader's attention without being an error: body text in orange, wrapping.
 public sealed class NoticeText : TextBlock
 {
-    /// An empty notice, for callers that set the text later.
-    public NoticeText() : this(string.Empty) { }
-
     public NoticeText(string text)
     {
         Text = text;

@@ -16,7 +16,7 @@ public sealed class RangePicker : ComponentView
     private readonly IReadOnlyList<TrendRange> ranges;
 
     /// <summary>Offers <paramref name="ranges"/>, or every range when null.</summary>
-    public RangePicker(TrendRange selection, IReadOnlyList<TrendRange>? ranges = null)
+    public RangePicker(TrendRange selection, IReadOnlyList<TrendRange>? ranges)
     {
         this.ranges = ranges ?? Enum.GetValues<TrendRange>();
         Selection = selection;
@@ -32,7 +32,7 @@ public sealed class RangePicker : ComponentView
     }
 
     /// <summary>A range's segment title.</summary>
-    public static string Title(TrendRange range) => range switch
+    private static string Title(TrendRange range) => range switch
     {
         TrendRange.Hour => "Hour",
         TrendRange.Day => "Day",

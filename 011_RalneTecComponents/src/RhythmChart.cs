@@ -18,12 +18,6 @@ public sealed class RhythmChart : ComponentView
 
     public RhythmChart() { Refresh(); }
 
-    public RhythmChart(IReadOnlyList<DailyRhythmPoint> points)
-    {
-        Points = points;
-        Refresh();
-    }
-
     public IReadOnlyList<DailyRhythmPoint> Points
     {
         get => (IReadOnlyList<DailyRhythmPoint>)GetValue(PointsProperty);

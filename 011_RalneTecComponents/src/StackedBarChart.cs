@@ -107,11 +107,11 @@ public sealed class StackedBarChart : ComponentView
       double domainMaximum;
       IReadOnlyList<AxisTick> domainTicks;
 
-      // Hour bars are per-minute heights 0…1, so their amounts are expected between 0 and 1
-      // against a fixed maximum of 1.
+      // Hour bars are per-minute heights 0…1, so their amounts are expected against a fixed
+      // maximum of 1.
       if (range == TrendRange.Hour)
       {
-        // The axis runs 0–100 %, always with the
+        // Each bar is a minute's height 0…1: 0–100 %, and always the
         // same five ticks (0, 25, 50, 75, 100).
         domainMaximum = 1;
         var shareTicks = new List<AxisTick>();
