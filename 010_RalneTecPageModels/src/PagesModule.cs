@@ -42,7 +42,7 @@ public static class PagesModule
         "BestsAndStreaksTiles.PersonalBestsCaption",
         "StatsPageModel(coordinator, calendar = null, now = null); .Range .PeriodOffset .PeriodLabel",
         "    .Sections .Rhythm .IsLoading (PropertyChanged); .CanGoForward .SetRange(range) .GoBack()",
-        "    .GoForward() .PageDidAppear() .PageDidDisappear() .LoadingTiles; StatsPageModel.Ranges .SectionTitles",
+        "    .GoForward() .PageDidAppear() .PageDidDisappear(); StatsPageModel.Ranges",
         "StatsSections(Time, Focus, Habits: EquatableList<StatTileModel>, Modes, Purposes, Apps: EquatableList<ShareBar>)",
         "SettingsPageModel(settings, layout, eventStore, minuteStore, coordinator, chooseSaveLocation,",
         "    showFolder, quit, calendar = null); .EventTypes .ContextMetrics (locked entries first)",

@@ -261,8 +261,8 @@ internal static class TrendPeriods
   }
 
   /// The label a trend page's period picker shows: the hour span for the Hour
-  /// range, "Today"/"This week"/"This month"/"This year" for the live offset,
-  /// "Yesterday"/"Last week"/"Last month"/"Last year" one back, and the dates of the
+  /// range, "Today"/"This week"/"This month" for the live offset,
+  /// "Yesterday"/"Last week"/"Last month" one back, and the dates of the
   /// window when stepped further out.
   public static SystemString Label(
     TrendRange @for, Int32 offset, DateInterval period,

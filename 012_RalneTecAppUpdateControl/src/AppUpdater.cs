@@ -116,8 +116,7 @@ public sealed class AppUpdater : INotifyPropertyChanged
             State = AppUpdateState.ReadyToApply;
             return State;
         }
-        catch (Exception error) when (error is HttpRequestException or TaskCanceledException or JsonException
-            or IOException or InvalidDataException or UnauthorizedAccessException or UriFormatException)
+        catch (Exception error)
         {
             FailureReason = error.Message;
             State = AppUpdateState.Failed;

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using RalneTec.Core;
 
 namespace RalneTec.AppUpdateControl;
@@ -10,49 +9,33 @@ namespace RalneTec.AppUpdateControl;
 /// </summary>
 public sealed class UpdateControl : INotifyPropertyChanged
 {
-    private bool updateRequired;
-    private string? minimumAppVersion;
-    private string? message;
-
     public event PropertyChangedEventHandler? PropertyChanged;
 
-    public bool UpdateRequired
-    {
-        get => updateRequired;
-        private set => Set(ref updateRequired, value);
-    }
+    public bool UpdateRequired { get; private set; }
 
     /// <summary>The oldest version the backend last reported accepting; null until it reports one.</summary>
-    public string? MinimumAppVersion
-    {
-        get => minimumAppVersion;
-        private set => Set(ref minimumAppVersion, value);
-    }
+    public string? MinimumAppVersion { get; private set; }
 
     /// <summary>Why an update is required; null when none is.</summary>
-    public string? Message
-    {
-        get => message;
-        private set => Set(ref message, value);
-    }
+    public string? Message { get; private set; }
 
     /// <summary>
     /// Records the backend's minimum version and requires an update when <see cref="AppConfig.AppVersion"/>
-    /// is older. A null minimum leaves everything as it is.
+    /// is older. A null or unchanged minimum leaves everything as it is.
     /// </summary>
     public void NoteMinimumAppVersion(string? minimumAppVersion)
     {
-        if (minimumAppVersion == null)
+        if (minimumAppVersion == null || minimumAppVersion == MinimumAppVersion)
         {
             return;
         }
 
         MinimumAppVersion = minimumAppVersion;
-        bool required = IsOlder(AppConfig.AppVersion, minimumAppVersion);
-        Message = required
+        UpdateRequired = IsOlder(AppConfig.AppVersion, minimumAppVersion);
+        Message = UpdateRequired
             ? $"RalneTec {minimumAppVersion} or later is required — update to resume syncing. Activity keeps logging locally."
             : null;
-        UpdateRequired = required;
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(null));
     }
 
     /// <summary>Requires an update, as the backend said in <paramref name="message"/>.</summary>
@@ -60,6 +43,7 @@ public sealed class UpdateControl : INotifyPropertyChanged
     {
         Message = message;
         UpdateRequired = true;
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(null));
     }
 
     /// <summary>
@@ -72,11 +56,10 @@ public sealed class UpdateControl : INotifyPropertyChanged
         int[] right = Parts(than);
         for (int index = 0; index < Math.Max(left.Length, right.Length); index++)
         {
-            int a = index < left.Length ? left[index] : 0;
-            int b = index < right.Length ? right[index] : 0;
-            if (a != b)
+            int difference = left.ElementAtOrDefault(index) - right.ElementAtOrDefault(index);
+            if (difference != 0)
             {
-                return a < b;
+                return difference < 0;
             }
         }
 
@@ -85,16 +68,4 @@ public sealed class UpdateControl : INotifyPropertyChanged
 
     private static int[] Parts(string version) =>
         version.Split('.').Select(part => int.TryParse(part, out int number) ? number : 0).ToArray();
-
-    private void Set<T>(ref T field, T value, [CallerMemberName] string? propertyName = null)
-    {
-        // Equal values raise no PropertyChanged.
-        if (EqualityComparer<T>.Default.Equals(field, value))
-        {
-            return;
-        }
-
-        field = value;
-        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-    }
 }

@@ -20,7 +20,6 @@ var events = new ConcurrentQueue<JsonNode?>();
 var minutes = new ConcurrentQueue<JsonNode?>();
 var problems = new ConcurrentQueue<JsonNode?>();
 var errors = new ConcurrentQueue<JsonNode?>();
-var updateFiles = new ConcurrentDictionary<string, byte[]>();
 
 // Sign-in page: signs in the local user at once, binding a one-time code to the PKCE challenge.
 app.MapGet("/desktop-auth", (string state, string challenge) =>
@@ -72,16 +71,11 @@ app.MapPost("/api/report_error/", (JsonObject body) =>
 });
 app.MapGet("/api/report_error/", () => errors);
 
-// Update files (the feed and its packages) are published with a PUT and served as they were put.
-app.MapPut("/updates/{name}", async (string name, HttpRequest request) =>
-{
-    using var buffer = new MemoryStream();
-    await request.Body.CopyToAsync(buffer);
-    updateFiles[name] = buffer.ToArray();
-    return Results.Ok();
-});
-app.MapGet("/updates/{name}", (string name) => updateFiles.TryGetValue(name, out byte[]? file)
-    ? Results.File(file, name.EndsWith(".json") ? "application/json" : "application/octet-stream")
+// Update files (the feed and its packages) are served from ralnetec-updates in the temporary
+// directory, as they were put there.
+string updates = Path.Combine(Path.GetTempPath(), "ralnetec-updates");
+app.MapGet("/updates/{name}", (string name) => File.Exists(Path.Combine(updates, name))
+    ? Results.File(Path.Combine(updates, name), name.EndsWith(".json") ? "application/json" : "application/octet-stream")
     : Results.NotFound());
 
 app.Run();

@@ -44,8 +44,9 @@ internal static class BackendTestSupport
     public static bool Holds(JsonNode? row, string key, Guid id) =>
         row is JsonObject && Guid.TryParse((string?)row[key], out Guid value) && value == id;
 
-    public static async Task Put(string path, byte[] content) =>
-        (await Http.PutAsync(new Uri(BaseURL, path), new ByteArrayContent(content))).EnsureSuccessStatusCode();
+    /// Puts an update file where the stand-in serves it at updates/<paramref name="name"/>.
+    public static void Publish(string name, byte[] content) =>
+        File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ralnetec-updates")).FullName, name), content);
 
     /// Points the program at a port where nothing listens until disposed.
     public static IDisposable Down()

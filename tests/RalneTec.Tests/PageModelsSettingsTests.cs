@@ -121,13 +121,13 @@ public class PageModelsBackendTests
     public async Task UpdateBannerShowsAReadyVersionUntilDismissed()
     {
         byte[] package = [1, 2, 3];
-        string name = $"RalneTec-{Guid.NewGuid():N}.zip", feed = $"updates/feed-{Guid.NewGuid():N}.json";
-        await BackendTestSupport.Put("updates/" + name, package);
-        await BackendTestSupport.Put(feed, Encoding.UTF8.GetBytes(
+        string name = $"RalneTec-{Guid.NewGuid():N}.zip", feed = $"feed-{Guid.NewGuid():N}.json";
+        BackendTestSupport.Publish(name, package);
+        BackendTestSupport.Publish(feed, Encoding.UTF8.GetBytes(
             $$"""{"version":"999.0.0","url":"{{name}}","sha256":"{{Convert.ToHexStringLower(SHA256.HashData(package))}}"}"""));
         using var loop = new PageModelsLoop();
         var toasts = new ToastCenter();
-        var updater = new AppUpdater(new Uri(BackendTestSupport.BaseURL, feed),
+        var updater = new AppUpdater(new Uri(BackendTestSupport.BaseURL, "updates/" + feed),
             Path.Combine(BackendTestSupport.TemporaryDirectory(), "Updates"), new UpdateInstallation(_ => { }));
         var model = new UpdateBannerModel(updater, toasts);
 

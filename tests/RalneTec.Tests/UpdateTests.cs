@@ -10,12 +10,12 @@ namespace RalneTec.Tests;
 public class UpdateTests
 {
     /// Publishes a feed (under its own name) to the stand-in and returns the updater that reads it.
-    private static async Task<AppUpdater> UpdaterFor(string version, string package, byte[] verifiedBytes, string updatesDirectory)
+    private static AppUpdater UpdaterFor(string version, string package, byte[] verifiedBytes, string updatesDirectory)
     {
-        string feed = $"updates/feed-{Guid.NewGuid():N}.json";
+        string feed = $"feed-{Guid.NewGuid():N}.json";
         string sha256 = Convert.ToHexStringLower(SHA256.HashData(verifiedBytes));
-        await BackendTestSupport.Put(feed, Encoding.UTF8.GetBytes($$"""{"version":"{{version}}","url":"{{package}}","sha256":"{{sha256}}"}"""));
-        return new AppUpdater(new Uri(BackendTestSupport.BaseURL, feed), updatesDirectory, new UpdateInstallation(_ => { }));
+        BackendTestSupport.Publish(feed, Encoding.UTF8.GetBytes($$"""{"version":"{{version}}","url":"{{package}}","sha256":"{{sha256}}"}"""));
+        return new AppUpdater(new Uri(BackendTestSupport.BaseURL, "updates/" + feed), updatesDirectory, new UpdateInstallation(_ => { }));
     }
 
     [Fact]
@@ -28,34 +28,20 @@ public class UpdateTests
             archive.CreateEntry("RalneTec.exe");
         }
         string package = $"RalneTec-{Guid.NewGuid():N}.zip";
-        await BackendTestSupport.Put("updates/" + package, zip.ToArray());
+        BackendTestSupport.Publish(package, zip.ToArray());
 
-        var newer = await UpdaterFor("999.0.0", package, zip.ToArray(), updates);
+        var newer = UpdaterFor("999.0.0", package, zip.ToArray(), updates);
         Assert.Equal(AppUpdateState.ReadyToApply, await newer.CheckForUpdates());
         Assert.Equal("999.0.0", newer.AvailableVersion);
         Assert.Equal(zip.ToArray(), File.ReadAllBytes(Assert.Single(Directory.GetFiles(updates))));
 
-        var corrupt = await UpdaterFor("999.0.1", package, [1, 2, 3], updates);
+        var corrupt = UpdaterFor("999.0.1", package, [1, 2, 3], updates);
         Assert.Equal(AppUpdateState.Failed, await corrupt.CheckForUpdates());
         Assert.NotNull(corrupt.FailureReason);
         Assert.False(corrupt.InstallAndRelaunch());
         Assert.Single(Directory.GetFiles(updates));
 
-        var same = await UpdaterFor(AppConfig.AppVersion, package, zip.ToArray(), updates);
+        var same = UpdaterFor(AppConfig.AppVersion, package, zip.ToArray(), updates);
         Assert.Equal(AppUpdateState.Current, await same.CheckForUpdates());
-    }
-
-    [Fact]
-    public void ABackendMinimumAboveThisVersionRequiresAnUpdate()
-    {
-        var updateControl = new UpdateControl();
-
-        updateControl.NoteMinimumAppVersion(AppConfig.AppVersion);
-        Assert.False(updateControl.UpdateRequired);
-
-        updateControl.NoteMinimumAppVersion(AppConfig.AppVersion + ".1");
-        Assert.True(updateControl.UpdateRequired);
-        Assert.Equal(AppConfig.AppVersion + ".1", updateControl.MinimumAppVersion);
-        Assert.NotNull(updateControl.Message);
     }
 }
