@@ -33,8 +33,9 @@ public sealed class ActivityLogger : INotifyPropertyChanged
     private readonly object gate = new();
     // The away kinds in force; the focus session resumes once the last of them ends.
     private readonly HashSet<EventKind> away = [];
-    // The start event identifier of each open media session, by stream and app.
-    private readonly Dictionary<(MediaStream Stream, string App), Guid> media = [];
+    // The start event identifier of each open media session, by stream and app; null for a
+    // keep-awake app, which is remembered so the purpose table is not loaded again each second.
+    private readonly Dictionary<(MediaStream Stream, string App), Guid?> media = [];
     private WindowsReaders? readers;
     private Timer? timer;
     // The foreground as last seen, which the next reading is compared with.
@@ -146,7 +147,7 @@ public sealed class ActivityLogger : INotifyPropertyChanged
             }
 
             Media(reading.Media, now);
-            if (session is not { } open) return;
+            if (session is null) return;
             if (Change(reading, current) is { } reason)
             {
                 End(SessionEndReason.FocusChange, now);
@@ -224,17 +225,17 @@ public sealed class ActivityLogger : INotifyPropertyChanged
         var enabled = (playing ?? []).Where(item => current.IsEnabled(item.Stream.StartKind().EventType())).ToHashSet();
         foreach (var (item, identifier) in media.Where(entry => !enabled.Contains(entry.Key)).ToList())
         {
-            recorder.Record(new Event(item.Stream.StopKind(), date: now, app: item.App, sessionIdentifier: identifier));
+            if (identifier is not null) recorder.Record(new Event(item.Stream.StopKind(), date: now, app: item.App, sessionIdentifier: identifier));
             media.Remove(item);
         }
         var starting = enabled.Where(item => !media.ContainsKey(item)).ToList();
         if (starting.Count == 0) return;
         var table = purposeTable();
-        foreach (var item in starting.Where(item => !table.IsKeepAwake(item.App)))
+        foreach (var item in starting)
         {
-            var start = new Event(item.Stream.StartKind(), date: now, app: item.App);
-            recorder.Record(start);
-            media[item] = start.Id;
+            var start = table.IsKeepAwake(item.App) ? null : new Event(item.Stream.StartKind(), date: now, app: item.App);
+            if (start is not null) recorder.Record(start);
+            media[item] = start?.Id;
         }
     }
 

@@ -304,7 +304,7 @@ internal sealed class WindowsReaders : IDisposable
 
     /// <summary>
     /// Apps the camera consent store shows in use: a last use with a start and no stop. Packaged apps
-    /// are named by package family, the others by executable name.
+    /// are named by package name, the others by executable name.
     /// </summary>
     private static IEnumerable<string> Camera()
     {
