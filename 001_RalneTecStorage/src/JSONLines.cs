@@ -12,7 +12,7 @@ internal static class JSONLines
 
 	// MARK: - Line encoding
 
-	internal static byte[] EncodeLine<Value>(Value value)
+	internal static byte[]? EncodeLine<Value>(Value value)
 	{
 		// A null result means the value couldn't be encoded, and the caller skips the entry
 		// instead of writing a partial line.
@@ -30,7 +30,7 @@ internal static class JSONLines
 	/// <summary>
 	/// Returns null on a serialization failure, so one bad record can't stop the tracker.
 	/// </summary>
-	internal static byte[] Encode<Value>(Value value)
+	internal static byte[]? Encode<Value>(Value value)
 	{
 		try
 		{
@@ -46,7 +46,7 @@ internal static class JSONLines
 	/// Returns null for a line that isn't valid JSON or doesn't fit `Value`. Readers skip such a
 	/// line, so a torn line is lost alone.
 	/// </summary>
-	internal static Value Decode<Value>(ReadOnlySpan<byte> line) where Value : class
+	internal static Value? Decode<Value>(ReadOnlySpan<byte> line) where Value : class
 	{
 		try
 		{
@@ -231,7 +231,7 @@ internal static class JSONLines
 	/// Calls `transformLine` once per line, with the line's UTF-8 bytes minus its terminal newline;
 	/// a returned byte array stands for that line in the new file (a newline is ensured);
 	/// returning null drops the line.
-	internal static ulong? Rewrite(string path, ulong cursor, Func<byte[], byte[]> transformLine)
+	internal static ulong? Rewrite(string path, ulong cursor, Func<byte[], byte[]?> transformLine)
 	{
 		var rewrittenCursor = (ulong?)null; // Where the old file's bytes from `cursor` to EOF landed.
 		var inputOffset = 0UL;

@@ -8,7 +8,7 @@ using System.IO;
 /// and the derived day files.
 public static class Pruner
 {
-	public static void Prune(EventStore events, SessionMinuteStore minutes, StorageLayout layout, DateTimeOffset olderThan, Calendar calendar = null)
+	public static void Prune(EventStore events, SessionMinuteStore minutes, StorageLayout layout, DateTimeOffset olderThan, Calendar? calendar = null)
 	{
 		// Prunes each layer with the same cutoff. The day files compare whole days instead of
 		// instants.

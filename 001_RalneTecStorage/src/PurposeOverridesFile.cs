@@ -5,7 +5,7 @@ using System;
 /// The user's per-App purpose overrides as one small document, rewritten whole on each change.
 public sealed class PurposeOverridesFile : PurposeOverrideStore
 {
-	public PurposeOverridesFile(string directory = null)
+	public PurposeOverridesFile(string? directory = null)
 	{
 		var layout = new StorageLayout(directory);
 		FileURL = layout.PurposeOverridesURL;

@@ -15,7 +15,7 @@ public sealed class SessionMinuteLogFile : SessionMinuteStore
 	private readonly SyncStateFile syncStateFile;
 	private readonly Lock gate = new();
 
-	public SessionMinuteLogFile(string directory = null, int readChunkSize = DefaultReadChunkSize) // lint.allow compound-name-overflow
+	public SessionMinuteLogFile(string? directory = null, int readChunkSize = DefaultReadChunkSize) // lint.allow compound-name-overflow
 	{
 		var layout = new StorageLayout(directory);
 		FileURL = layout.MinutesURL;
@@ -59,7 +59,7 @@ public sealed class SessionMinuteLogFile : SessionMinuteStore
 	public void Purge(Func<SessionMinute, bool> where) => Rewrite(minute => @where(minute) ? null : minute);
 
 	/// Transforms or drops each line; an unchanged line writes back byte for byte.
-	public void Rewrite(Func<SessionMinute, SessionMinute> transform)
+	public void Rewrite(Func<SessionMinute, SessionMinute?> transform)
 	{
 		ulong cursor;
 		using (gate.EnterScope())

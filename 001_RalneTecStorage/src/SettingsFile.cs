@@ -5,7 +5,7 @@ using System;
 /// The user's `AppSettings` as one JSON document, rewritten whole on each change.
 public sealed class SettingsFile : SettingsStore
 {
-	public SettingsFile(string directory = null)
+	public SettingsFile(string? directory = null)
 	{
 		var layout = new StorageLayout(directory);
 		FileURL = layout.SettingsURL;

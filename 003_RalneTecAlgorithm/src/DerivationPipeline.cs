@@ -38,7 +38,7 @@ public sealed record DerivationInput(
 /// </summary>
 internal sealed record MinuteInput(
     DateTimeOffset MinuteStart,
-    Sample Sample,
+    Sample? Sample,
     bool IsAbsent,
     bool IsIdle,
     PurposeWeights PurposeWeights);

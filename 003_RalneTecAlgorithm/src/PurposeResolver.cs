@@ -96,7 +96,7 @@ internal static class PurposeResolver
 
     public static readonly PurposeWeights UnknownWeights = new(new PurposeEntry(new Dictionary<Purpose, int>(), 0, false, false));
 
-    public static PurposeWeights Lookup(string app, string host, PurposeTable table)
+    public static PurposeWeights Lookup(string? app, string? host, PurposeTable table)
     {
         var hostEntry = table.HostEntry(host);
         var appEntry = table.AppEntry(app);

@@ -13,7 +13,7 @@ namespace RalneTec.Core
 		/// </summary>
 		/// <param name="before">The before to use.</param>
 		/// <param name="limit">The limit to use.</param>
-		IReadOnlyList<Event> Events(Event before, int limit);
+		IReadOnlyList<Event> Events(Event? before, int limit);
 		/// <summary>
 		/// Returns the events that fall within the given interval.
 		/// </summary>
@@ -33,6 +33,6 @@ namespace RalneTec.Core
 		/// Rewrites the stored events with the provided function.
 		/// </summary>
 		/// <param name="transform">The transform to use.</param>
-		void Rewrite(Func<Event, Event> transform);
+		void Rewrite(Func<Event, Event?> transform);
 	}
 }

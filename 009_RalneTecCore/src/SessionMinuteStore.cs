@@ -27,6 +27,6 @@ namespace RalneTec.Core
 		/// Rewrites the stored minutes with the provided function.
 		/// </summary>
 		/// <param name="transform">The transform to use.</param>
-		void Rewrite(Func<SessionMinute, SessionMinute> transform);
+		void Rewrite(Func<SessionMinute, SessionMinute?> transform);
 	}
 }

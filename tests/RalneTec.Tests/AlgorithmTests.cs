@@ -199,16 +199,16 @@ public class AlgorithmTests
     {
         var shipped = ShippedPurposeTable.Shipped;
         Purpose Resolve(string? app, string? host, Mode mode, PurposeTable table) =>
-            PurposeResolver.Resolve(PurposeResolver.Lookup(app!, host!, table), mode, null);
+            PurposeResolver.Resolve(PurposeResolver.Lookup(app, host, table), mode, null);
 
         Assert.Equal(Purpose.Build, Resolve("Code", null, Mode.Typing, shipped));
         // The Windows entries are part of the shipped table.
         Assert.Equal(Purpose.Write, Resolve("WINWORD", null, Mode.Typing, shipped));
         Assert.Equal(Purpose.Entertainment, Resolve("Google Chrome", "www.netflix.com", Mode.Scrolling, shipped));
         // The longest stored host suffix wins: music.youtube.com is music, www.youtube.com a video site.
-        Assert.True(PurposeResolver.Lookup(null!, "m.music.youtube.com", shipped).IsMusic);
-        Assert.Equal((false, 30), (PurposeResolver.Lookup(null!, "www.youtube.com", shipped).IsMusic,
-            PurposeResolver.Lookup(null!, "www.youtube.com", shipped).Weight(Purpose.Learn)));
+        Assert.True(PurposeResolver.Lookup(null, "m.music.youtube.com", shipped).IsMusic);
+        Assert.Equal((false, 30), (PurposeResolver.Lookup(null, "www.youtube.com", shipped).IsMusic,
+            PurposeResolver.Lookup(null, "www.youtube.com", shipped).Weight(Purpose.Learn)));
         Assert.Equal(Purpose.Unknown, Resolve("Frobnicator", null, Mode.Typing, shipped));
 
         // An override laid over the shipped table replaces the app's entry; where it spans both mode
