@@ -42,7 +42,7 @@ public sealed class JSONEncoder
 {
     internal JSONEncoder(JsonSerializerOptions options) => Options = options;
 
-    public JsonSerializerOptions Options { get; }
+    private JsonSerializerOptions Options { get; }
 
     public byte[] Encode<T>(T value) => JsonSerializer.SerializeToUtf8Bytes(value, Options);
 }
@@ -52,7 +52,7 @@ public sealed class JSONDecoder
 {
     internal JSONDecoder(JsonSerializerOptions options) => Options = options;
 
-    public JsonSerializerOptions Options { get; }
+    private JsonSerializerOptions Options { get; }
 
     /// <summary>A JSON null where a value is expected fails like any other mismatch.</summary>
     public T Decode<T>(ReadOnlySpan<byte> data) =>

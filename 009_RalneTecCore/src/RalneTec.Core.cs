@@ -55,7 +55,7 @@ public readonly record struct ClosedRange<T> where T: IComparable<T>
     }
 
     /// <summary>
-    /// Both bounds are inside the range.
+    /// True when the value lies between the bounds, both included.
     /// </summary>
     public bool Contains(T value) => value.CompareTo(this.LowerBound) >= 0 && value.CompareTo(this.UpperBound) <= 0;
 }
