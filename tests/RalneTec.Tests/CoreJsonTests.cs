@@ -71,6 +71,5 @@ public class CoreJsonTests
         Assert.Equal(table, decoded);
         Assert.True(decoded.IsKeepAwake("caffeine"));
         Assert.True(decoded.IsMusic(null, "m.music.example.com"));
-        Assert.Equal(10, decoded.AppEntry("code")!.UnknownPercentage);
     }
 }

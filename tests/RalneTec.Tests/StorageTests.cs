@@ -104,7 +104,9 @@ public class StorageTests
         Assert.Equal((EventKind.SessionStart, true, null, null, SessionStartReason.AppSwitch),
             (after[0].Kind, after[0].IsBlocked, after[0].App, after[0].Title, after[0].StartReason));
         Assert.Equal(code, after[1]);
-        Assert.Equal([slackMinute.CountsOnly, codeMinute], minutes.Minutes(StorageTestData.Today));
+        var kept = minutes.Minutes(StorageTestData.Today);
+        Assert.Equal([slackMinute.CountsOnly, codeMinute], kept);
+        Assert.Equal((120, 0), (kept[0].KeyPresses, kept[0].CharactersAdded));
     }
 
     [Fact]
