@@ -63,7 +63,7 @@ public sealed class ActivityLogger : INotifyPropertyChanged
     /// Installs the Windows readers, records a logging start with a session for the window in front,
     /// and samples once a second. Does nothing while running; after <see cref="Stop()"/> it resumes.
     /// </summary>
-    [SupportedOSPlatform("windows")]
+    [SupportedOSPlatform("windows10.0.17763.0")]
     public void Start()
     {
         if (IsRunning) return;
@@ -75,7 +75,7 @@ public sealed class ActivityLogger : INotifyPropertyChanged
     /// <summary>
     /// Stops sampling, removes the Windows readers, ends the open session and records a logging stop.
     /// </summary>
-    [SupportedOSPlatform("windows")]
+    [SupportedOSPlatform("windows10.0.17763.0")]
     public void Stop()
     {
         timer?.Dispose();
@@ -158,7 +158,7 @@ public sealed class ActivityLogger : INotifyPropertyChanged
         }
     }
 
-    [SupportedOSPlatform("windows")]
+    [SupportedOSPlatform("windows10.0.17763.0")]
     private void Tick()
     {
         lock (gate)
@@ -187,16 +187,17 @@ public sealed class ActivityLogger : INotifyPropertyChanged
         : null;
 
     /// <summary>
-    /// Records a session start; one whose fields match the blocklist is blocked and keeps no app or title.
+    /// Records a session start; one whose fields match the blocklist is blocked and keeps no app, title or host.
     /// </summary>
     private void Open(ActivityReading reading, SessionStartReason reason, DateTimeOffset now)
     {
-        var isBlocked = settings().Blocklist.Matches(new FocusFields(reading.App, reading.Title));
+        var isBlocked = settings().Blocklist.Matches(new FocusFields(reading.App, reading.Title, reading.UrlHost));
         var start = new Event(
             EventKind.SessionStart,
             date: now,
             app: isBlocked ? null : reading.App,
             title: isBlocked ? null : reading.Title,
+            urlHost: isBlocked ? null : reading.UrlHost,
             startReason: reason,
             isBlocked: isBlocked);
         recorder.Record(start);
@@ -293,7 +294,7 @@ public sealed class ActivityLogger : INotifyPropertyChanged
 
 /// <summary>
 /// What the Windows readers saw in one second: the foreground window, its app (process name),
-/// title and focused role (null when unread), the input counted since the last reading, the
+/// title, focused role (null when unread) and a browser's host, the input counted since the last reading, the
 /// presence changes in the order they came, and each app using a media stream.
 /// </summary>
 internal sealed record ActivityReading(
@@ -301,6 +302,7 @@ internal sealed record ActivityReading(
     string? App = null,
     string? Title = null,
     FocusedRole? Role = null,
+    string? UrlHost = null,
     int KeyPresses = 0,
     int ModifierPresses = 0,
     int Clicks = 0,

@@ -3,16 +3,19 @@ using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using Microsoft.Win32;
 using RalneTec.Core;
+using Windows.Media;
+using Windows.Media.Control;
 
 namespace RalneTec.Collection;
 
 /// <summary>
 /// The Windows side of the <see cref="ActivityLogger"/>: low-level keyboard and mouse hooks on their
 /// own thread, lock and power notifications, the display power notification, and the foreground
-/// window, caret, clipboard, screensaver, audio sessions and camera use polled on each
-/// <see cref="Read"/>. Presence notifications call back at once, so they are stepped when they come.
+/// window, caret and focused element, a browser's address bar, clipboard, screensaver, audio sessions
+/// and video playing in media sessions polled on each <see cref="Read"/>. Presence notifications call
+/// back at once, so they are stepped when they come.
 /// </summary>
-[SupportedOSPlatform("windows")]
+[SupportedOSPlatform("windows10.0.17763.0")]
 internal sealed class WindowsReaders : IDisposable
 {
     private const int KeyboardLowLevel = 13, MouseLowLevel = 14;
@@ -25,7 +28,13 @@ internal sealed class WindowsReaders : IDisposable
     private const int Render = 0, Capture = 1, ActiveDevices = 1, AllClassContexts = 0x17, ActiveSession = 1;
     private static readonly Guid consoleDisplayState = new("6FE69556-704A-47A0-8F24-C28D936FDA47");
     private static readonly Guid deviceEnumeratorClass = new("BCDE0395-E52F-467C-8E3D-C4579291692E");
-    private const string WebcamConsentStore = @"Software\Microsoft\Windows\CurrentVersion\CapabilityAccessManager\ConsentStore\webcam";
+    private static readonly Guid automationClass = new("FF48DBA4-60EF-4201-AA87-54103EEF594E");
+    private const int Descendants = 4, ControlTypeProperty = 30003, ValueProperty = 30045;
+    private const int EditControl = 50004, ImageControl = 50006, TextControl = 50020, CustomControl = 50025,
+        DocumentControl = 50030, PaneControl = 50033;
+    // The browsers of WindowsPurposeTableEntries, whose web content has its purpose by host, and Firefox.
+    private static readonly HashSet<string> browsers = new(StringComparer.OrdinalIgnoreCase)
+        { "chrome", "msedge", "brave", "Vivaldi", "Opera Internet Browser", "Opera", "firefox" };
 
     private readonly object gate = new();
     private readonly Action presenceChanged;
@@ -44,6 +53,10 @@ internal sealed class WindowsReaders : IDisposable
     private uint clipboardSequence;
     private bool screensaverRunning;
     private bool displayOn = true;
+    // The foreground window and title the host was read for, and that host.
+    private nint hostWindow;
+    private string? hostTitle, host;
+    private GlobalSystemMediaTransportControlsSessionManager? mediaSessions;
 
     /// <summary>
     /// Installs every reader; <paramref name="presenceChanged"/> is called after each lock, power or
@@ -76,12 +89,21 @@ internal sealed class WindowsReaders : IDisposable
         var window = GetForegroundWindow();
         var thread = GetWindowThreadProcessId(window, out var process);
         var info = new GuiThreadInfo { Size = Marshal.SizeOf<GuiThreadInfo>() };
-        // A caret in the foreground thread means text has the focus.
+        // The automation object is made on the reading thread, so no call crosses apartments.
+        var automation = (IUIAutomation)Activator.CreateInstance(Type.GetTypeFromCLSID(automationClass)!)!;
+        // A caret in the foreground thread means text has the focus; else the focused element tells.
         FocusedRole? role = window != 0 && GetGUIThreadInfo(thread, ref info)
-            ? info.Caret != 0 ? FocusedRole.Text : FocusedRole.None
+            ? info.Caret != 0 ? FocusedRole.Text : Role(automation)
             : null;
         var title = new char[GetWindowTextLengthW(window) + 1];
         var length = GetWindowTextW(window, title, title.Length);
+        var app = ProcessName(process);
+        var text = new string(title, 0, length);
+        if (window != hostWindow || text != hostTitle)
+        {
+            host = app is not null && browsers.Contains(app) ? Host(AddressBar(automation, window)) : null;
+            (hostWindow, hostTitle) = (window, text);
+        }
         var sequence = GetClipboardSequenceNumber();
         var screensaver = ScreensaverRunning();
         var media = Media();
@@ -92,9 +114,10 @@ internal sealed class WindowsReaders : IDisposable
             screensaverRunning = screensaver;
             var reading = new ActivityReading(
                 window,
-                ProcessName(process),
-                new string(title, 0, length),
+                app,
+                text,
                 role,
+                host,
                 keyPresses,
                 modifierPresses,
                 clicks,
@@ -271,10 +294,50 @@ internal sealed class WindowsReaders : IDisposable
     }
 
     /// <summary>
-    /// Each app with an active Core Audio session on an output or input device, and each app using
-    /// the camera. The device enumerator is made on the reading thread, so no call crosses apartments.
+    /// The focused element's role by its control type: an edit is text, a document, text, image, pane
+    /// or custom element is content, any other is a control; none when nothing has the focus.
     /// </summary>
-    private static List<(MediaStream Stream, string App)> Media()
+    private static FocusedRole Role(IUIAutomation automation)
+    {
+        if (automation.GetFocusedElement(out var element) != 0 || element is null) return FocusedRole.None;
+        element.GetCurrentPropertyValue(ControlTypeProperty, out var type);
+        return type switch
+        {
+            EditControl => FocusedRole.Text,
+            DocumentControl or TextControl or ImageControl or PaneControl or CustomControl => FocusedRole.Content,
+            _ => FocusedRole.Control,
+        };
+    }
+
+    /// <summary>
+    /// The value of the window's first edit, which in a browser is its address bar.
+    /// </summary>
+    private static string? AddressBar(IUIAutomation automation, nint window)
+    {
+        automation.ElementFromHandle(window, out var browser);
+        automation.CreatePropertyCondition(ControlTypeProperty, EditControl, out var isEdit);
+        browser.FindFirst(Descendants, isEdit, out var edit);
+        object? value = null;
+        edit?.GetCurrentPropertyValue(ValueProperty, out value);
+        return value as string;
+    }
+
+    /// <summary>
+    /// The host of an address, read as https when it has no scheme; null when it is no URL.
+    /// </summary>
+    private static string? Host(string? address) =>
+        !string.IsNullOrWhiteSpace(address)
+            && Uri.TryCreate(address.Contains("://") ? address : "https://" + address, UriKind.Absolute, out var uri)
+            && uri.Host.Length > 0
+            ? uri.Host
+            : null;
+
+    /// <summary>
+    /// Each app with an active Core Audio session on an output or input device, and each app whose
+    /// media session is playing video. The device enumerator is made on the reading thread, so no
+    /// call crosses apartments; the media session manager is requested once.
+    /// </summary>
+    private List<(MediaStream Stream, string App)> Media()
     {
         var playing = new List<(MediaStream Stream, string App)>();
         var devices = (IMMDeviceEnumerator)Activator.CreateInstance(Type.GetTypeFromCLSID(deviceEnumeratorClass)!)!;
@@ -298,30 +361,28 @@ internal sealed class WindowsReaders : IDisposable
                 }
             }
         }
-        playing.AddRange(Camera().Select(app => (MediaStream.Video, app)));
+        mediaSessions ??= GlobalSystemMediaTransportControlsSessionManager.RequestAsync().GetAwaiter().GetResult();
+        foreach (var session in mediaSessions.GetSessions())
+        {
+            var playback = session.GetPlaybackInfo();
+            if (playback.PlaybackStatus == GlobalSystemMediaTransportControlsSessionPlaybackStatus.Playing
+                && playback.PlaybackType == MediaPlaybackType.Video)
+                playing.Add((MediaStream.Video, SessionApp(session.SourceAppUserModelId)));
+        }
         return playing;
     }
 
     /// <summary>
-    /// Apps the camera consent store shows in use: a last use with a start and no stop. Packaged apps
-    /// are named by package name, the others by executable name.
+    /// A media session's app: its app user model identifier without ".exe", named as the running
+    /// process of that name is, so it equals the app names of focus and audio sessions.
     /// </summary>
-    private static IEnumerable<string> Camera()
+    private static string SessionApp(string identifier)
     {
-        using var store = Registry.CurrentUser.OpenSubKey(WebcamConsentStore);
-        using var nonPackaged = store?.OpenSubKey("NonPackaged");
-        var inUse = new List<string>();
-        foreach (var name in store?.GetSubKeyNames() ?? [])
-            if (InUse(store!, name)) inUse.Add(name.Split('_')[0]);
-        foreach (var name in nonPackaged?.GetSubKeyNames() ?? [])
-            if (InUse(nonPackaged!, name)) inUse.Add(Path.GetFileNameWithoutExtension(name[(name.LastIndexOf('#') + 1)..]));
-        return inUse;
-    }
-
-    private static bool InUse(RegistryKey parent, string name)
-    {
-        using var app = parent.OpenSubKey(name);
-        return app?.GetValue("LastUsedTimeStop") is 0L && app.GetValue("LastUsedTimeStart") is long start && start != 0;
+        var name = identifier.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) ? identifier[..^4] : identifier;
+        var running = Process.GetProcessesByName(name);
+        var app = running.FirstOrDefault()?.ProcessName ?? name;
+        foreach (var process in running) process.Dispose();
+        return app;
     }
 
     private delegate nint HookProcedure(int code, nint message, nint data);
@@ -370,6 +431,52 @@ internal sealed class WindowsReaders : IDisposable
     [DllImport("kernel32.dll", CharSet = CharSet.Unicode)] private static extern nint GetModuleHandleW(string? module);
     [DllImport("powrprof.dll")] private static extern uint PowerSettingRegisterNotification(ref Guid setting, uint flags, ref SubscribeParameters recipient, out nint registration);
     [DllImport("powrprof.dll")] private static extern uint PowerSettingUnregisterNotification(nint registration);
+
+    [ComImport, Guid("30CBE57D-D9D0-452A-AB13-7AC5AC4825EE"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    private interface IUIAutomation
+    {
+        // The methods not called hold their places in the table.
+        void CompareElements();
+        void CompareRuntimeIds();
+        void GetRootElement();
+        void ElementFromHandle(nint window, out IUIAutomationElement element);
+        void ElementFromPoint();
+        [PreserveSig] int GetFocusedElement(out IUIAutomationElement? element);
+        void GetRootElementBuildCache();
+        void ElementFromHandleBuildCache();
+        void ElementFromPointBuildCache();
+        void GetFocusedElementBuildCache();
+        void CreateTreeWalker();
+        void GetControlViewWalker();
+        void GetContentViewWalker();
+        void GetRawViewWalker();
+        void GetRawViewCondition();
+        void GetControlViewCondition();
+        void GetContentViewCondition();
+        void CreateCacheRequest();
+        void CreateTrueCondition();
+        void CreateFalseCondition();
+        void CreatePropertyCondition(int property, [MarshalAs(UnmanagedType.Struct)] object value, out IUIAutomationCondition condition);
+    }
+
+    [ComImport, Guid("D22108AA-8AC5-49A5-837B-37BBB3D7591E"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    private interface IUIAutomationElement
+    {
+        // The methods not called hold their places in the table.
+        void SetFocus();
+        void GetRuntimeId();
+        void FindFirst(int scope, IUIAutomationCondition condition, out IUIAutomationElement? found);
+        void FindAll();
+        void FindFirstBuildCache();
+        void FindAllBuildCache();
+        void BuildUpdatedCache();
+        void GetCurrentPropertyValue(int property, [MarshalAs(UnmanagedType.Struct)] out object? value);
+    }
+
+    [ComImport, Guid("352FFBA8-0973-437C-A61F-F64CAFD81DF9"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    private interface IUIAutomationCondition
+    {
+    }
 
     [ComImport, Guid("A95664D2-9614-4F35-A746-DE8DB63617E6"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     private interface IMMDeviceEnumerator
