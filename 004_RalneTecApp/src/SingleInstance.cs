@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Runtime.InteropServices;
@@ -22,9 +23,9 @@ internal sealed class SingleInstance : IDisposable
 
     public SingleInstance(string applicationIdentifier)
     {
-        // Both names are per user, so each user on a machine runs their own copy.
+        // Both names are per session, so each signed-in session on a machine runs its own copy.
         mutex = new Mutex(true, @"Local\" + applicationIdentifier, out var createdNew);
-        pipeName = applicationIdentifier + "." + Environment.UserName;
+        pipeName = applicationIdentifier + "." + Environment.UserName + "." + Process.GetCurrentProcess().SessionId;
         IsPrimary = createdNew;
     }
 

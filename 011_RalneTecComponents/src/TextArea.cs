@@ -33,16 +33,25 @@ public sealed class TextArea : Decorator
         textBox = new TextBox { AcceptsReturn = true, TextWrapping = TextWrapping.Wrap,
             VerticalContentAlignment = VerticalAlignment.Top,
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Height = MinimumHeight };
+        // The hint ignores hit testing so clicks fall through to the editor beneath it.
+        hint = TextStyles.Foreground(new TextBlock { IsHitTestVisible = false, VerticalAlignment = VerticalAlignment.Top,
+            TextWrapping = TextWrapping.Wrap }, PaletteColor.SecondaryLabel);
         ThemePalette.Install();
+        // Binding the font size keeps the hint the same size as the editor text under any theme.
+        hint.SetBinding(TextBlock.FontSizeProperty, new System.Windows.Data.Binding(nameof(TextBox.FontSize)) { Source = textBox });
         // Pushing the editor text into the dependency property re-enters OnTextChanged; the
         // equality check there stops the loop.
-        textBox.TextChanged += (_, _) => Text = textBox.Text;
-        // The placeholder overlay is shared with the other fields; its second child is the hint.
-        var host = Placeholder.Wrap(textBox, prompt, true);
-        hint = (TextBlock)host.Children[1];
-        Child = host;
+        textBox.TextChanged += (_, _) => { Text = textBox.Text; UpdateHint(); };
+        // Padding and border come from the applied style, which is only known once loaded. The
+        // hint is offset by them, plus 2 horizontally, so it sits where the typed text starts.
+        textBox.Loaded += (_, _) => hint.Margin = new Thickness(
+            textBox.Padding.Left + textBox.BorderThickness.Left + 2,
+            textBox.Padding.Top + textBox.BorderThickness.Top,
+            textBox.Padding.Right + textBox.BorderThickness.Right, 0);
+        Child = new Grid { Children = { textBox, hint } };
         Prompt = prompt;
         Text = text;
+        UpdateHint();
     }
 
     public event System.EventHandler<string>? TextChanged;
@@ -58,6 +67,8 @@ public sealed class TextArea : Decorator
         get => hint.Text;
         set { hint.Text = value; System.Windows.Automation.AutomationProperties.SetName(textBox, value); }
     }
+
+    private void UpdateHint() => hint.Visibility = textBox.Text.Length == 0 ? Visibility.Visible : Visibility.Collapsed;
 
     private static void OnTextChanged(DependencyObject element, DependencyPropertyChangedEventArgs arguments)
     {

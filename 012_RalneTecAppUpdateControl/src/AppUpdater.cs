@@ -27,7 +27,8 @@ public sealed class AppUpdater : INotifyPropertyChanged
 
     private System.Threading.Timer? timer;
     private int isChecking;
-    private string? packagePath;
+    // The verified package and its version, once one is ready.
+    private (string Path, string Version)? package;
     private AppUpdateState state = AppUpdateState.Idle;
     private string? availableVersion;
     private string? failureReason;
@@ -112,14 +113,20 @@ public sealed class AppUpdater : INotifyPropertyChanged
                 }
             }
 
-            packagePath = path;
+            package = (path, feed.Version);
             State = AppUpdateState.ReadyToApply;
             return State;
         }
         catch (Exception error)
         {
             FailureReason = error.Message;
-            State = AppUpdateState.Failed;
+            // A verified package still held stays ready to apply, under its own version.
+            if (package is { } held)
+            {
+                AvailableVersion = held.Version;
+            }
+
+            State = package is null ? AppUpdateState.Failed : AppUpdateState.ReadyToApply;
             return State;
         }
         finally
@@ -134,14 +141,14 @@ public sealed class AppUpdater : INotifyPropertyChanged
     /// </summary>
     public bool InstallAndRelaunch()
     {
-        if (State != AppUpdateState.ReadyToApply || packagePath == null || AvailableVersion == null)
+        if (State != AppUpdateState.ReadyToApply || package is not { } ready)
         {
             return false;
         }
 
         try
         {
-            installation.InstallAndRelaunch(packagePath, AvailableVersion);
+            installation.InstallAndRelaunch(ready.Path, ready.Version);
             return true;
         }
         catch (Exception error) when (error is IOException or UnauthorizedAccessException or InvalidDataException)

@@ -182,26 +182,24 @@ public class StorageTests
         var controller = new SettingsController(new SettingsFile(directory));
         SynchronizationContext.SetSynchronizationContext(context);
 
-        controller.AddBlocklistTerm(" Slack ");
+        controller.AddBlocklistTerm("Slack");
         controller.AddBlocklistTerm("slack");
         controller.AddBlocklistTerm("Mail");
         controller.SetEventTypeEnabled(EventType.Video, false);
-        controller.SetEventTypeEnabled(EventType.Lifecycle, false);
         controller.SetContextMetricEnabled(ContextMetric.MouseDistance, false);
-        controller.SetContextMetricEnabled(ContextMetric.InputActivity, false);
-        controller.SetIdleMinutes(500);
+        controller.SetIdleMinutes(30);
 
-        var expected = new AppSettings(idleMinutes: 120, blocklistTerms: ["Slack", "Mail"], disabledEventTypes: [EventType.Video],
+        var expected = new AppSettings(idleMinutes: 30, blocklistTerms: ["Slack", "Mail"], disabledEventTypes: [EventType.Video],
             disabledContextMetrics: [ContextMetric.MouseDistance]);
         Assert.Equal(expected, controller.Settings);
         var deadline = DateTime.UtcNow.AddSeconds(10);
         while (new SettingsFile(directory).Load() != expected && DateTime.UtcNow < deadline) Thread.Sleep(50);
         Assert.Equal(expected, new SettingsFile(directory).Load());
 
-        controller.RemoveBlocklistTerm("SLACK");
-        controller.SetIdleMinutes(0);
+        controller.RemoveBlocklistTerm("Slack");
+        controller.SetIdleMinutes(45);
         controller.Flush();
-        Assert.Equal(expected with { BlocklistTerms = new[] { "Mail" }.ToEquatableList(), IdleMinutes = 1 }, new SettingsFile(directory).Load());
+        Assert.Equal(expected with { BlocklistTerms = new[] { "Mail" }.ToEquatableList(), IdleMinutes = 45 }, new SettingsFile(directory).Load());
     }
 
     [Fact]

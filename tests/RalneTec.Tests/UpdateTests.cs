@@ -9,10 +9,10 @@ namespace RalneTec.Tests;
 [Collection("Backend")]
 public class UpdateTests
 {
-    /// Publishes a feed (under its own name) to the stand-in and returns the updater that reads it.
-    private static AppUpdater UpdaterFor(string version, string package, byte[] verifiedBytes, string updatesDirectory)
+    /// Publishes a feed (under its own name, or the one given) to the stand-in and returns the updater that reads it.
+    private static AppUpdater UpdaterFor(string version, string package, byte[] verifiedBytes, string updatesDirectory, string? feed = null)
     {
-        string feed = $"feed-{Guid.NewGuid():N}.json";
+        feed ??= $"feed-{Guid.NewGuid():N}.json";
         string sha256 = Convert.ToHexStringLower(SHA256.HashData(verifiedBytes));
         BackendTestSupport.Publish(feed, Encoding.UTF8.GetBytes($$"""{"version":"{{version}}","url":"{{package}}","sha256":"{{sha256}}"}"""));
         return new AppUpdater(new Uri(BackendTestSupport.BaseURL, "updates/" + feed), updatesDirectory, new UpdateInstallation(_ => { }));
@@ -30,10 +30,17 @@ public class UpdateTests
         string package = $"RalneTec-{Guid.NewGuid():N}.zip";
         BackendTestSupport.Publish(package, zip.ToArray());
 
-        var newer = UpdaterFor("999.0.0", package, zip.ToArray(), updates);
+        string feed = $"feed-{Guid.NewGuid():N}.json";
+        var newer = UpdaterFor("999.0.0", package, zip.ToArray(), updates, feed);
         Assert.Equal(AppUpdateState.ReadyToApply, await newer.CheckForUpdates());
         Assert.Equal("999.0.0", newer.AvailableVersion);
         Assert.Equal(zip.ToArray(), File.ReadAllBytes(Assert.Single(Directory.GetFiles(updates))));
+
+        // A later check that fails (its package does not verify) keeps the verified one ready.
+        UpdaterFor("999.0.1", package, [1, 2, 3], updates, feed);
+        Assert.Equal(AppUpdateState.ReadyToApply, await newer.CheckForUpdates());
+        Assert.NotNull(newer.FailureReason);
+        Assert.Equal("999.0.0", newer.AvailableVersion);
 
         var corrupt = UpdaterFor("999.0.1", package, [1, 2, 3], updates);
         Assert.Equal(AppUpdateState.Failed, await corrupt.CheckForUpdates());
