@@ -82,7 +82,9 @@ public class PageModelsActivityTests
         rig.Record(new Event(EventKind.AudioOutputStart, date: rig.At(11, 0), app: "Player"));
         Assert.Equal(stored, rig.EventStore.Events(null, 1000).Count);
 
+        int loads = rig.Count(nameof(DerivationCoordinator.TodayMinutes));
         Perform("Editor", "Anything named \"notes.txt\"");
+        rig.Loop.Until(() => rig.Count(nameof(DerivationCoordinator.TodayMinutes)) > loads);
         rig.Loop.Settle();
         Assert.Equal(["notes.txt"], rig.Settings.Settings.BlocklistTerms);
         Assert.DoesNotContain(model.Rows, row => row.Title == "Editor");
