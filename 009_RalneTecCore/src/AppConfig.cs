@@ -14,9 +14,7 @@ public sealed record AppConfig
         this.DisplayName = Text.NonEmpty(Value("RalneTecDisplayName")) ?? "RalneTec Dev";
         this.ApplicationIdentifier = Text.NonEmpty(Value("RalneTecApplicationIdentifier"))
             ?? "com.mivovan.ralnetec.dev";
-        // The fallback sits inside NonEmpty here, so an empty badge value yields whatever NonEmpty
-        // returns for "" rather than "D".
-        this.MenuBarBadge = Text.NonEmpty(Value("RalneTecMenuBarBadge") ?? "D");
+        this.MenuBarBadge = Text.NonEmpty(Value("RalneTecMenuBarBadge")) ?? "D";
         this.BackendURLString = Text.NonEmpty(Value("RalneTecBackendURL")) ?? "http://localhost:8002";
         this.StorageDirectoryName = Text.NonEmpty(Value("RalneTecStorageDirectoryName")) ?? "RalneTec-Dev";
         this.CallbackScheme = Text.NonEmpty(Value("RalneTecCallbackScheme")) ?? "ralnetec-dev";
