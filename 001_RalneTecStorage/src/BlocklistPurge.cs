@@ -20,7 +20,7 @@ public static class BlocklistPurge
     if (blocklist.IsEmpty) return;
 
     HashSet<Guid> blockedSessions = new HashSet<Guid>();
-    events.Rewrite(delegate(Event @event)
+    bool rewritten = events.Rewrite(delegate(Event @event)
     {
       if (!blocklist.Matches(@event)) return @event;
 
@@ -38,8 +38,8 @@ public static class BlocklistPurge
         startReason: @event.StartReason,
         isBlocked: true);
     });
-    // Nothing matched, so the minute files are left alone.
-    if (blockedSessions.Count == 0) return;
+    // Nothing matched, or the log kept its content, so the minute files are left alone.
+    if (!rewritten || blockedSessions.Count == 0) return;
 
     // This must follow the event rewrite, because that pass is what fills blockedSessions.
     minutes.Rewrite(delegate(SessionMinute minute)

@@ -148,7 +148,7 @@ public sealed class EventLogFile : EventStore
   /// Events whose payload changed are re-encoded; unchanged events keep their original
   /// bytes.
   /// </summary>
-  public void Rewrite(Func<Event, Event?> transform)
+  public bool Rewrite(Func<Event, Event?> transform)
   {
     using (gate.EnterScope())
     {
@@ -166,7 +166,7 @@ public sealed class EventLogFile : EventStore
         // If re-encoding fails, the original line is kept.
         return JSONLines.Encode(changed) ?? line;
       });
-      if (cursor == null) return;
+      if (cursor == null) return false;
 
       // Bumping the generation makes any cursor advance based on a tail read before this rewrite
       // get refused. It also marks the loaded window as stale.
@@ -180,6 +180,7 @@ public sealed class EventLogFile : EventStore
       });
       loadedFileEvents = new List<Event>();
       loadedByteRange = null;
+      return true;
     }
   }
 

@@ -33,6 +33,7 @@ namespace RalneTec.Core
 		/// Rewrites the stored events with the provided function.
 		/// </summary>
 		/// <param name="transform">The transform to use.</param>
-		void Rewrite(Func<Event, Event?> transform);
+		/// <returns>Whether the stored events were rewritten.</returns>
+		bool Rewrite(Func<Event, Event?> transform);
 	}
 }
