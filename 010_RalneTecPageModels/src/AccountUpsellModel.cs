@@ -40,8 +40,8 @@ public sealed class AccountUpsellModel : INotifyPropertyChanged, IDisposable
         this.now = now ?? (() => DateTimeOffset.UtcNow);
         lastIsSignedIn = connection.IsSignedIn;
         lastUpsellSettings = UpsellSettings(settings.Settings);
-        connection.PropertyChanged += (_, _) => mainThread.Post(ConnectionDidChange);
-        settings.PropertyChanged += (_, _) => mainThread.Post(SettingsDidChange);
+        connection.PropertyChanged += ConnectionWasChanged;
+        settings.PropertyChanged += SettingsWereChanged;
 
         // Rechecks every RecheckInterval seconds (3600, one hour), and the post below runs the
         // first check right away.
@@ -99,7 +99,16 @@ public sealed class AccountUpsellModel : INotifyPropertyChanged, IDisposable
         });
     }
 
-    public void Dispose() => recheckTimer.Dispose();
+    public void Dispose()
+    {
+        connection.PropertyChanged -= ConnectionWasChanged;
+        settings.PropertyChanged -= SettingsWereChanged;
+        recheckTimer.Dispose();
+    }
+
+    private void ConnectionWasChanged(object? sender, PropertyChangedEventArgs arguments) => mainThread.Post(ConnectionDidChange);
+
+    private void SettingsWereChanged(object? sender, PropertyChangedEventArgs arguments) => mainThread.Post(SettingsDidChange);
 
     private void ConnectionDidChange()
     {

@@ -33,6 +33,8 @@ public sealed class DerivationCoordinator : INotifyPropertyChanged, SessionMinut
 
     private readonly SettingsController settings;
 
+    private readonly EventRecorder? eventPublisher;
+
     private AppSettings lastSettings;
 
     private bool isLoadingToday;
@@ -83,14 +85,15 @@ public sealed class DerivationCoordinator : INotifyPropertyChanged, SessionMinut
         var calendar1 = calendar ?? Calendar.Current;
         this.History = new(eventStore, minuteStore, derivedStore, purposeOverrides, settings.SettingsProvider, calendar1);
         this.settings = settings;
+        this.eventPublisher = eventPublisher;
         this.now = now ?? (() => DateTimeOffset.UtcNow);
         this.Today = DayBoundaries.Day(this.now(), calendar1);
         this.lastSettings = settings.Settings;
         this.settingsRederive = new(mainThread, TimeSpan.FromSeconds(SettingsRederiveDelay), DeriveToday);
         // Events are handed to the main thread, keeping all state changes on one thread.
         if (eventPublisher != null)
-            eventPublisher.EventPublisher += @event => mainThread.Post(() => NoteEvent(@event));
-        settings.PropertyChanged += (_, _) => mainThread.Post(SettingsDidChange);
+            eventPublisher.EventPublisher += EventWasPublished;
+        settings.PropertyChanged += SettingsWereChanged;
         // Fires every 60 seconds; Today requests and recorded minutes also check for rollover on
         // their own.
         this.dayChangeTimer = mainThread.RepeatingTimer(TimeSpan.FromSeconds(DayChangeCheckInterval), RolloverIfNeeded);
@@ -153,12 +156,19 @@ public sealed class DerivationCoordinator : INotifyPropertyChanged, SessionMinut
         RolloverIfNeeded();
     }
 
-    /// <summary>Stops the settings re-derive debounce and the day-change timer so neither fires into a torn-down model.</summary>
+    /// <summary>Detaches from the recorder and the settings, and stops the settings re-derive debounce and the day-change timer so neither fires into a torn-down model.</summary>
     public void Dispose()
     {
+        if (eventPublisher != null)
+            eventPublisher.EventPublisher -= EventWasPublished;
+        settings.PropertyChanged -= SettingsWereChanged;
         settingsRederive.Dispose();
         dayChangeTimer?.Dispose();
     }
+
+    private void EventWasPublished(Event @event) => mainThread.Post(() => NoteEvent(@event));
+
+    private void SettingsWereChanged(object? sender, PropertyChangedEventArgs arguments) => mainThread.Post(SettingsDidChange);
 
     /// <summary>Folds a published event into today's rows when it is today's. Main thread only.</summary>
     internal void NoteEvent(Event @event)

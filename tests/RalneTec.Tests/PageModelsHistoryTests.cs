@@ -31,6 +31,11 @@ public class PageModelsHistoryTests
 
         Assert.Equal(BestsAndStreaksTiles.DayCountText(2), model.StreakTiles[0].Value);
         Assert.Contains(model.PersonalBestTiles, tile => tile.Value != StatsTiles.MissingValue);
+        // Only a best inside the current week is new this week, not one earlier in the month.
+        var wednesday = new DateTimeOffset(2026, 12, 23, 12, 0, 0, TimeSpan.Zero);
+        var bests = BestsAndStreaksTiles.PersonalBestTiles([new("recent", "Recent", "1h", wednesday.AddDays(-1)),
+            new("earlier", "Earlier", "1h", wednesday.AddDays(-14))], wednesday, new Calendar(TimeZoneInfo.Utc));
+        Assert.Equal([BestsAndStreaksTiles.NewThisWeekHighlight, null], bests.Select(tile => tile.Highlight));
         Assert.Equal([TrendChart.Mode, TrendChart.Purpose, TrendChart.Signals], model.Charts.Keys.Order());
         Assert.Equal(4, Assert.IsType<TrendChartContent.Lines>(model.State(TrendChart.Signals).Content).Series.Count);
         Assert.True(BarsWithValues(model.State(TrendChart.Purpose)) > 0);
