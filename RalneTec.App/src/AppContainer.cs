@@ -24,8 +24,7 @@ namespace RalneTec.App;
 /// <summary>
 /// Owns the long-lived app objects and wires them together.
 /// </summary>
-public sealed class
-AppContainer
+public sealed class AppContainer
 {
 	/// <summary>
 	/// How many calendar years of local data the app keeps. Older data is

@@ -52,9 +52,8 @@ internal static class ClickOutsideEndsEditing
     {
         // Content elements such as Run aren't visuals, so they have no visual parent; for visuals
         // the logical parent is the fallback, covering popups and similar detached trees.
-        var parentWhileRendering = element is Visual or Visual3D
+        return element is Visual or Visual3D
             ? VisualTreeHelper.GetParent(element) ?? LogicalTreeHelper.GetParent(element)
             : LogicalTreeHelper.GetParent(element);
-        return parentWhileRendering;
     }
 }
