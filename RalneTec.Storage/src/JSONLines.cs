@@ -146,7 +146,7 @@ internal static class JSONLines
 
 	/// Lines ending at `offset`, oldest first, with the offset they start at — or null at the start
 	/// of the file. Doubles the chunk until a line boundary appears.
-	internal static (IReadOnlyList<byte[]> Lines, ulong From)? LinesBefore(ulong offset, FileStream stream, int chunkSize) // lint.allow compound-name-overflow
+	internal static (IReadOnlyList<byte[]> Lines, ulong From)? LinesBefore(ulong offset, FileStream stream, int chunkSize)
 	{
 		// Offset 0 means everything has been read, which ends the caller's loop.
 		if (offset == 0) return null;
@@ -190,7 +190,7 @@ internal static class JSONLines
 	}
 
 	/// Rows stamped within the interval, oldest first, decoded in reverse from its end.
-	internal static IReadOnlyList<Value> Rows<Value>(DateInterval interval, string path, int chunkSize, Func<Value, DateTimeOffset> date) where Value : class // lint.allow compound-name-overflow
+	internal static IReadOnlyList<Value> Rows<Value>(DateInterval interval, string path, int chunkSize, Func<Value, DateTimeOffset> date) where Value : class
 	{
 		var rows = new List<Value>();
 

@@ -15,7 +15,7 @@ public sealed class SessionMinuteLogFile : SessionMinuteStore
 	private readonly SyncStateFile syncStateFile;
 	private readonly Lock gate = new();
 
-	public SessionMinuteLogFile(string? directory = null, int readChunkSize = DefaultReadChunkSize) // lint.allow compound-name-overflow
+	public SessionMinuteLogFile(string? directory = null, int readChunkSize = DefaultReadChunkSize)
 	{
 		var layout = new StorageLayout(directory);
 		FileURL = layout.MinutesURL;

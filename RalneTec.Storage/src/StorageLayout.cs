@@ -10,7 +10,7 @@ namespace RalneTec.Storage;
 /// <remarks>
 /// The directory is created on first write, never at construction, so building this never touches the
 /// disk. In particular <c>device-identifier</c> holds <em>the</em> long-lived identifier of this device;
-/// it is never typed by the user (spec §15.2). The token file is not this module's to write;
+/// it is never typed by the user. The token file is not this module's to write;
 /// <see cref="SyncStateFile"/> keeps its cursors in <c>sync-state.json</c> beside it.
 /// </remarks>
 public sealed record StorageLayout

@@ -2,7 +2,7 @@ using RalneTec.Storage;
 
 namespace RalneTec.Storage;
 
-/// <summary>Persistence for the activity log, intraday minutes, rollups, and settings (spec §11.4, §23.2).</summary>
+/// <summary>Persistence for the activity log, intraday minutes, rollups, and settings.</summary>
 public static class StorageModule
 {
     public const string Name = "Storage";

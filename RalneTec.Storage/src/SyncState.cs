@@ -5,8 +5,8 @@ using RalneTec.Core;
 namespace RalneTec.Storage;
 
 /// <summary>
-/// What the sync client remembers between runs, as byte offsets into the two JSON-lines logs (spec
-/// §12). Offsets only grow: every write path appends, or drops a row and moves the cursor with it, so
+/// What the sync client remembers between runs, as byte offsets into the two JSON-lines logs.
+/// Offsets only grow: every write path appends, or drops a row and moves the cursor with it, so
 /// nothing between the cursor and the end of a file was ever uploaded. They reset only when the
 /// matching <c>pruneOldLocalActivity</c> rewrite, which is exactly when the fan-out store's resync
 /// makes re-uploading safe.

@@ -5,7 +5,7 @@ using RalneTec.Core;
 namespace RalneTec.Storage;
 
 /// <summary>
-/// The user-facing local export (spec §18.1.5): a timestamped JSON-lines file of everything measured
+/// The user-facing local export: a timestamped JSON-lines file of everything measured
 /// today, requested by the user through an explicit save action and otherwise unrelated to sync.
 /// </summary>
 public static class TodayExport
