@@ -13,7 +13,7 @@ namespace RalneTec.Storage;
 /// </summary>
 public sealed class EventLogFile : EventStore
 {
-  public const int DefaultReadChunkSize = 64 * 1024;
+  public const int DefaultReadChunkSize = JSONLines.DefaultReadChunkSize;
 
   private readonly int readChunkSize;
   private readonly SyncStateFile syncStateFile;
@@ -256,7 +256,7 @@ public sealed class EventLogFile : EventStore
         }
         // Only complete lines are taken. For example, a 100-byte tail with its last newline at 89
         // advances end by 90, and the partial line waits.
-        int newline = Array.LastIndexOf(tail, (byte)'\n');
+        int newline = Array.LastIndexOf(tail, JSONLines.Newline);
         if (newline >= 0)
         {
           loadedFileEvents.AddRange(DecodeLines(

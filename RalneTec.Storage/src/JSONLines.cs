@@ -63,7 +63,7 @@ internal static class JSONLines
 	internal static FileStream OpenForReading(string path)
 	{
 		// Sharing read|write|delete lets readers be content with a concurrent writer's state.
-		return new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Write | FileShare.Delete, bufferSize: 4 * 1024, FileOptions.None);
+		return new FileStream(path, FileMode.Open, FileAccess.Read, AtomicFile.Sharing, bufferSize: 4 * 1024, FileOptions.None);
 	}
 
 	/// <summary>
@@ -74,7 +74,7 @@ internal static class JSONLines
 	{
 		try
 		{
-			using var output = new FileStream(path, FileMode.Append, FileAccess.Write, FileShare.Read | FileShare.Write | FileShare.Delete);
+			using var output = new FileStream(path, FileMode.Append, FileAccess.Write, AtomicFile.Sharing);
 			output.Write(line);
 		}
 		catch (Exception exception) when (exception is IOException || exception is UnauthorizedAccessException)
@@ -258,7 +258,7 @@ internal static class JSONLines
 		try
 		{
 			using (var input = OpenForReading(path))
-			using (var output = new FileStream(temporaryURL, FileMode.CreateNew, FileAccess.Write, FileShare.Read | FileShare.Write | FileShare.Delete))
+			using (var output = new FileStream(temporaryURL, FileMode.CreateNew, FileAccess.Write, AtomicFile.Sharing))
 			{
 				// Flush once per read chunk rather than once per line.
 				var pendingOutput = new MemoryStream();

@@ -56,6 +56,6 @@ public static class TodayExport
         // The newline is written only after a successful encode, so a skipped row leaves no empty
         // line behind.
         result.Write(encoded);
-        result.WriteByte((byte)'\n');
+        result.WriteByte(JSONLines.Newline);
     }
 }
