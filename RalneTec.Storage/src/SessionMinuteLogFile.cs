@@ -61,7 +61,6 @@ public sealed class SessionMinuteLogFile : SessionMinuteStore
 	/// Transforms or drops each line; an unchanged line writes back byte for byte.
 	public void Rewrite(Func<SessionMinute, SessionMinute?> transform)
 	{
-		ulong cursor;
 		using (gate.EnterScope())
 		{
 			var state = syncStateFile.Load();
@@ -73,11 +72,10 @@ public sealed class SessionMinuteLogFile : SessionMinuteStore
 				return transformed.Equals(minute) ? line : JSONLines.Encode(transformed) ?? line;
 			});
 			if (result is not { } next) return;
-			cursor = next;
 
 			// Bumping the generation invalidates any `UnsyncedTail` result read before the
 			// rewrite, because its byte offsets no longer match the file.
-			syncStateFile.Update(current => current with { MinutesCursor = cursor, MinutesRewriteGeneration = current.MinutesRewriteGeneration + 1 });
+			syncStateFile.Update(current => current with { MinutesCursor = next, MinutesRewriteGeneration = current.MinutesRewriteGeneration + 1 });
 		}
 	}
 

@@ -1,5 +1,3 @@
-using RalneTec.Storage;
-
 namespace RalneTec.Storage;
 
 /// <summary>Persistence for the activity log, intraday minutes, rollups, and settings.</summary>
