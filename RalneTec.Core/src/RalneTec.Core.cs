@@ -18,7 +18,7 @@ public sealed record Meters
     /// <summary>
     /// Every meter here equals MinimumScore.
     /// </summary>
-    public static Meters Floor { get; } = new Meters(0, 0, 0, 0);
+    public static Meters Floor { get; } = new Meters(MinimumScore, MinimumScore, MinimumScore, MinimumScore);
 
     public double LockedIn { get; init; }
     public double Productivity { get; init; }
