@@ -11,7 +11,7 @@ public sealed record Event
 		EventKind kind,
 		Guid? id = null,
 		DateTimeOffset? date = null,
-		string? timezone = "<current>",
+		string? timezone = TimeZoneIdentifiers.CurrentMarker,
 		string? app = null,
 		string? title = null,
 		string? urlHost = null,
@@ -23,7 +23,7 @@ public sealed record Event
 	{
 		Id = id ?? Guid.NewGuid();
 		Date = date ?? DateTimeOffset.UtcNow;
-		Timezone = timezone == "<current>" ? TimeZoneIdentifiers.Current : timezone;
+		Timezone = timezone == TimeZoneIdentifiers.CurrentMarker ? TimeZoneIdentifiers.Current : timezone;
 		Kind = kind;
 		// Text.NonEmpty runs only here; init setters, as used by the JSON reader, store the value
 		// as given.
