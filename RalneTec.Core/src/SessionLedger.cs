@@ -64,7 +64,7 @@ public static class SessionLedger
         var ordered = Ordered(from);
         // Only the first stop per session identifier counts; later duplicates are ignored.
         var stopsByIdentifier = FirstBySessionIdentifier(ordered.Where(@event => @event.Kind.IsMediaStop()));
-        var playingStarts = ordered.Where(@event => @event.Kind == EventKind.Started).Select(@event => @event.Date).ToList();
+        var loggingRestartDates = ordered.Where(@event => @event.Kind == EventKind.Started).Select(@event => @event.Date).ToList();
         var sessions = new List<MediaSession>();
         foreach (var start in ordered.Where(@event => @event.Kind.IsMediaStart()))
         {
@@ -72,7 +72,7 @@ public static class SessionLedger
             if (start.Kind.MediaStream() is not { } stream || start.App is not { } app) continue;
             var end = stopsByIdentifier.TryGetValue(start.Id, out var stop)
                 ? stop.Date
-                : playingStarts.Where(date => date > start.Date).Select(date => (DateTimeOffset?)date).FirstOrDefault();
+                : loggingRestartDates.Where(date => date > start.Date).Select(date => (DateTimeOffset?)date).FirstOrDefault();
             sessions.Add(new MediaSession(start.Id, stream, app, start.Date, end));
         }
 
