@@ -205,7 +205,7 @@ public sealed class ErrorReporter
 	{
 		try
 		{
-			return JsonSerializer.Deserialize<ErrorReport>((ReadOnlySpan<byte>)line, JSONCoding.Options);
+			return JsonSerializer.Deserialize<ErrorReport>(line, JSONCoding.Options);
 		}
         catch (JsonException)
 		{
