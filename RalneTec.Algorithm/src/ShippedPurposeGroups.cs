@@ -22,12 +22,12 @@ internal static class ShippedPurposeGroups
         [Purpose.Utility] = 10
     });
     /// <summary>
-    /// Keep-awake tools get neverStartsMode set, as they run whether or not anyone is working.
+    /// Keep-awake tools get isKeepAwake set, as they run whether or not anyone is working.
     /// </summary>
     public static readonly PurposeEntry KeepAwake = new PurposeEntry(new Dictionary<Purpose, int>
     {
         [Purpose.Utility] = 100
-    }, neverStartsMode: true);
+    }, isKeepAwake: true);
     /// <summary>
     /// A video site minute counts as 70 entertainment and 30 learning.
     /// </summary>

@@ -11,17 +11,17 @@ namespace RalneTec.Core;
 [JsonConverter(typeof(PurposeEntryJsonConverter))]
 public sealed record PurposeEntry
 {
-    /// <param name="neverStartsMode">Set for keep-awake tools, which run whether or not anyone is working.</param>
+    /// <param name="isKeepAwake">Set for keep-awake tools, which run whether or not anyone is working.</param>
     public PurposeEntry(
         IReadOnlyDictionary<Purpose, int> percentages,
         int anyPercentage = 0,
         bool isMusic = false,
-        bool neverStartsMode = false)
+        bool isKeepAwake = false)
     {
         Percentages = percentages.ToEquatableDictionary();
         AnyPercentage = anyPercentage;
         IsMusic = isMusic;
-        IsKeepAwake = neverStartsMode;
+        IsKeepAwake = isKeepAwake;
     }
 
     /// <summary>

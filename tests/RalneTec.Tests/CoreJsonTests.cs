@@ -61,7 +61,7 @@ public class CoreJsonTests
             new Dictionary<string, PurposeEntry>
             {
                 ["Code"] = new(new Dictionary<Purpose, int> { [Purpose.Build] = 80, [Purpose.Write] = 10 }),
-                ["Caffeine"] = new(new Dictionary<Purpose, int> { [Purpose.Utility] = 100 }, neverStartsMode: true),
+                ["Caffeine"] = new(new Dictionary<Purpose, int> { [Purpose.Utility] = 100 }, isKeepAwake: true),
                 ["Chrome"] = PurposeEntry.Any,
             },
             new Dictionary<string, PurposeEntry> { ["music.example.com"] = PurposeEntry.Only(Purpose.Entertainment, isMusic: true) });
