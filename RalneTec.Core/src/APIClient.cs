@@ -13,14 +13,14 @@ public sealed class APIClient
     /// One HttpClient is shared across instances so connections are pooled instead of a socket
     /// being opened per client.
     /// </summary>
-    private static readonly HttpClient SharedSession = new();
+    private static readonly HttpClient SharedHttpClient = new();
 
-    private readonly HttpClient session;
+    private readonly HttpClient httpClient;
 
-    public APIClient(Uri baseURL, HttpClient? session = null)
+    public APIClient(Uri baseURL, HttpClient? httpClient = null)
     {
         this.BaseURL = baseURL;
-        this.session = session ?? SharedSession;
+        this.httpClient = httpClient ?? SharedHttpClient;
     }
 
     /// <summary>Backend base URL; a trailing slash is stripped before any request.</summary>
@@ -94,7 +94,7 @@ public sealed class APIClient
         }
 
         // The body is read before the status check so the error can carry the server's message.
-        using var response = await this.session.SendAsync(request).ConfigureAwait(false);
+        using var response = await this.httpClient.SendAsync(request).ConfigureAwait(false);
         var data = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
 
         var status = (int)response.StatusCode;
