@@ -9,14 +9,14 @@ namespace RalneTec.Components;
 /// <summary>
 /// A blocklist — a monospaced row per blocked term, each with a remove control — and
 /// the add row above it.
-/// CALLER: settings. An empty list shows a single row with the empty state, not
+/// An empty list shows a single row with the empty state, not
 /// nothing.
 /// </summary>
 public sealed class BlocklistEditor : Decorator
 {
     /// <summary>
     /// The field's placeholder, specified for the accessible name when the field is
-    /// unlabeled (spec § "Components — Blocklist editor").
+    /// unlabeled.
     /// </summary>
     public const string PlaceholderText = "App name or window title to block";
 
@@ -44,8 +44,7 @@ public sealed class BlocklistEditor : Decorator
     {
         // Installed before any palette brush is set on the children built below.
         ThemePalette.Install();
-        // The field's accessible name is its placeholder when no label is shown
-        // (spec § "Components — Blocklist editor").
+        // The field's accessible name is its placeholder when no label is shown.
         AutomationProperties.SetName(textField, PlaceholderText);
 
         addButton = new SecondaryButton("Add", SubmitDraft)
@@ -99,10 +98,10 @@ public sealed class BlocklistEditor : Decorator
         set => SetValue(TermsProperty, value);
     }
 
-    /// <summary>Adds a term. CALLER: settings — owns terms.</summary>
+    /// <summary>Adds a term; the settings page owns the terms.</summary>
     public Action<string>? OnAdd { get; set; }
 
-    /// <summary>Removes a term. CALLER: settings.</summary>
+    /// <summary>Removes a term.</summary>
     public Action<string>? OnRemove { get; set; }
 
     /// <summary>The draft field's text with surrounding whitespace removed.</summary>
@@ -137,7 +136,7 @@ public sealed class BlocklistEditor : Decorator
             termList.Children.Add(Divider.Horizontal());
             var empty = TextStyles.Text("Nothing is blocked yet.", TextStyle.Body).SecondaryCaptionStyle();
             empty.Margin = new Thickness(0, 6, 0, 6);
-            // "Blocklist editor": its empty state is one row, not nothing.
+            // The empty state is one row, not nothing.
             termList.Children.Add(empty);
             return;
         }
@@ -149,8 +148,7 @@ public sealed class BlocklistEditor : Decorator
             label.FontFamily = TextStyles.MonospacedFontFamily;
             label.FontSize = 13;
             label.VerticalAlignment = VerticalAlignment.Center;
-            // Blocked text may be longer than the panel — elide, never reshape the panel
-            // (spec § "Components — Blocklist editor").
+            // Blocked text may be longer than the panel — elide, never reshape the panel.
             label.TextTrimming = TextTrimming.CharacterEllipsis;
 
             // The handler captures this row's term, so removal reports the text as shown, even

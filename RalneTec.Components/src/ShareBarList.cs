@@ -8,7 +8,6 @@ namespace RalneTec.Components;
 /// <summary>
 /// One row per app: its label, a bar whose length is its share, and its value —
 /// a bar plus a number per row, the number legible without the bar.
-/// CALLER: reports.
 /// </summary>
 public sealed class ShareBarList : ComponentView
 {
