@@ -148,7 +148,7 @@ internal sealed class DataTableRowView : Decorator
                     TextStyle.Body)));
         // This fixed width keeps titles aligned across rows. The 94 left margin of the expanded
         // block below equals this 84 plus the header's 10 spacing.
-        timestamp.Width = 84;
+        timestamp.Width = DataTable.TimestampWidth;
 
         var title = TextStyles.OneLine(TextStyles.Text(row.Title, TextStyle.Callout)).Flexible();
         var trailing = row.Duration == null
@@ -156,9 +156,9 @@ internal sealed class DataTableRowView : Decorator
             : TextStyles.TimestampStyle(TextStyles.Text(row.Duration, TextStyle.Body));
 
         var header = new HStack(
-            10,
+            DataTable.ColumnSpacing,
             [
-                new HStack(10, [timestamp, title, trailing]) { Alignment = VerticalAlignment.Bottom }.Flexible(),
+                new HStack(DataTable.ColumnSpacing, [timestamp, title, trailing]) { Alignment = VerticalAlignment.Bottom }.Flexible(),
                 new Spacer(8),
                 Badge(row.RowType),
                 new Border
@@ -289,7 +289,7 @@ internal sealed class DataTableRowView : Decorator
             return Slot.Detached(actionButton);
         }
 
-        var button = new IconButton("hand.raised", "Block and purge…")
+        var button = new IconButton("hand.raised", DataTable.BlockMenuTitle)
         {
             ImageSize = 13,
             Padding = new Thickness(0),
@@ -298,7 +298,7 @@ internal sealed class DataTableRowView : Decorator
         };
 
         button.Click += (_, _) => OpenActionMenu(button);
-        System.Windows.Automation.AutomationProperties.SetName(button, "Block and purge…");
+        System.Windows.Automation.AutomationProperties.SetName(button, DataTable.BlockMenuTitle);
         actionButton = button;
         actionButtonRowId = rowId;
 
@@ -325,7 +325,7 @@ internal sealed class DataTableRowView : Decorator
             new MenuItem
             {
                 Header = TextStyles.Secondary(
-                    TextStyles.Font(TextStyles.Text("Block and purge…", TextStyle.Body), TextStyle.Caption, FontWeights.SemiBold)),
+                    TextStyles.Font(TextStyles.Text(DataTable.BlockMenuTitle, TextStyle.Body), TextStyle.Caption, FontWeights.SemiBold)),
                 IsEnabled = false
             });
 

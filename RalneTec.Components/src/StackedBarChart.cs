@@ -81,7 +81,7 @@ public sealed class StackedBarChart : ComponentView
       ? new(Buckets, period.Start, period.End, Range)
       : new(Array.Empty<ChartBucket>(), DateTimeOffset.UnixEpoch, DateTimeOffset.UnixEpoch.AddHours(1), Range);
 
-    return ChartLayout.Compose(plot, 180, caption, legendKeys);
+    return ChartLayout.Compose(plot, ChartLayout.ChartHeight, caption, legendKeys);
   }
 
   private sealed class BarPlot(

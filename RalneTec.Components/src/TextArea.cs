@@ -301,7 +301,7 @@ public sealed class LineChart : ComponentView
         if (Period is { } period) (start, end) = (period.Start, period.End);
         else (start, end) = (DateTimeOffset.UnixEpoch, DateTimeOffset.UnixEpoch.AddHours(1));
         return ChartLayout.Compose(new LinePlot(Series, start, end, Range, ValueRange),
-            180, status, legend);
+            ChartLayout.ChartHeight, status, legend);
     }
 
     private sealed class LinePlot : ChartPlot
