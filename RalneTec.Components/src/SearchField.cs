@@ -104,7 +104,7 @@ public sealed class SearchField : Decorator
 
             // If the wrapper's second child is not a TextBlock, only the automation name changes
             // and the visible placeholder keeps the old prompt.
-            if (((Grid) placeholderHost).Children[1] is TextBlock placeholder)
+            if (placeholderHost.Children[1] is TextBlock placeholder)
             {
                 placeholder.Text = value;
             }

@@ -233,7 +233,7 @@ public sealed class LineChart : ComponentView
         nameof(Series), Array.Empty<ChartLineSeries>());
 
     public static readonly DependencyProperty PeriodProperty = Property<LineChart, DateInterval?>(
-        nameof(Period), (DateInterval?)null);
+        nameof(Period), null);
 
     public static readonly DependencyProperty RangeProperty = Property<LineChart, TrendRange>(nameof(Range), TrendRange.Week);
 
