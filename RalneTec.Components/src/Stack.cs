@@ -129,17 +129,17 @@ public sealed class HStack : Panel
                 - fixedLength
                 - totalSpacing
                 - minLength);
-        var fixedNeed = flexible.Sum(child => child.DesiredSize.Width);
+        var flexibleNeed = flexible.Sum(child => child.DesiredSize.Width);
         var grantedLength = 0.0;
         foreach (var child in flexible)
         {
             // Example: room 100 with flexible naturals 150 and 50 (need 200) grants 75 and 25,
             // each half its natural length.
-            if (fixedNeed > room)
+            if (flexibleNeed > room)
             {
                 // Not enough to give everyone their natural length, so share proportionally — never
                 // past it, so a neighbor is squeezed rather than pushed out of the window.
-                var granted = fixedNeed > 0 ? room * child.DesiredSize.Width / fixedNeed : 0;
+                var granted = flexibleNeed > 0 ? room * child.DesiredSize.Width / flexibleNeed : 0;
                 // Remeasuring with the granted width lets the child wrap or trim; the DesiredSize
                 // read next is the reduced one.
                 child.Measure(new Size(granted, availableSize.Height));
@@ -249,23 +249,23 @@ public sealed class VStack : Panel
         var children = VisibleChildren;
         // This running total starts as the gaps and then accumulates every child's height and
         // spacer minimum, becoming the desired height.
-        var spacing = Spacing * Math.Max(0, children.Count - 1);
+        var height = Spacing * Math.Max(0, children.Count - 1);
         var maxWidth = 0.0;
         foreach (var child in children)
         {
             if (child is Spacer spacer)
             {
                 spacer.Measure(new Size(0, 0));
-                spacing += spacer.MinLength;
+                height += spacer.MinLength;
                 continue;
             }
             // Children get the column's width but unlimited height, so each reports its natural
             // height.
             child.Measure(new Size(availableSize.Width, double.PositiveInfinity));
-            spacing += child.DesiredSize.Height;
+            height += child.DesiredSize.Height;
             maxWidth = Math.Max(maxWidth, child.DesiredSize.Width);
         }
-        return new Size(maxWidth, spacing);
+        return new Size(maxWidth, height);
     }
 
     protected override Size ArrangeOverride(Size finalSize)

@@ -439,10 +439,10 @@ public sealed class LineChart : ComponentView
                     var to = points[index + 1];
                     // Control points sit one third of the horizontal span from each end, the usual
                     // Hermite-to-Bézier conversion. Tangents are dY/dX in screen units.
-                    var slope = (to.X - from.X) / 3;
+                    var third = (to.X - from.X) / 3;
                     context.BezierTo(
-                        new Point(from.X + slope, from.Y + slope * tangents[index]),
-                        new Point(to.X - slope, to.Y - slope * tangents[index + 1]),
+                        new Point(from.X + third, from.Y + third * tangents[index]),
+                        new Point(to.X - third, to.Y - third * tangents[index + 1]),
                         to, true, true);
                 }
             }
