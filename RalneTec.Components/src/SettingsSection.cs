@@ -35,13 +35,13 @@ public sealed class SettingsSection : ComponentView
 
     public SettingsSection(
         string title,
-        string? caption = null,
+        string? group = null,
         string? footer = null,
         params UIElement[] children
     )
     {
         // Refresh runs after all four properties are set so Build sees the final values.
-        Title = title; Group = caption; Footer = footer; Content = children; Refresh();
+        Title = title; Group = group; Footer = footer; Content = children; Refresh();
     }
 
     public string Title { get => (string) GetValue(TitleProperty); set => SetValue(TitleProperty, value); }

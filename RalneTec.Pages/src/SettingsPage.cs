@@ -61,7 +61,7 @@ public sealed class SettingsPage : PageView
         [
             new SettingsSection(
                 "Blocklist",
-                caption: "Your data",
+                group: "Your data",
                 footer: "Any terms here are fully blocked and purged. Case insensitive, sub-string match.",
                 children: [blocklist]),
             new SettingsSection("Event types", children: [.. eventTypeRows.Values]),
@@ -73,7 +73,7 @@ public sealed class SettingsPage : PageView
                 children: [idleMinutes]),
             new SettingsSection(
                 "General",
-                caption: "Other settings",
+                group: "Other settings",
                 children:
                 [
                     LeftAligned(new SecondaryButton("Download today's data", model.DownloadTodayData)),
