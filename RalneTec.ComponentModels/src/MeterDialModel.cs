@@ -1,4 +1,5 @@
 using System.Globalization;
+using RalneTec.Core;
 
 namespace RalneTec.ComponentModels;
 
@@ -25,7 +26,7 @@ public sealed record MeterDialModel
 
     public PaletteColor Color { get; }
 
-    public static string MaximumText => 10d.ToString("0", CultureInfo.CurrentCulture);
+    public static string MaximumText => Meters.MaximumScore.ToString("0", CultureInfo.CurrentCulture);
 
     public string AccessibilityLabel => $"{Title} {ScoreText(Score)} out of {MaximumText}";
 
@@ -38,7 +39,7 @@ public sealed record MeterDialModel
     /// Maps the 0 to 10 score to a 0 to 1 fraction clamped at both ends, so 12 gives 1 and -3 gives
     /// 0.
     /// </summary>
-    public static double Fraction(double score) => Math.Min(Math.Max((score - 0d) / 10d, 0), 1);
+    public static double Fraction(double score) => Math.Min(Math.Max((score - Meters.MinimumScore) / (Meters.MaximumScore - Meters.MinimumScore), 0), 1);
 
     /// <summary>
     /// Cubing keeps the share small until the score is high: 5 gives 0.125 and 9 gives about 0.73.
