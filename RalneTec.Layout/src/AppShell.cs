@@ -182,7 +182,7 @@ public sealed class AppShell : Decorator
             // The window exists only once the shell is loaded into one; if it is hosted without a
             // window, the title is left unchanged.
             if (Window.GetWindow(this) is { } window)
-                SystemWindowTitle.Apply(window, "RalneTec Time Tracker");
+                SystemWindowTitle.Apply(window, LayoutModule.WindowTitle);
         };
     }
 
