@@ -85,9 +85,9 @@ public sealed class ActivityPage : PageView
         }
         thresholdPicker.Selection = filters.ShortSessionThreshold;
 
-        if (model.FilterSummary is { } count)
+        if (model.FilterSummary is { } summaryText)
         {
-            summary.Text = count;
+            summary.Text = summaryText;
             // The reset action is offered only when the filters differ from the standard set.
             summary.OnReset = filters.IsStandard ? null : model.ResetFilters;
             filterBar.Summary = summary;

@@ -31,9 +31,9 @@ public sealed class TrendsPage : PageView
         // keys for Update to walk.
         foreach (var chart in Enum.GetValues<TrendChart>())
         {
-            var section = ChartControls.Make(chart, model);
-            controls[chart] = section;
-            sections.Add(section.Section);
+            var sectionControls = ChartControls.Make(chart, model);
+            controls[chart] = sectionControls;
+            sections.Add(sectionControls.Section);
         }
 
         // Streaks has no caption; only personal bests carries one.
@@ -121,7 +121,7 @@ public sealed class TrendsPage : PageView
             {
                 // Starts with no series; the y-axis range of 0 to 10 is fixed for the life of the
                 // chart.
-                lines = new LineChart([], state.Period, state.Range, new ClosedRange<double>(0, 10), state.IsLoading);
+                lines = new LineChart([], state.Period, state.Range, new ClosedRange<double>(Meters.MinimumScore, Meters.MaximumScore), state.IsLoading);
                 canvas = lines;
             }
             else
