@@ -26,7 +26,7 @@ internal sealed class MainWindow : Window
     {
         // Picks up the app's implicit Window style, which a subclass would not get on its own.
         SetResourceReference(StyleProperty, typeof(Window));
-        Title = "RalneTec Time Tracker";
+        Title = RalneTec.Layout.LayoutModule.WindowTitle;
         Width = DefaultWidth;
         Height = DefaultHeight;
         MinWidth = MinimumWidth;
