@@ -15,8 +15,7 @@ public static class AlgorithmModule
     /// <summary>
     /// One signature can span several elements: an element that begins with four spaces continues
     /// the one before it. Element order therefore matters, and the element count is not the
-    /// signature count. The "(docs/stats.md)" suffix and the PeriodStats lines are notes, not
-    /// signatures.
+    /// signature count. The PeriodStats lines are notes, not signatures.
     /// </summary>
     public static readonly IReadOnlyList<string> PublicSurface =
     [
@@ -50,7 +49,7 @@ public static class AlgorithmModule
         "TrendsCalculator.Recommendations(days: IReadOnlyList<(DateTimeOffset Day, IReadOnlyList<DerivedMinute> Minutes)>,",
         "    calendar: Calendar) -> IReadOnlyList<Recommendation>",
         "StatsCalculator.Stats(days: IReadOnlyList<(DateTimeOffset Day, IReadOnlyList<DerivedMinute> Minutes)>,",
-        "    calendar: Calendar) -> PeriodStats (docs/stats.md)",
+        "    calendar: Calendar) -> PeriodStats",
         "PeriodStats: minute totals, day counts, workday span, streak, meter and switch",
         "    figures, peak hours, busiest weekday, RankedMinutes<Mode | Purpose | string> lists",
         "enum ActivityLevel { Low, Medium, High }",

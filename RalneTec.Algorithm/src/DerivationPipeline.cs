@@ -3,7 +3,7 @@ namespace RalneTec.Algorithm;
 using RalneTec.Core;
 
 /// <summary>
-/// The shared derivation pipeline (specification 009-algorithm.md):
+/// The shared derivation pipeline:
 /// samples, events, and idle minutes → one <see cref="DerivedMinute"/>
 /// row per minute, in sequence.
 /// </summary>

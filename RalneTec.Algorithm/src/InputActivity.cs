@@ -17,8 +17,8 @@ public static class ActivityLevelExtensions
 }
 
 /// <summary>
-/// Input activity and its intensity levels (specification
-/// 030-working-detection.md). Keyboard is judged by key presses alone;
+/// Input activity and its intensity levels.
+/// Keyboard is judged by key presses alone;
 /// intensity choices are labelled and isolated so they can be tuned
 /// without re-architecting detection.
 /// </summary>
