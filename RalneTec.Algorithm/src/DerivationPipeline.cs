@@ -22,7 +22,7 @@ public static class DerivationPipeline
         IReadOnlySet<ContextMetric>? disabledMetrics = null)
     {
         // Shares one empty set so a missing argument needs no null checks further down.
-        var busySetMetrics = disabledMetrics ?? noDisabledMetrics;
+        var disabled = disabledMetrics ?? noDisabledMetrics;
         var rows = new List<DerivedMinute>(minuteInputs.Count);
         foreach (var input in minuteInputs)
         {
@@ -48,10 +48,10 @@ public static class DerivationPipeline
                 MinuteMeters.None);
             // Signals see the unfinished row together with every earlier row; the row is stored
             // only after they are computed.
-            MinuteSignals base_inputs = SignalCalculator.Signals(
-                derived, input.Sample, rows, busySetMetrics);
+            MinuteSignals signals = SignalCalculator.Signals(
+                derived, input.Sample, rows, disabled);
 
-            rows.Add(derived with { Signals = base_inputs });
+            rows.Add(derived with { Signals = signals });
         }
 
         // Samples are passed by position, one per minute, and may be null for unobserved minutes
@@ -105,16 +105,16 @@ public static class DerivationPipeline
         // ------------------------------------------------------------------
         // 2. Session starts per derived minute, and their distinct start seconds.
         // ------------------------------------------------------------------
-        var derived_flag_counts = new Dictionary<int, int>();
-        var switched_minutes = new Dictionary<int, HashSet<int>>();
+        var sessionStarts = new Dictionary<int, int>();
+        var startSeconds = new Dictionary<int, HashSet<int>>();
         foreach (FocusSession session in day.Sessions)
         {
             if (MinuteIndex(session.Start, target_day, count) is not { } index) continue;
-            derived_flag_counts[index] = derived_flag_counts.GetValueOrDefault(index, 0) + 1;
-            if (!switched_minutes.TryGetValue(index, out HashSet<int>? set))
+            sessionStarts[index] = sessionStarts.GetValueOrDefault(index, 0) + 1;
+            if (!startSeconds.TryGetValue(index, out HashSet<int>? set))
             {
                 set = [];
-                switched_minutes[index] = set;
+                startSeconds[index] = set;
             }
             // Stores seconds since the day start, so two sessions starting in the same second
             // count as one switch.
@@ -151,8 +151,8 @@ public static class DerivationPipeline
             MinuteSample? sample = samples.TryGetValue(index, out List<SessionMinute>? list)
                 ? MinuteSampleBuilder.Build(
                     span, list, sessions,
-                    derived_flag_counts.GetValueOrDefault(index, 0),
-                    switched_minutes.TryGetValue(index, out HashSet<int>? switched) ? switched.Count : 0,
+                    sessionStarts.GetValueOrDefault(index, 0),
+                    startSeconds.TryGetValue(index, out HashSet<int>? switched) ? switched.Count : 0,
                     day.MediaSessions, now)
                 : null;
 

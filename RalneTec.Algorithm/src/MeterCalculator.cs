@@ -109,9 +109,9 @@ public static class MeterCalculator
         // 0.24, and zero input gives 1.
         var quiet = 1 - Saturated(Math.Pow(sample.InputActiveSeconds / 30d, 2));
 
-        var before = new List<double>();
-        // The window covers ten minutes on both sides, so it also looks at minutes after this one
-        // despite the list's name. Only producing minutes contribute.
+        var neighbours = new List<double>();
+        // The window covers ten minutes on both sides, so it also looks at minutes after this one.
+        // Only producing minutes contribute.
         var last = Math.Min(minutes.Count, at + 1 + 10);
         var first = Math.Max(0, at - 10);
         for (var position = first; position < last; position++)
@@ -119,11 +119,11 @@ public static class MeterCalculator
             if (position == at) continue;
             var family = minutes[position].Mode.Family();
             if (family == ModeFamily.Producing)
-                before.Add(minutes[position].Intensity);
+                neighbours.Add(minutes[position].Intensity);
         }
         // With no producing neighbours the mean is null, which gives zero concentration and so
         // zero for the meter.
-        var concentration = Saturated((Mean(before) ?? 0) / 0.3);
+        var concentration = Saturated((Mean(neighbours) ?? 0) / 0.3);
 
         return quiet * concentration * IdleDecay(at, minutes);
     }
@@ -165,12 +165,12 @@ public static class MeterCalculator
         // Weight is 1 for this minute and falls by 0.05 per minute back.
         double Recency(int position) => 1.0 - (double)(at - position) / window;
         // Purpose changes are counted only among minutes whose purpose is known.
-        var work = active.Where(position => minutes[position].Purpose != Purpose.Unknown).ToList();
+        var known = active.Where(position => minutes[position].Purpose != Purpose.Unknown).ToList();
         double recencyWeightedChanges = 0;
-        for (var index = 1; index < work.Count; index++)
+        for (var index = 1; index < known.Count; index++)
         {
-            if (minutes[work[index - 1]].Purpose != minutes[work[index]].Purpose)
-                recencyWeightedChanges += Recency(work[index]);
+            if (minutes[known[index - 1]].Purpose != minutes[known[index]].Purpose)
+                recencyWeightedChanges += Recency(known[index]);
         }
 
         var weightByApplication = new Dictionary<string, double>(StringComparer.Ordinal);

@@ -15,7 +15,7 @@ public static class StatsCalculator
         var lockStreaks = days.SelectMany(entry => StreakCalculator.LockedInStreaks(entry.Minutes)).ToList();
         // A day counts as active only with at least 60 active minutes; the per-day averages and
         // start and end times below use only these days.
-        var vividDayCount = days.Where(entry => MeterCalculator.ActiveMinutes(entry.Minutes) >= 60).ToList();
+        var activeDays = days.Where(entry => MeterCalculator.ActiveMinutes(entry.Minutes) >= 60).ToList();
         // Switches are counted within each day, so the change from one day's last minute to the
         // next day's first is never counted.
         var dayAppSwitches = days.Sum(entry => AppSwitchCount(entry.Minutes));
@@ -31,10 +31,10 @@ public static class StatsCalculator
             CallMinutes = all.Count(minute => minute.Mode == Mode.Talking),
             WatchingMinutes = all.Count(minute => minute.Mode == Mode.Watching),
             TrackedDays = days.Count(entry => entry.Minutes.Any(minute => !minute.Mode.IsAway())),
-            ActiveDays = vividDayCount.Count,
-            AverageActiveMinutesPerActiveDay = MeterCalculator.Mean([.. vividDayCount.Select(entry => (double)MeterCalculator.ActiveMinutes(entry.Minutes))]),
-            AverageFirstActiveMinuteOfDay = RoundedMean(vividDayCount.Select(entry => FirstActiveMinuteOfDay(entry.Minutes, calendar)).OfType<int>().ToList()),
-            AverageLastActiveMinuteOfDay = RoundedMean(vividDayCount.Select(entry => LastActiveMinuteOfDay(entry.Minutes, calendar)).OfType<int>().ToList()),
+            ActiveDays = activeDays.Count,
+            AverageActiveMinutesPerActiveDay = MeterCalculator.Mean([.. activeDays.Select(entry => (double)MeterCalculator.ActiveMinutes(entry.Minutes))]),
+            AverageFirstActiveMinuteOfDay = RoundedMean(activeDays.Select(entry => FirstActiveMinuteOfDay(entry.Minutes, calendar)).OfType<int>().ToList()),
+            AverageLastActiveMinuteOfDay = RoundedMean(activeDays.Select(entry => LastActiveMinuteOfDay(entry.Minutes, calendar)).OfType<int>().ToList()),
             LockedInMinutes = lockStreaks.Sum(streak => streak.Minutes),
             LockedInStreakCount = lockStreaks.Count,
             LongestLockedInStreakMinutes = lockStreaks.Count == 0 ? 0 : lockStreaks.Max(streak => streak.Minutes),

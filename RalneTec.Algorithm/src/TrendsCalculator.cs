@@ -237,30 +237,30 @@ public static class TrendsCalculator
             return [];
         }
 
-        var active = days.Select(entry => entry.Minutes).ToList();
+        var minutes = days.Select(entry => entry.Minutes).ToList();
 
         // Recommendations keep this fixed order, and checks that return null are dropped.
-        return new[] { MeetingsInPeakHours(active, calendar), FewerContextSwitches(active), BatchAdmin(active), TakeBreaks(active) }.OfType<Recommendation>().ToList();
+        return new[] { MeetingsInPeakHours(minutes, calendar), FewerContextSwitches(minutes), BatchAdmin(minutes), TakeBreaks(minutes) }.OfType<Recommendation>().ToList();
     }
 
     internal static Recommendation? MeetingsInPeakHours(IReadOnlyList<IReadOnlyList<DerivedMinute>> days, Calendar calendar)
     {
-        // Holds at most two hours. When no work minutes exist it is empty, no twilight minute can
+        // Holds at most two hours. When no work minutes exist it is empty, no call minute can
         // match, and the result is null.
         var peakHours = PeakWorkHours(days, calendar);
         var peakHourSet = peakHours.ToHashSet();
 
-        var twilightMinutes = days.SelectMany(day => day).Count(minute => minute.Mode == Mode.Talking && peakHourSet.Contains(calendar.GetComponent(Calendar.Component.Hour, minute.MinuteStart)));
+        var peakCallMinutes = days.SelectMany(day => day).Count(minute => minute.Mode == Mode.Talking && peakHourSet.Contains(calendar.GetComponent(Calendar.Component.Hour, minute.MinuteStart)));
 
         // The 30-minute threshold is a total across all days, not a daily figure.
-        if (twilightMinutes < 30)
+        if (peakCallMinutes < 30)
         {
             return null;
         }
 
         var label = string.Join(" and ", peakHours.Order().Select(hour => hour.ToString("00", CultureInfo.InvariantCulture) + ":00"));
 
-        return new Recommendation("meetings-in-peak-hours", "Move meetings out of your peak hours", Invariant($"{twilightMinutes} minutes of calls fell inside ") + label + ", your most productive hours.");
+        return new Recommendation("meetings-in-peak-hours", "Move meetings out of your peak hours", Invariant($"{peakCallMinutes} minutes of calls fell inside ") + label + ", your most productive hours.");
     }
 
     internal static IReadOnlyList<int> PeakWorkHours(IReadOnlyList<IReadOnlyList<DerivedMinute>> days, Calendar calendar)
@@ -298,25 +298,25 @@ public static class TrendsCalculator
             return null;
         }
 
-        var inProductiveDay = new Dictionary<AppPair, int>();
+        var switchCounts = new Dictionary<AppPair, int>();
 
         foreach (var day in fragmentedDays)
         {
             foreach ((var pair, var count) in ContextSwitchCounts(day))
             {
-                inProductiveDay[pair] = inProductiveDay.GetValueOrDefault(pair) + count;
+                switchCounts[pair] = switchCounts.GetValueOrDefault(pair) + count;
             }
         }
 
         // Ties in switch count are ordered by the two app names using ordinal comparison, so the
         // output does not depend on culture or dictionary order.
-        var topPairs = inProductiveDay.OrderByDescending(entry => entry.Value).ThenBy(entry => entry.Key.First, StringComparer.Ordinal).ThenBy(entry => entry.Key.Second, StringComparer.Ordinal).Take(2).Select(entry => entry.Key.Label).ToList();
+        var topPairs = switchCounts.OrderByDescending(entry => entry.Value).ThenBy(entry => entry.Key.First, StringComparer.Ordinal).ThenBy(entry => entry.Key.Second, StringComparer.Ordinal).Take(2).Select(entry => entry.Key.Label).ToList();
 
-        var scoring = topPairs.Count == 0 ? "" : " Most frequent switches: " + string.Join("; ", topPairs) + ".";
+        var frequentSwitches = topPairs.Count == 0 ? "" : " Most frequent switches: " + string.Join("; ", topPairs) + ".";
 
         // The threshold is shown through Score(0.5), so the text stays in line with the 0.5 cutoff
         // used above.
-        return new Recommendation("fewer-context-switches", "Fewer context switches", Invariant($"{fragmentedDays.Count} day{(fragmentedDays.Count == 1 ? "" : "s")} averaged a chaos ") + "above " + PrintfOneDecimal(MeterCalculator.Score(0.5)) + " out of " + Invariant($"{10} across the day.") + scoring);
+        return new Recommendation("fewer-context-switches", "Fewer context switches", Invariant($"{fragmentedDays.Count} day{(fragmentedDays.Count == 1 ? "" : "s")} averaged a chaos ") + "above " + PrintfOneDecimal(MeterCalculator.Score(0.5)) + " out of " + Invariant($"{10} across the day.") + frequentSwitches);
     }
 
     internal static Recommendation? BatchAdmin(IReadOnlyList<IReadOnlyList<DerivedMinute>> days)
