@@ -9,13 +9,12 @@ internal static class MediaCoverage
     public static double Seconds(
         MediaStream of, DateInterval within, IReadOnlyList<MediaSession> sessions, DateTimeOffset now)
     {
-        var span = within;
         var overlaps = new List<DateInterval>();
         foreach (var session in sessions)
         {
             if (session.Stream != of) continue;
-            var start = Max(session.Start, span.Start);
-            var end = Min(session.EndAssumingNow(now), span.End);
+            var start = Max(session.Start, within.Start);
+            var end = Min(session.EndAssumingNow(now), within.End);
             // Only the part inside the span is kept. Sessions that miss it or are empty are
             // dropped.
             if (start < end) overlaps.Add(new DateInterval(start, end));
@@ -23,7 +22,7 @@ internal static class MediaCoverage
 
         // The running maximum keeps overlapping sessions from being counted twice.
         double seconds = 0;
-        var covered = span.Start;
+        var covered = within.Start;
         // Sorting by start lets 'covered' only move forward.
         foreach (var overlap in overlaps.OrderBy(overlap => overlap.Start))
         {

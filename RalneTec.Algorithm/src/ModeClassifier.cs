@@ -85,14 +85,13 @@ internal static class ModeClassifier
 
     public static IReadOnlyList<Mode> Rank(IReadOnlyList<Mode> modes, Sample @in, Mode? previousMode)
     {
-        var sample = @in;
         var ranked = modes.ToList();
         // Ties on weighted seconds keep the previous mode, so the result does not flicker; any
         // remaining tie falls back to the order of ActiveModes, making the sort deterministic.
         ranked.Sort((left, right) =>
         {
-            var leftSeconds = WeightedSeconds(left, sample);
-            var rightSeconds = WeightedSeconds(right, sample);
+            var leftSeconds = WeightedSeconds(left, @in);
+            var rightSeconds = WeightedSeconds(right, @in);
             if (leftSeconds != rightSeconds) return rightSeconds.CompareTo(leftSeconds);
             var leftPrevious = left == previousMode;
             var rightPrevious = right == previousMode;

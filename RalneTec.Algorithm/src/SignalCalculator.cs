@@ -83,7 +83,6 @@ internal static class SignalCalculator
     {
         if (OutlierScore(of, history) is not { } total)
             return null;
-        var index = total;
         var decay = 1d;
         // Adds up to nine earlier minutes, each weighted by a further factor of 0.8, so the first
         // is 0.8 and the ninth about 0.13; an away minute ends the run.
@@ -95,10 +94,10 @@ internal static class SignalCalculator
             decay *= 0.8;
             // Each earlier minute is scored against only the history before it, so its theme never
             // includes itself or later minutes.
-            index += decay * (OutlierScore(history[previous], new ListPrefix<DerivedMinute>(history, previous)) ?? 0);
+            total += decay * (OutlierScore(history[previous], new ListPrefix<DerivedMinute>(history, previous)) ?? 0);
         }
         // Halves the sum before clamping to the range 0 to 1.
-        return Clamped(index / (1 + 1));
+        return Clamped(total / (1 + 1));
     }
 
     public static double Share(double count, double of) => Math.Min(count / of, 1);
