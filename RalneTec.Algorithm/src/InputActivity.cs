@@ -27,14 +27,14 @@ public static class InputActivity
     /// <summary>
     /// With 200 presses as full scale, 30 presses give 0.15 (medium) and 100 give 0.5 (high).
     /// </summary>
-    public static ActivityLevel KeyboardLevel(Sample of) => Level(of.KeyPresses / 200d);
+    public static ActivityLevel KeyboardLevel(Sample of) => Level(of.KeyPresses / Weights.ReferenceKeyPressesPerMinute);
 
     /// <summary>
     /// The strongest channel decides, each scaled to its own full value: 20 clicks alone give 0.5,
     /// which is high.
     /// </summary>
     public static ActivityLevel MouseLevel(Sample of) => Level(
-        new[] { of.Clicks / 40d, of.Drags / 80d, of.ScrollTicks / 1000d, of.MouseDistance / 6000d }.Max());
+        new[] { of.Clicks / Weights.ReferenceClicksPerMinute, of.Drags / Weights.ReferenceDragsPerMinute, of.ScrollTicks / Weights.ReferenceScrollTicksPerMinute, of.MouseDistance / Weights.ReferenceMouseDistancePerMinute }.Max());
 
     /// <summary>A minute counts as active when it holds more than five one-second samples with input.</summary>
     public static bool IsActive(SessionMinute minute) => minute.SamplesWithInput > 5;
@@ -46,6 +46,6 @@ public static class InputActivity
 
     /// <summary>The shared activity thresholds.</summary>
     internal static ActivityLevel Level(double forShare) =>
-        forShare >= 0.5 ? ActivityLevel.High :
-        forShare >= 0.15 ? ActivityLevel.Medium : ActivityLevel.Low;
+        forShare >= Weights.HighActivityShare ? ActivityLevel.High :
+        forShare >= Weights.MediumActivityShare ? ActivityLevel.Medium : ActivityLevel.Low;
 }

@@ -56,7 +56,7 @@ public static class MeterCalculator
         double weighted = 0, total = 0, weight = 1;
         // At most five minutes, this one and four before. Example: at = 2 gives first = 0, so only
         // three minutes are averaged.
-        var first = Math.Max(0, at + 1 - 5);
+        var first = Math.Max(0, at + 1 - Weights.MeterSmoothingWindowMinutes);
         for (var position = at; position >= first; position--)
         {
             // A break here also leaves total above zero, because the current minute was added
@@ -64,7 +64,7 @@ public static class MeterCalculator
             if (minutes[position].Mode.IsAway()) break;
             weighted += weight * raw[position];
             total += weight;
-            weight *= 0.25;
+            weight *= Weights.MeterSmoothingDecay;
         }
 
         // Dividing by the summed weights keeps a shortened window on the same scale. Example: raw
@@ -77,9 +77,9 @@ public static class MeterCalculator
     {
         if (!minute.Mode.IsActive() || Weights.BreakPurposes.Contains(minute.Purpose)) return 0;
         // 120 presses give tanh(1), about 0.76; the value only approaches 1 as presses grow.
-        var presses = Saturated((sample?.KeyPresses ?? 0) / 120d);
+        var presses = Saturated((sample?.KeyPresses ?? 0) / Weights.ReferenceLockedInKeyPresses);
         // Even with no typing, an attentive minute keeps 30% credit.
-        var typing = 0.3
+        var typing = Weights.LockedInKeyFloor
                      + 0.7 * presses;
         return Attention(minute) * typing;
     }
@@ -89,11 +89,11 @@ public static class MeterCalculator
     {
         if (minute.Mode.Family() != ModeFamily.Producing || Weights.BreakPurposes.Contains(minute.Purpose)) return 0;
         // Intensity 0.23 maps to tanh(1), about 0.76.
-        var work = Saturated(minute.Intensity / 0.23);
+        var work = Saturated(minute.Intensity / Weights.ReferenceProductiveIntensity);
         // At full relevance and zero efficiency the credit drops by at most 15%. A missing
         // efficiency counts as 1, so there is no penalty.
         var efficiency = 1 - (minute.Signals.EfficiencyRelevance
-                              * 0.15
+                              * Weights.EfficiencyWeightInProductivity
                               * (1 - (minute.Signals.Efficiency ?? 1)));
         return work * efficiency;
     }
@@ -107,13 +107,13 @@ public static class MeterCalculator
 
         // Quiet falls with the square of input seconds. 30 active seconds give 1 - tanh(1), about
         // 0.24, and zero input gives 1.
-        var quiet = 1 - Saturated(Math.Pow(sample.InputActiveSeconds / 30d, 2));
+        var quiet = 1 - Saturated(Math.Pow(sample.InputActiveSeconds / Weights.ReferenceDeepInputSeconds, 2));
 
         var neighbours = new List<double>();
         // The window covers ten minutes on both sides, so it also looks at minutes after this one.
         // Only producing minutes contribute.
-        var last = Math.Min(minutes.Count, at + 1 + 10);
-        var first = Math.Max(0, at - 10);
+        var last = Math.Min(minutes.Count, at + 1 + Weights.DeepInThoughtWindowMinutes);
+        var first = Math.Max(0, at - Weights.DeepInThoughtWindowMinutes);
         for (var position = first; position < last; position++)
         {
             if (position == at) continue;
@@ -123,7 +123,7 @@ public static class MeterCalculator
         }
         // With no producing neighbours the mean is null, which gives zero concentration and so
         // zero for the meter.
-        var concentration = Saturated((Mean(neighbours) ?? 0) / 0.3);
+        var concentration = Saturated((Mean(neighbours) ?? 0) / Weights.ReferenceDeepIntensity);
 
         return quiet * concentration * IdleDecay(at, minutes);
     }
@@ -141,7 +141,7 @@ public static class MeterCalculator
         {
             run += 1;
         }
-        return Math.Pow(0.8, run);
+        return Math.Pow(Weights.DeepIdleDecayFactor, run);
     }
 
     /// <summary>
@@ -152,7 +152,7 @@ public static class MeterCalculator
     {
         if (minutes[at].Mode == Mode.Absent) return null;
 
-        var window = 20;
+        var window = Weights.ChaosWindowMinutes;
         var active = new List<int>();
         for (var position = Math.Max(0, (at + 1) - window); position <= at; position++)
         {
@@ -160,7 +160,7 @@ public static class MeterCalculator
         }
         // With fewer than 10 non-break minutes in the window, too little remains to judge, so null
         // is returned.
-        if (active.Count < 10) return null;
+        if (active.Count < Weights.ChaosMinimumPresentMinutes) return null;
 
         // Weight is 1 for this minute and falls by 0.05 per minute back.
         double Recency(int position) => 1.0 - (double)(at - position) / window;
@@ -186,10 +186,10 @@ public static class MeterCalculator
 
         // Three recent changes or one extra effective app each give the raw value about 1 before
         // tanh.
-        var switching = recencyWeightedChanges / 3d;
-        var apps = effectiveApps / 1d;
-        return Saturated((0.6 * switching)
-                         + (0.4 * apps));
+        var switching = recencyWeightedChanges / Weights.ReferencePurposeSwitches;
+        var apps = effectiveApps / Weights.ReferenceExtraApps;
+        return Saturated((Weights.PurposeSwitchWeightInChaos * switching)
+                         + (Weights.AppSpreadWeightInChaos * apps));
     }
 
     /// <summary>
@@ -218,7 +218,7 @@ public static class MeterCalculator
     }
 
     /// <summary>A fraction as the 0..10 score shown to the person.</summary>
-    internal static double Score(double? fill) => 0 + (10 * (fill ?? 0));
+    internal static double Score(double? fill) => RalneTec.Core.Meters.MinimumScore + ((RalneTec.Core.Meters.MaximumScore - RalneTec.Core.Meters.MinimumScore) * (fill ?? 0));
 
     /// <summary>How many of the minutes are active.</summary>
     public static int ActiveMinutes(IReadOnlyList<DerivedMinute> minutes)

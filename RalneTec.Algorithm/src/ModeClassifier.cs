@@ -16,8 +16,8 @@ internal static class ModeClassifier
         // Absence and a missing sample outrank everything, including a live microphone, so a call
         // is never reported while the person is away.
         if (sample is null || isAbsent) return Gated(Mode.Absent);
-        if (sample.MicrophoneSeconds >= 15) return Gated(Mode.Talking);
-        var quiet = sample.InputActiveSeconds <= 5;
+        if (sample.MicrophoneSeconds >= Weights.TalkingMicrophoneThresholdSeconds) return Gated(Mode.Talking);
+        var quiet = sample.InputActiveSeconds <= Weights.LowInputThresholdSeconds;
         var watchable = quiet && HasWatchableMedia(sample, isMusic);
         var watchableVideo = quiet && HasWatchableVideo(sample, isMusic);
         // Idle yields to video only: idle with audio-only output still counts as idle, while idle
@@ -40,10 +40,10 @@ internal static class ModeClassifier
     }
 
     public static bool HasWatchableMedia(Sample sample, bool isMusic) =>
-        !isMusic && Math.Max(sample.FocusedAppOutputSeconds, sample.FocusedAppVideoSeconds) >= 30;
+        !isMusic && Math.Max(sample.FocusedAppOutputSeconds, sample.FocusedAppVideoSeconds) >= Weights.WatchingMediaThresholdSeconds;
 
     public static bool HasWatchableVideo(Sample sample, bool isMusic) =>
-        !isMusic && sample.FocusedAppVideoSeconds >= 30;
+        !isMusic && sample.FocusedAppVideoSeconds >= Weights.WatchingMediaThresholdSeconds;
 
     public static double WeightedSeconds(Mode of, Sample @in) =>
         ActivitySeconds(of, @in) * Weights.ActivitySecondsWeights.GetValueOrDefault(of, 1);
@@ -76,10 +76,10 @@ internal static class ModeClassifier
 
     public static IReadOnlyList<(double value, double capacity)> PrimaryActivities(Mode of, Sample @in) => of switch
     {
-        Mode.Typing => [(@in.KeyPresses, 200)],
-        Mode.Clicking => [(@in.Clicks, 40), (@in.Drags, 80)],
-        Mode.Scrolling => [(@in.ScrollTicks, 1_000)],
-        Mode.Navigating => [(@in.FocusSwitches, 10)],
+        Mode.Typing => [(@in.KeyPresses, Weights.ReferenceKeyPressesPerMinute)],
+        Mode.Clicking => [(@in.Clicks, Weights.ReferenceClicksPerMinute), (@in.Drags, Weights.ReferenceDragsPerMinute)],
+        Mode.Scrolling => [(@in.ScrollTicks, Weights.ReferenceScrollTicksPerMinute)],
+        Mode.Navigating => [(@in.FocusSwitches, Weights.ReferenceFocusSwitchesPerMinute)],
         _ => [],
     };
 

@@ -28,7 +28,7 @@ internal static class SignalCalculator
         foreach (var feature in efficiencyFeatures)
             sum += weights.GetValueOrDefault(feature) * features.GetValueOrDefault(feature);
         // Non-work purposes get half relevance.
-        var relevance = Weights.WorkPurposes.Contains(of.Purpose) ? 1d : 0.5;
+        var relevance = Weights.WorkPurposes.Contains(of.Purpose) ? Weights.WorkEfficiencyRelevance : Weights.OtherEfficiencyRelevance;
         return new(Clamped(sum), relevance);
     }
 
@@ -40,10 +40,10 @@ internal static class SignalCalculator
         return new Dictionary<EfficiencyFeature, double>
         {
             [EfficiencyFeature.ModifierShare] = total > 0 ? of.ModifierPresses / total : 0,
-            [EfficiencyFeature.KeyRate] = Share(of.KeyPresses, 200),
-            [EfficiencyFeature.MouseMovement] = Share(of.MouseDistance, 6000),
-            [EfficiencyFeature.ClickRate] = Share(of.Clicks, 40),
-            [EfficiencyFeature.PasteboardRate] = Share(of.PasteboardChanges, 10)
+            [EfficiencyFeature.KeyRate] = Share(of.KeyPresses, Weights.ReferenceKeyPressesPerMinute),
+            [EfficiencyFeature.MouseMovement] = Share(of.MouseDistance, Weights.ReferenceMouseDistancePerMinute),
+            [EfficiencyFeature.ClickRate] = Share(of.Clicks, Weights.ReferenceClicksPerMinute),
+            [EfficiencyFeature.PasteboardRate] = Share(of.PasteboardChanges, Weights.ReferencePasteboardChangesPerMinute)
         };
     }
 
@@ -56,7 +56,7 @@ internal static class SignalCalculator
         double themeCount = theme.Count;
         var score = 0d;
         // Rare means under 20 percent of the theme: 3 matches out of 20 is 0.15.
-        bool IsRare(Func<DerivedMinute, bool> matches) => theme.Count(matches) / themeCount < 0.2;
+        bool IsRare(Func<DerivedMinute, bool> matches) => theme.Count(matches) / themeCount < Weights.ReferenceThemeShare;
         if (IsRare(minute => minute.Purpose == of.Purpose))
             score = Math.Max(score, Weights.OutlierWeights.GetValueOrDefault(OutlierLevel.Purpose));
         if (of.FocusedApp is { } app && IsRare(minute => minute.FocusedApp == app))
@@ -71,12 +71,12 @@ internal static class SignalCalculator
         for (var index = before.Count - 1; index >= 0; index--)
         {
             var minute = before[index];
-            if (minute.Mode.IsAway() || minutes.Count == 20)
+            if (minute.Mode.IsAway() || minutes.Count == Weights.ThemeWindowMinutes)
                 break;
             minutes.Add(minute);
         }
         // Returned newest first.
-        return minutes.Count == 20 ? minutes : null;
+        return minutes.Count == Weights.ThemeWindowMinutes ? minutes : null;
     }
 
     public static double? Distractedness(DerivedMinute of, IReadOnlyList<DerivedMinute> history)
@@ -86,18 +86,18 @@ internal static class SignalCalculator
         var decay = 1d;
         // Adds up to nine earlier minutes, each weighted by a further factor of 0.8, so the first
         // is 0.8 and the ninth about 0.13; an away minute ends the run.
-        for (var age = 1; age < 10; age++)
+        for (var age = 1; age < Weights.DistractionWindowMinutes; age++)
         {
             var previous = history.Count - age;
             if (previous < 0 || history[previous].Mode.IsAway())
                 break;
-            decay *= 0.8;
+            decay *= Weights.DistractionDecayFactor;
             // Each earlier minute is scored against only the history before it, so its theme never
             // includes itself or later minutes.
             total += decay * (OutlierScore(history[previous], new ListPrefix<DerivedMinute>(history, previous)) ?? 0);
         }
         // Halves the sum before clamping to the range 0 to 1.
-        return Clamped(total / (1 + 1));
+        return Clamped(total / Weights.ReferenceOutlierSum);
     }
 
     public static double Share(double count, double of) => Math.Min(count / of, 1);

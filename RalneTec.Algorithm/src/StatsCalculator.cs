@@ -15,7 +15,7 @@ public static class StatsCalculator
         var lockStreaks = days.SelectMany(entry => StreakCalculator.LockedInStreaks(entry.Minutes)).ToList();
         // A day counts as active only with at least 60 active minutes; the per-day averages and
         // start and end times below use only these days.
-        var activeDays = days.Where(entry => MeterCalculator.ActiveMinutes(entry.Minutes) >= 60).ToList();
+        var activeDays = days.Where(entry => MeterCalculator.ActiveMinutes(entry.Minutes) >= Weights.ActiveDayMinimumActiveMinutes).ToList();
         // Switches are counted within each day, so the change from one day's last minute to the
         // next day's first is never counted.
         var dayAppSwitches = days.Sum(entry => AppSwitchCount(entry.Minutes));
@@ -51,7 +51,7 @@ public static class StatsCalculator
             BusiestWeekday = BusiestWeekday(days, calendar),
             MinutesByMode = Ranked(all.Where(minute => minute.Mode != Mode.Absent).Select(minute => minute.Mode), Comparer<Mode>.Default),
             MinutesByPurpose = Ranked(present.Where(minute => minute.Purpose != Purpose.Unknown).Select(minute => minute.Purpose), Comparer<Purpose>.Default),
-            TopApps = Ranked(present.Select(minute => minute.FocusedApp).OfType<string>(), StringComparer.Ordinal).Take(5).ToEquatableList()
+            TopApps = Ranked(present.Select(minute => minute.FocusedApp).OfType<string>(), StringComparer.Ordinal).Take(Weights.StatsTopAppCount).ToEquatableList()
         };
     }
 

@@ -13,18 +13,18 @@ public static class StreakCalculator {
             DerivedMinute minute = minutes[position];
 
             if (openStart is { } start) {
-                if (minute.Mode.IsAway() || TrailingAverage(minutes, position) < 0.3) {
+                if (minute.Mode.IsAway() || TrailingAverage(minutes, position) < Weights.StreakEndThreshold) {
                     streaks.Add(Streak(minutes, start, position, peak));
                     openStart = null;
                     openable = position;
                 } else {
                     peak = Math.Max(peak, minute.Meters.LockedIn);
                 }
-            } else if (position + 1 - 10 >= openable
-                       && TrailingAverage(minutes, position) > 0.5) {
-                int first = position + 1 - 10;
+            } else if (position + 1 - Weights.StreakWindowMinutes >= openable
+                       && TrailingAverage(minutes, position) > Weights.StreakStartThreshold) {
+                int first = position + 1 - Weights.StreakWindowMinutes;
                 openStart = first;
-                peak = Enumerable.Range(first, 10)
+                peak = Enumerable.Range(first, Weights.StreakWindowMinutes)
                     .Max(position => minutes[position].Meters.LockedIn);
             }
 
@@ -96,7 +96,7 @@ public static class StreakCalculator {
     }
 
     internal static bool IsActiveDay(IReadOnlyList<DerivedMinute> minutes) =>
-        MeterCalculator.ActiveMinutes(minutes) >= 60;
+        MeterCalculator.ActiveMinutes(minutes) >= Weights.ActiveDayMinimumActiveMinutes;
 
     internal static bool OnlyWeekendBetween(
         DateTimeOffset earlier,
@@ -117,10 +117,10 @@ public static class StreakCalculator {
 
     internal static double TrailingAverage(IReadOnlyList<DerivedMinute> minutes, int endingAt) {
         var total = 0.0;
-        for (var position = Math.Max(0, endingAt + 1 - 10); position <= endingAt; position++) {
+        for (var position = Math.Max(0, endingAt + 1 - Weights.StreakWindowMinutes); position <= endingAt; position++) {
             total += minutes[position].Meters.LockedIn;
         }
-        return total / 10;
+        return total / Weights.StreakWindowMinutes;
     }
 
     internal static LockedInStreak Streak(IReadOnlyList<DerivedMinute> minutes, int from, int to, double peak) =>

@@ -232,7 +232,7 @@ public static class TrendsCalculator
     {
         // At least five active days are needed before any advice is given, though every listed
         // day, active or not, feeds the checks below.
-        if (days.Count(entry => StreakCalculator.IsActiveDay(entry.Minutes)) < 5)
+        if (days.Count(entry => StreakCalculator.IsActiveDay(entry.Minutes)) < Weights.RecommendationMinimumActiveDays)
         {
             return [];
         }
@@ -253,7 +253,7 @@ public static class TrendsCalculator
         var peakCallMinutes = days.SelectMany(day => day).Count(minute => minute.Mode == Mode.Talking && peakHourSet.Contains(calendar.GetComponent(Calendar.Component.Hour, minute.MinuteStart)));
 
         // The 30-minute threshold is a total across all days, not a daily figure.
-        if (peakCallMinutes < 30)
+        if (peakCallMinutes < Weights.MeetingMinutesInPeakHoursThreshold)
         {
             return null;
         }
@@ -284,14 +284,14 @@ public static class TrendsCalculator
 
         // Ranks hours by mean intensity of active work minutes, with ties going to the earlier
         // hour.
-        return Enumerable.Range(0, HOURS).Where(hour => workMinutes[hour] > 0).Select(hour => (Hour: hour, Mean: intensitySum[hour] / workMinutes[hour])).OrderByDescending(entry => entry.Mean).ThenBy(entry => entry.Hour).Take(2).Select(entry => entry.Hour).ToList();
+        return Enumerable.Range(0, HOURS).Where(hour => workMinutes[hour] > 0).Select(hour => (Hour: hour, Mean: intensitySum[hour] / workMinutes[hour])).OrderByDescending(entry => entry.Mean).ThenBy(entry => entry.Hour).Take(Weights.PeakProductivityHourCount).Select(entry => entry.Hour).ToList();
     }
 
     internal static Recommendation? FewerContextSwitches(IReadOnlyList<IReadOnlyList<DerivedMinute>> days)
     {
         // Only days whose mean chaos exceeds 0.5 are counted, and their switch counts are summed
         // together.
-        var fragmentedDays = days.Where(day => MeterCalculator.MeanChaos(day) > 0.5).ToList();
+        var fragmentedDays = days.Where(day => MeterCalculator.MeanChaos(day) > Weights.ChaosRecommendationThreshold).ToList();
 
         if (fragmentedDays.Count == 0)
         {
@@ -310,13 +310,13 @@ public static class TrendsCalculator
 
         // Ties in switch count are ordered by the two app names using ordinal comparison, so the
         // output does not depend on culture or dictionary order.
-        var topPairs = switchCounts.OrderByDescending(entry => entry.Value).ThenBy(entry => entry.Key.First, StringComparer.Ordinal).ThenBy(entry => entry.Key.Second, StringComparer.Ordinal).Take(2).Select(entry => entry.Key.Label).ToList();
+        var topPairs = switchCounts.OrderByDescending(entry => entry.Value).ThenBy(entry => entry.Key.First, StringComparer.Ordinal).ThenBy(entry => entry.Key.Second, StringComparer.Ordinal).Take(Weights.NamedContextSwitchPairs).Select(entry => entry.Key.Label).ToList();
 
         var frequentSwitches = topPairs.Count == 0 ? "" : " Most frequent switches: " + string.Join("; ", topPairs) + ".";
 
         // The threshold is shown through Score(0.5), so the text stays in line with the 0.5 cutoff
         // used above.
-        return new Recommendation("fewer-context-switches", "Fewer context switches", Invariant($"{fragmentedDays.Count} day{(fragmentedDays.Count == 1 ? "" : "s")} averaged a chaos ") + "above " + PrintfOneDecimal(MeterCalculator.Score(0.5)) + " out of " + Invariant($"{10} across the day.") + frequentSwitches);
+        return new Recommendation("fewer-context-switches", "Fewer context switches", Invariant($"{fragmentedDays.Count} day{(fragmentedDays.Count == 1 ? "" : "s")} averaged a chaos ") + "above " + PrintfOneDecimal(MeterCalculator.Score(Weights.ChaosRecommendationThreshold)) + " out of " + Invariant($"{Meters.MaximumScore} across the day.") + frequentSwitches);
     }
 
     internal static Recommendation? BatchAdmin(IReadOnlyList<IReadOnlyList<DerivedMinute>> days)
@@ -324,7 +324,7 @@ public static class TrendsCalculator
         var worst = days.Count == 0 ? 0 : days.Max(AdminRunCount);
 
         // Advice starts at five or more separate admin stretches in the worst day.
-        if (worst <= 4)
+        if (worst <= Weights.AdminRunsRecommendationThreshold)
         {
             return null;
         }
@@ -335,7 +335,7 @@ public static class TrendsCalculator
     internal static Recommendation? TakeBreaks(IReadOnlyList<IReadOnlyList<DerivedMinute>> days)
     {
         var longest = days.Count == 0 ? 0 : days.Max(LongestStretchWithoutBreak);
-        const double MINUTES_IN_THREE_HOURS = 60 * 3;
+        const double MINUTES_IN_THREE_HOURS = 60 * Weights.ContinuousWorkHoursRecommendationThreshold;
 
         // Exactly three hours already qualifies. For example, a 200-minute stretch reads "3.3
         // hours".
