@@ -15,6 +15,6 @@ public static class DayBoundaries
         // or late.
         return dateInterval is { } interval
             ? interval
-            : new DateInterval(calendar.StartOfDay(containing), 24 * 60.0 * 60.0);
+            : new DateInterval(calendar.StartOfDay(containing), TimeUnits.HoursPerDay * TimeUnits.MinutesPerHour * TimeUnits.SecondsPerMinute);
     }
 }

@@ -67,7 +67,7 @@ public static class DerivationPipeline
         DateTimeOffset derived_end = MediaCoverage.Min(now, target_day.End);
         // Only whole minutes count: 90.5 seconds after the day start gives one minute, so a minute
         // still in progress is dropped.
-        var count = (int)Math.Floor(derived_end.TimeIntervalSince(target_day.Start) / 60d);
+        var count = (int)Math.Floor(derived_end.TimeIntervalSince(target_day.Start) / TimeUnits.SecondsPerMinute);
         if (count <= 0) return [];
 
         // ------------------------------------------------------------------
@@ -144,9 +144,9 @@ public static class DerivationPipeline
         var inputs = new List<MinuteInput>(count);
         for (var index = 0; index < count; index++)
         {
-            var span = new DateInterval(target_day.Start.AddingTimeInterval(index * 60d),
+            var span = new DateInterval(target_day.Start.AddingTimeInterval(index * TimeUnits.SecondsPerMinute),
                 EndOfMinute(target_day, index));
-            DateTimeOffset midpoint = span.Start.AddingTimeInterval(30d);
+            DateTimeOffset midpoint = span.Start.AddingTimeInterval(TimeUnits.SecondsPerMinute * TimeUnits.MidpointFraction);
 
             MinuteSample? sample = samples.TryGetValue(index, out List<SessionMinute>? list)
                 ? MinuteSampleBuilder.Build(
@@ -269,7 +269,7 @@ public static class DerivationPipeline
     /// <summary>Zero-based derived-minute index of an observed time, if within the day.</summary>
     internal static int? MinuteIndex(DateTimeOffset of, DateInterval day, int count)
     {
-        var idx = Math.Floor(of.TimeIntervalSince(day.Start) / 60d);
+        var idx = Math.Floor(of.TimeIntervalSince(day.Start) / TimeUnits.SecondsPerMinute);
         // Returns null before the day start and at or after minute count, so instants past now are
         // excluded.
         return idx >= 0 && idx < count ? (int)idx : null;
@@ -327,14 +327,14 @@ public static class DerivationPipeline
         // Subtracting 60 seconds gives the minute's start, so the minute must begin before the
         // instant; one ending at 10:05 qualifies for an instant at 10:04:30.
         for (var index = sortedObservedEnds.Count - 1; index >= 0; index--)
-            if (sortedObservedEnds[index].AddingTimeInterval(-60d) < before)
+            if (sortedObservedEnds[index].AddingTimeInterval(-TimeUnits.SecondsPerMinute) < before)
                 return sortedObservedEnds[index];
         return null;
     }
 
     /// <summary>End instant of the derived minute at the given index.</summary>
     internal static DateTimeOffset EndOfMinute(DateInterval day, int index) =>
-        day.Start.AddingTimeInterval((index + 1) * 60d);
+        day.Start.AddingTimeInterval((index + 1) * TimeUnits.SecondsPerMinute);
 }
 
 /// <summary>

@@ -70,7 +70,7 @@ internal static class ModeClassifier
         var primaryLevel = 0d;
         foreach (var (value, capacity) in PrimaryActivities(of, @in))
             primaryLevel += value / capacity;
-        var duration = @in.InputActiveSeconds / 60d;
+        var duration = @in.InputActiveSeconds / TimeUnits.SecondsPerMinute;
         return Math.Min(primaryLevel, 1) * Math.Min(duration, 1);
     }
 

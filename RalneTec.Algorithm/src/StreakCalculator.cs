@@ -129,5 +129,5 @@ public static class StreakCalculator {
             to < minutes.Count ? minutes[to].MinuteStart : EndOfMinute(minutes[to - 1]),
             peak);
 
-    internal static DateTimeOffset EndOfMinute(DerivedMinute minute) => minute.MinuteStart.AddingTimeInterval(60);
+    internal static DateTimeOffset EndOfMinute(DerivedMinute minute) => minute.MinuteStart.AddingTimeInterval(TimeUnits.SecondsPerMinute);
 }

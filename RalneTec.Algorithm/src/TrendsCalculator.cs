@@ -137,7 +137,7 @@ public static class TrendsCalculator
     /// </summary>
     public static IReadOnlyList<DailyRhythmPoint> DailyRhythm(IReadOnlyList<IReadOnlyList<DerivedMinute>> days, Calendar calendar)
     {
-        const int HOURS = 24;
+        const int HOURS = TimeUnits.HoursPerDay;
         var activeMinutes = new int[HOURS];
         var intensitySum = new double[HOURS];
         var streakStarts = new int[HOURS];
@@ -265,7 +265,7 @@ public static class TrendsCalculator
 
     internal static IReadOnlyList<int> PeakWorkHours(IReadOnlyList<IReadOnlyList<DerivedMinute>> days, Calendar calendar)
     {
-        const int HOURS = 24;
+        const int HOURS = TimeUnits.HoursPerDay;
         var workMinutes = new int[HOURS];
         var intensitySum = new double[HOURS];
 
