@@ -50,5 +50,5 @@ internal static class WindowsPurposeTableEntries
     /// <summary>
     /// No host entries are defined for Windows; the list stays empty rather than null.
     /// </summary>
-    public static readonly IReadOnlyList<(IReadOnlyList<string> Apps, PurposeEntry Entry)> Hosts = [];
+    public static readonly IReadOnlyList<(IReadOnlyList<string> Hosts, PurposeEntry Entry)> Hosts = [];
 }
