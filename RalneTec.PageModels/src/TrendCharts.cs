@@ -4,17 +4,15 @@ using System.Linq;
 using RalneTec.Algorithm;
 using RalneTec.ComponentModels;
 using RalneTec.Core;
-using SystemEnum = System.Enum;
-using SystemString = System.String;
 
 namespace RalneTec.PageModels;
 
 public static class TrendChartExtensions
 {
-  public static SystemString Id(this TrendChart chart) => chart.RawValue();
+  public static string Id(this TrendChart chart) => chart.RawValue();
 
   /// The title the trends page shows for a chart.
-  public static SystemString Title(this TrendChart chart) => chart switch
+  public static string Title(this TrendChart chart) => chart switch
   {
     TrendChart.Mode => "Mode",
     TrendChart.Purpose => "Purpose",
@@ -26,11 +24,11 @@ internal static class TrendChartBuckets
 {
   /// The height under which no bar may drop: a thin column always shows for the
   /// data it stands for.
-  public const Double MinimumBarHeight = 0.1;
+  public const double MinimumBarHeight = 0.1;
 
   /// The height of a Mode bar drawn for a gated mode. A gated-write mode is not
   /// an arousal measurement, so its bar draws at this fixed height.
-  public const Double GatedModeBarHeight = 0.25;
+  public const double GatedModeBarHeight = 0.25;
 
   /// The minutes the chart reads. The Signals chart keeps every minute; the
   /// Mode bars drop the absent minutes, and the Purpose bars hide away time.
@@ -120,7 +118,7 @@ internal static class TrendChartBuckets
   /// Absent minute, whose bar draws not at all, an Idle minute, which draws the
   /// sliver, and a gated Talking, Watching or Pausing minute, which is not
   /// an arousal measurement - its own bar stops at 0.25.
-  public static Double BarHeight(DerivedMinute of)
+  public static double BarHeight(DerivedMinute of)
   {
     switch (of.Mode)
     {
@@ -155,7 +153,7 @@ internal static class TrendChartBuckets
 
     // Every Meter value gets a series, even one with no score in any bucket. A missing score reads
     // as 0, so all series have the same points in the same order.
-    return SystemEnum.GetValues<Meter>()
+    return Enum.GetValues<Meter>()
       .Select(meter => new ChartLineSeries(
         new ChartSeriesKey(meter),
         plotted.Select(bucket =>
@@ -209,11 +207,11 @@ public abstract record TrendChartContent
 /// still loading.
 public sealed record TrendChartState(
   TrendRange Range,
-  Int32 PeriodOffset,
+  int PeriodOffset,
   DateInterval Period,
-  SystemString PeriodLabel,
+  string PeriodLabel,
   TrendChartContent Content,
-  Boolean IsLoading)
+  bool IsLoading)
 {
   /// Whether a later window than the viewed one exists: only while
   /// PeriodOffset steps into earlier ones.
@@ -225,7 +223,7 @@ internal static class TrendPeriods
   /// The window a trend query covers at offset whole periods out: offset 0 is
   /// the live window, -1 the one before it.
   public static DateInterval Period(
-    TrendRange @for, Int32 offset, DateTimeOffset now, Calendar calendar)
+    TrendRange @for, int offset, DateTimeOffset now, Calendar calendar)
   {
     var latest = TrendsCalculator.Period(@for, now, calendar);
     if (offset == 0)
@@ -264,8 +262,8 @@ internal static class TrendPeriods
   /// range, "Today"/"This week"/"This month" for the live offset,
   /// "Yesterday"/"Last week"/"Last month" one back, and the dates of the
   /// window when stepped further out.
-  public static SystemString Label(
-    TrendRange @for, Int32 offset, DateInterval period,
+  public static string Label(
+    TrendRange @for, int offset, DateInterval period,
     DateTimeOffset now, Calendar calendar)
   {
     var format = new DateFormats(calendar.TimeZone);
