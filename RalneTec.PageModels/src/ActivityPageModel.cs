@@ -173,9 +173,9 @@ public sealed class ActivityPageModel : INotifyPropertyChanged
     {
         // Copy first: Filters must receive a new set, or the Equals check in its setter would see
         // no change.
-        HashSet<ActivityRowKind> newValue = System.Linq.Enumerable.ToHashSet(Filters.HiddenKinds);
+        HashSet<ActivityRowKind> newValue = Filters.HiddenKinds.ToHashSet();
         if (shows) { newValue.Remove(kind); } else { newValue.Add(kind); }
-        Filters = Filters with { HiddenKinds = (EquatableSet<ActivityRowKind>)newValue };
+        Filters = Filters with { HiddenKinds = newValue };
     }
 
     public void ResetFilters()
@@ -289,29 +289,29 @@ public sealed class ActivityPageModel : INotifyPropertyChanged
         var minutes = storedMinutes.Where((minute) => minute.MinuteStart < todayStart).Concat(todayBuckets).ToList();
         IReadOnlyList<FocusSession> sessions = SessionLedger.FocusSessions(allEvents, minutes, currentTime);
         // Minutes grouped by session id; a session with no minutes gets an empty list below.
-        Dictionary<Guid, IReadOnlyList<SessionMinute>> bucketsBySession = System.Linq.Enumerable.ToDictionary(System.Linq.Enumerable.GroupBy(minutes, (minute) => minute.SessionIdentifier), (group) => group.Key, (group) => (IReadOnlyList<SessionMinute>)System.Linq.Enumerable.ToList(group));
+        Dictionary<Guid, IReadOnlyList<SessionMinute>> bucketsBySession = minutes.GroupBy((minute) => minute.SessionIdentifier).ToDictionary((group) => group.Key, (group) => (IReadOnlyList<SessionMinute>)group.ToList());
         var singleTitledApps = StreamRowText.AppsWithSingleTitle(sessions);
         var appRows = sessions.Select<FocusSession, (StreamRow, TableRow)>((session) =>
         {
-            IReadOnlyList<SessionMinute> buckets = bucketsBySession.GetValueOrDefault(session.Id, (IReadOnlyList<SessionMinute>)Array.Empty<SessionMinute>());
+            IReadOnlyList<SessionMinute> buckets = bucketsBySession.GetValueOrDefault(session.Id, Array.Empty<SessionMinute>());
             // When an app only ever had one title, the title is left out as adding nothing.
             var hidesTitle = session.Fields.App is { } app && singleTitledApps.Contains(app);
 
-            return ((StreamRow)new StreamRow.Session(session, buckets), Row(
+            return (new StreamRow.Session(session, buckets), Row(
                 session: session,
                 buckets: buckets,
                 hidesTitle: hidesTitle,
                 now: currentTime
             ));
         });
-        var mediaRows = SessionLedger.MediaSessions(allEvents, currentTime).Select<MediaSession, (StreamRow, TableRow)>((media) => ((StreamRow)new StreamRow.Media(media), Row(media: media)));
+        var mediaRows = SessionLedger.MediaSessions(allEvents, currentTime).Select<MediaSession, (StreamRow, TableRow)>((media) => (new StreamRow.Media(media), Row(media: media)));
         var systemRows = allEvents.Select<Event, (StreamRow, TableRow)?>((@event) =>
         {
             TableRow? row = Row(@event);
             // Events with no row content are dropped here and are likewise left out of the total.
             if (row is not { } resolved) { return null; }
-            return ((StreamRow, TableRow)?)(
-                (StreamRow)new StreamRow.Event(@event),
+            return (
+                new StreamRow.Event(@event),
                 resolved
             );
         }).OfType<(StreamRow, TableRow)>();
@@ -421,11 +421,11 @@ public sealed class ActivityPageModel : INotifyPropertyChanged
     private IReadOnlyList<RowAction> rowActions(StreamRow row)
     {
         var plans = StreamRowActions.Plan(row);
-        return System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(plans, (plan, index) => new RowAction(
+        return plans.Select((plan, index) => new RowAction(
             $"action-{index}",
             plan.Title,
             () => { Perform(plan); }
-        )));
+        )).ToList();
     }
 
     private void Perform(RowActionPlan plan)
