@@ -377,7 +377,7 @@ public sealed class ActivityPageModel : INotifyPropertyChanged
             summary.Activity,
             summary.Totals,
             summary.Items.Select(item => new TableRowDetail(item.Metric.DisplayName(), item.Value)).ToList(),
-            rowActions(new StreamRow.Session(session, buckets))
+            RowActions(new StreamRow.Session(session, buckets))
         );
     }
 
@@ -394,7 +394,7 @@ public sealed class ActivityPageModel : INotifyPropertyChanged
             null,
             null,
             null,
-            rowActions(new StreamRow.Media(media))
+            RowActions(new StreamRow.Media(media))
         );
     }
 
@@ -412,13 +412,13 @@ public sealed class ActivityPageModel : INotifyPropertyChanged
             null,
             null,
             null,
-            rowActions(new StreamRow.Event(@event))
+            RowActions(new StreamRow.Event(@event))
         );
     }
 
     // The right-click / more-menu actions for a table row
     // (StreamRowActions → RowActionPlan).
-    private IReadOnlyList<RowAction> rowActions(StreamRow row)
+    private IReadOnlyList<RowAction> RowActions(StreamRow row)
     {
         var plans = StreamRowActions.Plan(row);
         return plans.Select((plan, index) => new RowAction(
