@@ -102,7 +102,6 @@ internal static class StreamRowText
     List<SessionMinute> ordered = buckets.OrderBy( bucket => bucket.MinuteStart ).ToList();
     // The same addition the daily-totals Context builder uses, so the two reports always match.
     SessionMinute? total = Sum( ordered );
-    string duration2 = DurationText( duration );
     // A bucket with exactly 30 observed seconds is hidden too; only more than 30 is graphed.
     List<MinuteActivity> activity = ordered.Where( bucket => bucket.ObservedSeconds > GraphedMinuteMinimumObservedSeconds )
       .Select( bucket => new MinuteActivity( bucket.MinuteStart, bucket.InputShare ) )
@@ -111,7 +110,7 @@ internal static class StreamRowText
     // line is dropped. No buckets means no totals line either.
     string? totals = focusSession.IsBlocked || total is null ? null : TotalsLine( total, InputActivity.ActiveMinuteCount( ordered ) );
     IReadOnlyList<ContextItem> contexts = total is null ? Array.Empty<ContextItem>() : ContextItems( total );
-    return new SessionSummary( duration2, activity, totals, contexts );
+    return new SessionSummary( DurationText( duration ), activity, totals, contexts );
   }
 
   /// <summary>
