@@ -153,11 +153,11 @@ internal static class StreamRowText
   /// <summary>Titles longer than 60 characters are tailed with an ellipsis char.</summary>
   public static string Clipped( string title )
   {
-    StringInfo looslyWidth = new StringInfo( title );
+    StringInfo titleInfo = new StringInfo( title );
     // Exactly 60 text elements is returned unchanged; only 61 or more get clipped.
-    if( looslyWidth.LengthInTextElements <= TitleCharacterLimit ) return title;
+    if( titleInfo.LengthInTextElements <= TitleCharacterLimit ) return title;
     // Counting text elements rather than chars keeps emoji and combined characters whole.
-    return TrimmingWhitespaces( looslyWidth.SubstringByTextElements( 0, TitleCharacterLimit ) ) + "…";
+    return TrimmingWhitespaces( titleInfo.SubstringByTextElements( 0, TitleCharacterLimit ) ) + "…";
   }
   /// <summary>
   /// Trims tabs and space separators from both ends of the text.
