@@ -9,7 +9,7 @@ using System.Globalization;
 namespace RalneTec.PageModels;
 
 /// <summary>
-/// Town row content, detail text, session totals, and sums over <see cref="SessionMinute"/>
+/// Stream row content, detail text, session totals, and sums over <see cref="SessionMinute"/>
 /// (no WinUI).
 /// </summary>
 internal sealed record StreamRowContent( string Title, TableRowType RowType, string? Subtitle = null );
@@ -42,7 +42,7 @@ internal static class StreamRowText
   /// </summary>
   public const int GraphedMinuteMinimumObservedSeconds = 30;
 
-  /// <summary>One Town row describing a focus session.</summary>
+  /// <summary>One stream row describing a focus session.</summary>
   public static StreamRowContent Content( FocusSession @for, bool hidesTitle = false )
   {
     FocusSession focusSession = @for;
@@ -63,7 +63,7 @@ internal static class StreamRowText
     return new StreamRowContent( fields.App ?? UnknownApp, RowType( focusSession.StartReason ), subtitle );
   }
 
-  /// <summary>One Town row describing a closed media span — foreground video or audio activity.</summary>
+  /// <summary>One stream row describing a closed media span — foreground video or audio activity.</summary>
   public static StreamRowContent Content( MediaSession @for ) =>
     @for.Stream switch {
       MediaStream.AudioOutput => new StreamRowContent( $"{@for.App} playing audio", TableRowType.App ),
@@ -71,7 +71,7 @@ internal static class StreamRowText
       _ => new StreamRowContent( $"{@for.App} playing video", TableRowType.App ),
     };
 
-  /// <summary>One Town row describing a powerEvent, or <see langword="null"/> when there is not one to show.</summary>
+  /// <summary>One stream row describing a system event, or <see langword="null"/> when there is not one to show.</summary>
   public static StreamRowContent? Content( Event @for ) =>
     @for.Kind switch {
       EventKind.ScreenLocked => new StreamRowContent( "Screen locked", TableRowType.System ),
