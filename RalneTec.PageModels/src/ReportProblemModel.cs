@@ -9,7 +9,7 @@ namespace RalneTec.PageModels;
 public sealed class ReportProblemModel : INotifyPropertyChanged
 {
     /// <summary>The longest message, in Unicode scalars, that can be sent.</summary>
-    private const int MaximumScalarCount = 10000;
+    private const int MaximumScalarCount = ProblemReporter.MaximumMessageLength;
     /// <summary>The line at the top of the page.</summary>
     public const string Introduction = "Tell us what went wrong and we'll get back to you by email.";
     /// <summary>The acknowledgement after a delivered message.</summary>
