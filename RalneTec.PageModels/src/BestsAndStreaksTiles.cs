@@ -81,7 +81,7 @@ public static class BestsAndStreaksTiles
         // With no streak the tile shows "0 days" along with the 60-minute daily requirement
         // instead of a start date.
         return streak is null
-            ? new StatTileModel("active-day-streak", "Active-day streak", DayCountText(0), $"Needs {MinutesPerHour} active minutes a day", null)
+            ? new StatTileModel("active-day-streak", "Active-day streak", DayCountText(0), $"Needs {Weights.ActiveDayMinimumActiveMinutes} active minutes a day", null)
             : new StatTileModel("active-day-streak", "Active-day streak", DayCountText(streak.Days), "since " + formats.MonthDay(streak.FirstDay), null);
     }
 
