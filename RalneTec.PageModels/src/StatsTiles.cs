@@ -91,7 +91,7 @@ internal static class StatsTiles
             new("breaks", "Breaks", MinutesText(stats.BreakMinutes), "Entertainment, browsing, utilities"),
             new("calls", "Calls", MinutesText(stats.CallMinutes), MinutesText(stats.WatchingMinutes) + " watching"),
             new("workday", perDay ? "Typical workday" : "Workday",
-                stats.AverageFirstActiveMinuteOfDay is { } first ? ClockText(first, calendar, formats) : "—",
+                stats.AverageFirstActiveMinuteOfDay is { } first ? ClockText(first, calendar, formats) : MissingValue,
                 stats.AverageLastActiveMinuteOfDay is { } last ? "to " + ClockText(last, calendar, formats) : "No active day yet"),
         ];
 
@@ -108,7 +108,7 @@ internal static class StatsTiles
             // "0m".
             tiles.Add(new StatTileModel("average-active-day", "Average active day",
                 stats.AverageActiveMinutesPerActiveDay is { } active
-                    ? MinutesText((int)Math.Round(active, MidpointRounding.AwayFromZero)) : "—",
+                    ? MinutesText((int)Math.Round(active, MidpointRounding.AwayFromZero)) : MissingValue,
                 "Active time on active days"));
         }
 
@@ -129,9 +129,9 @@ internal static class StatsTiles
         new("longest-without-break", "Longest without a break",
             MinutesText(stats.LongestStretchWithoutBreakMinutes), "Within one day"),
         new("chaos", "Average chaos", stats.AverageChaosScore is { } chaos
-            ? PrintfFormat.Fixed(chaos, 1) : "—", "Out of 10, lower is calmer"),
+            ? PrintfFormat.Fixed(chaos, 1) : MissingValue, "Out of 10, lower is calmer"),
         new("app-switches", "App switches", stats.AppSwitchesPerPresentHour is { } switches
-            ? PrintfFormat.Fixed(switches, 0) : "—", "Per hour at the computer"),
+            ? PrintfFormat.Fixed(switches, 0) : MissingValue, "Per hour at the computer"),
     ];
 
     /// <summary>
@@ -146,10 +146,10 @@ internal static class StatsTiles
         // for example hour 9 as "09:00". A null hour reads "—".
         List<StatTileModel> tiles = [
             new("peak-productivity-hour", "Highest productivity at",
-                stats.PeakProductivityHour is { } peakHour ? HourText(peakHour, calendar, formats) : "—",
+                stats.PeakProductivityHour is { } peakHour ? HourText(peakHour, calendar, formats) : MissingValue,
                 "Most intense work hour"),
             new("lock-in-hour", "Most likely to lock in at",
-                stats.MostLikelyLockInHour is { } lockInHour ? HourText(lockInHour, calendar, formats) : "—",
+                stats.MostLikelyLockInHour is { } lockInHour ? HourText(lockInHour, calendar, formats) : MissingValue,
                 "Where streaks start"),
         ];
 
@@ -158,7 +158,7 @@ internal static class StatsTiles
         if (range != TrendRange.Day)
         {
             tiles.Add(new StatTileModel("busiest-weekday", "Busiest weekday",
-                stats.BusiestWeekday is { } weekday ? formats.WeekdayName(weekday) ?? "—" : "—",
+                stats.BusiestWeekday is { } weekday ? formats.WeekdayName(weekday) ?? MissingValue : MissingValue,
                 "Most active time on average"));
         }
 
@@ -166,11 +166,11 @@ internal static class StatsTiles
         // and how hard the active minutes were worked, each "—" until it can be computed, then
         // every character typed.
         tiles.Add(new StatTileModel("producing-share", "Producing",
-            stats.ProducingShareOfActive is { } producing ? PercentText(producing) : "—",
+            stats.ProducingShareOfActive is { } producing ? PercentText(producing) : MissingValue,
             "Typing and clicking vs. reading"));
         // Intensity is a 0 to 1 share, printed as a whole percent like the producing share.
         tiles.Add(new StatTileModel("intensity", "Average intensity",
-            stats.AverageActiveIntensity is { } intensity ? PercentText(intensity) : "—",
+            stats.AverageActiveIntensity is { } intensity ? PercentText(intensity) : MissingValue,
             "Across active minutes"));
         // The character count goes through the culture-aware number formatter, unlike the
         // invariant counts in the Time tiles.
