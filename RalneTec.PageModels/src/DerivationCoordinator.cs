@@ -82,12 +82,12 @@ public sealed class DerivationCoordinator : INotifyPropertyChanged, SessionMinut
     /// <param name="now">Null uses ``<see cref="DateTimeOffset.UtcNow"/>``.</param>
     public DerivationCoordinator(EventStore eventStore, SessionMinuteStore minuteStore, DerivedMinuteStore derivedStore, SettingsController settings, PurposeOverrideStore purposeOverrides, EventRecorder eventPublisher, Calendar? calendar = null, Func<DateTimeOffset>? now = null)
     {
-        var calendar1 = calendar ?? Calendar.Current;
-        this.History = new(eventStore, minuteStore, derivedStore, purposeOverrides, settings.SettingsProvider, calendar1);
+        var resolvedCalendar = calendar ?? Calendar.Current;
+        this.History = new(eventStore, minuteStore, derivedStore, purposeOverrides, settings.SettingsProvider, resolvedCalendar);
         this.settings = settings;
         this.eventPublisher = eventPublisher;
         this.now = now ?? (() => DateTimeOffset.UtcNow);
-        this.Today = DayBoundaries.Day(this.now(), calendar1);
+        this.Today = DayBoundaries.Day(this.now(), resolvedCalendar);
         this.lastSettings = settings.Settings;
         this.settingsRederive = new(mainThread, TimeSpan.FromSeconds(SettingsRederiveDelay), DeriveToday);
         // Events are handed to the main thread, keeping all state changes on one thread.
