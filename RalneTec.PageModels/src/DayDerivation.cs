@@ -8,15 +8,15 @@ namespace RalneTec.PageModels;
 /// Reads and derives one specific day's average minute for the history views — independent of today's coordinator state.
 /// </summary>
 /// <remarks>
-/// Persisted derived minutes for a day are reused only while every row carries ``<see cref="DerivedMinute.AlgorithmVersion"/>`` =
-/// ``<see cref="AlgorithmVersion.Current"/>``: a row written before a derivation change is re-derived from the raw stores (from the day before,
+/// Persisted derived minutes for a day are reused only while every row carries <see cref="DerivedMinute.AlgorithmVersion"/> =
+/// <see cref="AlgorithmVersion.Current"/>: a row written before a derivation change is re-derived from the raw stores (from the day before,
 /// so day-boundary context matches), saved, and returned like a cache miss.
 /// </remarks>
 internal sealed class DayDerivation(EventStore eventStore, SessionMinuteStore minuteStore, DerivedMinuteStore derivedStore, PurposeOverrideStore purposeOverrides, Func<AppSettings> settingsProvider, Calendar calendar)
 {
     public Calendar Calendar { get; } = calendar;
 
-    /// <summary>The local-day interval containing ``<paramref name="containing"/>``, in this view's calendar.</summary>
+    /// <summary>The local-day interval containing <paramref name="containing"/>, in this view's calendar.</summary>
     public DateInterval Day(DateTimeOffset containing)
     {
         return DayBoundaries.Day(containing, Calendar);
@@ -28,13 +28,13 @@ internal sealed class DayDerivation(EventStore eventStore, SessionMinuteStore mi
         minuteStore.Append(minute);
     }
 
-    /// <summary>The raw inputs of ``<paramref name="in"/>`` — its minutes and its events, widened by a day at the start.</summary>
+    /// <summary>The raw inputs of <paramref name="in"/> — its minutes and its events, widened by a day at the start.</summary>
     public DayRows Rows(DateInterval @in)
     {
         return new(eventStore.Events(EventWindow(@in)), minuteStore.Minutes(@in));
     }
 
-    /// <summary>The event-scan window ending with ``<paramref name="endingWith"/>`` that also carries the day before it for open-event pairing.</summary>
+    /// <summary>The event-scan window ending with <paramref name="endingWith"/> that also carries the day before it for open-event pairing.</summary>
     public DateInterval EventWindow(DateInterval endingWith)
     {
         // The start moves back a day so events opened the evening before can pair with their ends
@@ -42,10 +42,10 @@ internal sealed class DayDerivation(EventStore eventStore, SessionMinuteStore mi
         return new(DayBefore(endingWith.Start), endingWith.End);
     }
 
-    /// <summary>The start of the civil day before the one starting at ``<paramref name="dayStart"/>`` — the DST-aware step back.</summary>
+    /// <summary>The start of the civil day before the one starting at <paramref name="dayStart"/> — the DST-aware step back.</summary>
     /// <remarks>
     /// Steps back one calendar day instead of subtracting 24 hours, which drifts an hour across a DST change. An unrepresentable predecessor
-    /// falls back to ``<paramref name="dayStart"/>``.
+    /// falls back to <paramref name="dayStart"/>.
     /// </remarks>
     public DateTimeOffset DayBefore(DateTimeOffset dayStart)
     {
@@ -54,7 +54,7 @@ internal sealed class DayDerivation(EventStore eventStore, SessionMinuteStore mi
         return Calendar.Date(Calendar.Component.Day, -1, dayStart) ?? dayStart;
     }
 
-    /// <summary>Derives the minutes of ``<paramref name="day"/>`` from ``<paramref name="rows"/>`` — pure.</summary>
+    /// <summary>Derives the minutes of <paramref name="day"/> from <paramref name="rows"/> — pure.</summary>
     public IReadOnlyList<DerivedMinute> Derive(DateInterval day, DayRows rows, DateTimeOffset now)
     {
         var settings = settingsProvider();
@@ -64,16 +64,16 @@ internal sealed class DayDerivation(EventStore eventStore, SessionMinuteStore mi
         return DerivationPipeline.Derive(new(day, rows.FocusSessions(now), rows.Minutes, rows.MediaSessions(now), rows.Events, ShippedPurposeTable.Shipped.Overlaid(purposeOverrides.Load()), settings.ValidIdleMinutes, ignored), now);
     }
 
-    /// <summary>Persists ``<paramref name="minutes"/>`` as the derived buckets of ``<paramref name="day"/>``.</summary>
+    /// <summary>Persists <paramref name="minutes"/> as the derived buckets of <paramref name="day"/>.</summary>
     public void Save(IReadOnlyList<DerivedMinute> minutes, DateInterval day)
     {
         derivedStore.Save(minutes, day.Start);
     }
 
-    /// <summary>The deriving-once answer for ``<paramref name="for"/>``: fresh persisted buckets are reused, otherwise the raw inputs are loaded and derived once.</summary>
+    /// <summary>The deriving-once answer for <paramref name="for"/>: fresh persisted buckets are reused, otherwise the raw inputs are loaded and derived once.</summary>
     /// <remarks>
-    /// A stored read that misses — or finds rows from an older ``<see cref="DerivedMinute.AlgorithmVersion"/>`` — falls back to deriving at
-    /// ``<paramref name="now"/>`` and saving the result.
+    /// A stored read that misses — or finds rows from an older <see cref="DerivedMinute.AlgorithmVersion"/> — falls back to deriving at
+    /// <paramref name="now"/> and saving the result.
     /// </remarks>
     public IReadOnlyList<DerivedMinute> Minutes(DateInterval @for, DateTimeOffset now)
     {
@@ -82,12 +82,12 @@ internal sealed class DayDerivation(EventStore eventStore, SessionMinuteStore mi
         return CurrentStoredMinutes(@for) ?? DeriveAndSave(@for, Rows(@for), now);
     }
 
-    /// <summary>The deriving-once answer for every one of ``<paramref name="forDays"/>`` — the week's buckets in one pass.</summary>
+    /// <summary>The deriving-once answer for every one of <paramref name="forDays"/> — the week's buckets in one pass.</summary>
     /// <remarks>
     /// Every day's stored buckets are read first; only the days with none pay for the raw rows, and those are read together as one window
-    /// (``<see cref="EventWindow(DateInterval)"/>``-widened) before being split back per day. When every day already holds current buckets,
+    /// (<see cref="EventWindow(DateInterval)"/>-widened) before being split back per day. When every day already holds current buckets,
     /// nothing is derived. Each missing day gets only its own events and those of the day before it — the same rows the single-day
-    /// ``<see cref="Minutes(DateInterval, DateTimeOffset)"/>`` path feeds.
+    /// <see cref="Minutes(DateInterval, DateTimeOffset)"/> path feeds.
     /// </remarks>
     /// <returns>One entry per input day, in order.</returns>
     public IReadOnlyList<IReadOnlyList<DerivedMinute>> Minutes(IReadOnlyList<DateInterval> forDays, DateTimeOffset now)
@@ -117,7 +117,7 @@ internal sealed class DayDerivation(EventStore eventStore, SessionMinuteStore mi
         }).ToList();
     }
 
-    /// <summary>The stored buckets of ``<paramref name="day"/>`` when every row is derivation-current, or null when a re-derivation is due.</summary>
+    /// <summary>The stored buckets of <paramref name="day"/> when every row is derivation-current, or null when a re-derivation is due.</summary>
     private IReadOnlyList<DerivedMinute>? CurrentStoredMinutes(DateInterval day)
     {
         var minutes = derivedStore.Minutes(day.Start);
@@ -129,8 +129,8 @@ internal sealed class DayDerivation(EventStore eventStore, SessionMinuteStore mi
         return minutes;
     }
 
-    /// <summary>Derives ``<paramref name="day"/>`` from ``<paramref name="rows"/>``, saves the buckets, and returns them.</summary>
-    /// <remarks>The single-day core both public ``<see cref="Minutes(DateInterval, DateTimeOffset)">Minutes</see>`` overloads share.</remarks>
+    /// <summary>Derives <paramref name="day"/> from <paramref name="rows"/>, saves the buckets, and returns them.</summary>
+    /// <remarks>The single-day core both public <see cref="Minutes(DateInterval, DateTimeOffset)">Minutes</see> overloads share.</remarks>
     private IReadOnlyList<DerivedMinute> DeriveAndSave(DateInterval day, DayRows rows, DateTimeOffset now)
     {
         var minutes = Derive(day, rows, now);

@@ -12,8 +12,8 @@ namespace RalneTec.PageModels;
 /// </summary>
 /// <remarks>
 /// All state changes happen on the main thread, so the domain needs no locks; the collection thread only hands minutes over. Re-derivation is
-/// bounded to minute merges, debounced settings changes, and a periodic day-change check, never per tick; ``<see cref="Today"/>`` requests
-/// still detect a rollover the moment they run. ``<see cref="Record"/>`` runs inline on the main thread and posts from any other thread.
+/// bounded to minute merges, debounced settings changes, and a periodic day-change check, never per tick; <see cref="Today"/> requests
+/// still detect a rollover the moment they run. <see cref="Record"/> runs inline on the main thread and posts from any other thread.
 /// </remarks>
 public sealed class DerivationCoordinator : INotifyPropertyChanged, SessionMinuteSink, IDisposable
 {
@@ -56,7 +56,7 @@ public sealed class DerivationCoordinator : INotifyPropertyChanged, SessionMinut
     /// <summary>Today's media spans, current as of the latest fold.</summary>
     public IReadOnlyList<MediaSession> TodayMediaSessions { get; private set; } = [];
 
-    /// <summary>Today's raw minute buckets, current as of ``<see cref="Record"/>`` merges, loads, and resets.</summary>
+    /// <summary>Today's raw minute buckets, current as of <see cref="Record"/> merges, loads, and resets.</summary>
     public IReadOnlyList<SessionMinute> TodayBuckets { get; private set; } = [];
 
     /// <summary>The meters of today, current as of the latest derivation.</summary>
@@ -77,9 +77,9 @@ public sealed class DerivationCoordinator : INotifyPropertyChanged, SessionMinut
 
     private DayRows TodayRows => new([.. todayEvents], TodayBuckets);
 
-    /// <summary>Creates the coordinator, seeded with ``<paramref name="settings"/>``'s settings and the current moment.</summary>
-    /// <param name="calendar">Null uses ``<see cref="Calendar.Current"/>``.</param>
-    /// <param name="now">Null uses ``<see cref="DateTimeOffset.UtcNow"/>``.</param>
+    /// <summary>Creates the coordinator, seeded with <paramref name="settings"/>'s settings and the current moment.</summary>
+    /// <param name="calendar">Null uses <see cref="Calendar.Current"/>.</param>
+    /// <param name="now">Null uses <see cref="DateTimeOffset.UtcNow"/>.</param>
     public DerivationCoordinator(EventStore eventStore, SessionMinuteStore minuteStore, DerivedMinuteStore derivedStore, SettingsController settings, PurposeOverrideStore purposeOverrides, EventRecorder eventPublisher, Calendar? calendar = null, Func<DateTimeOffset>? now = null)
     {
         var resolvedCalendar = calendar ?? Calendar.Current;
@@ -107,7 +107,7 @@ public sealed class DerivationCoordinator : INotifyPropertyChanged, SessionMinut
 
     /// <summary>
     /// Loads today's raw rows on a pool thread, then folds them (see
-    /// ``<see cref="FinishLoadingToday(DayRows, DateInterval, int)"/>``) on the main thread.
+    /// <see cref="FinishLoadingToday(DayRows, DateInterval, int)"/>) on the main thread.
     /// </summary>
     /// <remarks>Call after construction whenever a history already exists.</remarks>
     public void LoadToday()
@@ -140,7 +140,7 @@ public sealed class DerivationCoordinator : INotifyPropertyChanged, SessionMinut
         });
     }
 
-    /// <summary>The derived minutes of ``<paramref name="for"/>``'s day: ``<see cref="TodayMinutes"/>`` for today (checking for rollover first), else the deriving-once path.</summary>
+    /// <summary>The derived minutes of <paramref name="for"/>'s day: <see cref="TodayMinutes"/> for today (checking for rollover first), else the deriving-once path.</summary>
     public IReadOnlyList<DerivedMinute> Minutes(DateTimeOffset @for)
     {
         RolloverIfNeeded();
@@ -204,7 +204,7 @@ public sealed class DerivationCoordinator : INotifyPropertyChanged, SessionMinut
         settingsRederive.Schedule();
     }
 
-    /// <summary>The main-thread part of ``<see cref="Record"/>``: update the history, detect rollover, and merge only when the minute is today's.</summary>
+    /// <summary>The main-thread part of <see cref="Record"/>: update the history, detect rollover, and merge only when the minute is today's.</summary>
     private void RecordOnMainThread(SessionMinute minute)
     {
         // Every minute reaches the store, including ones for other days; only today's minutes feed
@@ -227,7 +227,7 @@ public sealed class DerivationCoordinator : INotifyPropertyChanged, SessionMinut
         DeriveToday();
     }
 
-    /// <summary>Installs what ``<see cref="LoadToday()"/>`` read off the main thread, merging in anything that arrived while it ran, then folds.</summary>
+    /// <summary>Installs what <see cref="LoadToday()"/> read off the main thread, merging in anything that arrived while it ran, then folds.</summary>
     private void FinishLoadingToday(DayRows rows, DateInterval day, int generation)
     {
         // A stale load is dropped: a newer LoadToday bumped the generation, a rollover cleared the
@@ -271,13 +271,13 @@ public sealed class DerivationCoordinator : INotifyPropertyChanged, SessionMinut
         DeriveToday();
     }
 
-    /// <summary>Whether ``<paramref name="date"/>`` falls inside today's interval — half-open, like the boundary pairs.</summary>
+    /// <summary>Whether <paramref name="date"/> falls inside today's interval — half-open, like the boundary pairs.</summary>
     private bool IsToday(DateTimeOffset date)
     {
         return Today.Start <= date && date < Today.End;
     }
 
-    /// <summary>Re-folds today's focus and media spans at ``<paramref name="currentTime"/>``, raising their property changes.</summary>
+    /// <summary>Re-folds today's focus and media spans at <paramref name="currentTime"/>, raising their property changes.</summary>
     private void FoldToday(DateTimeOffset currentTime)
     {
         var rows = TodayRows;
@@ -311,14 +311,14 @@ public sealed class DerivationCoordinator : INotifyPropertyChanged, SessionMinut
         return History.Derive(Today, TodayRows, currentTime);
     }
 
-    /// <summary>Publishes ``<paramref name="buckets"/>`` as today's TodayBuckets. Main thread only.</summary>
+    /// <summary>Publishes <paramref name="buckets"/> as today's TodayBuckets. Main thread only.</summary>
     private void SetTodayBuckets(IReadOnlyList<SessionMinute> buckets)
     {
         TodayBuckets = buckets;
         OnPropertyChanged(nameof(TodayBuckets));
     }
 
-    /// <summary>Raises the change notification for ``<paramref name="propertyName"/>``.</summary>
+    /// <summary>Raises the change notification for <paramref name="propertyName"/>.</summary>
     private void OnPropertyChanged(string propertyName)
     {
         PropertyChanged?.Invoke(this, new(propertyName));
@@ -341,7 +341,7 @@ internal sealed class MainThread
     /// <summary>Whether the calling thread is this context's thread.</summary>
     public bool IsCurrent => context == null || Environment.CurrentManagedThreadId == threadIdentifier;
 
-    /// <summary>Queues ``<paramref name="action"/>`` on the context, running it right away without one.</summary>
+    /// <summary>Queues <paramref name="action"/> on the context, running it right away without one.</summary>
     public void Post(Action action)
     {
         // Without a context the action runs synchronously on the caller, so posted work happens
@@ -352,7 +352,7 @@ internal sealed class MainThread
             context.Post(_ => action(), null);
     }
 
-    /// <summary>Runs ``<paramref name="action"/>`` inline when already on the context's thread, otherwise queues it.</summary>
+    /// <summary>Runs <paramref name="action"/> inline when already on the context's thread, otherwise queues it.</summary>
     public void Run(Action action)
     {
         if (IsCurrent)
@@ -362,7 +362,7 @@ internal sealed class MainThread
     }
 
     /// <summary>
-    /// A repeating timer whose callback posts ``<paramref name="action"/>`` to the context every ``<paramref name="interval"/>``.
+    /// A repeating timer whose callback posts <paramref name="action"/> to the context every <paramref name="interval"/>.
     /// </summary>
     public System.Threading.Timer RepeatingTimer(TimeSpan interval, Action action)
     {
@@ -387,7 +387,7 @@ internal sealed class Debouncer : IDisposable
 
     private System.Threading.Timer? pending;
 
-    /// <summary>Creates a debouncer that posts ``<paramref name="action"/>`` on ``<paramref name="mainThread"/>``, ``<paramref name="delay"/>`` after the last scheduled call.</summary>
+    /// <summary>Creates a debouncer that posts <paramref name="action"/> on <paramref name="mainThread"/>, <paramref name="delay"/> after the last scheduled call.</summary>
     public Debouncer(MainThread mainThread, TimeSpan delay, Action action)
     {
         this.mainThread = mainThread;
@@ -421,7 +421,7 @@ internal sealed class Debouncer : IDisposable
     }
 
     /// <summary>
-    /// Posts the action unless a newer ``<see cref="Schedule"/>`` already replaced and disposed this timer — a
+    /// Posts the action unless a newer <see cref="Schedule"/> already replaced and disposed this timer — a
     /// callback already in flight when that happened must not fire.
     /// </summary>
     private void Fire(System.Threading.Timer timer)
