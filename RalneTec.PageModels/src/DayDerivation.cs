@@ -58,10 +58,9 @@ internal sealed class DayDerivation(EventStore eventStore, SessionMinuteStore mi
     public IReadOnlyList<DerivedMinute> Derive(DateInterval day, DayRows rows, DateTimeOffset now)
     {
         var settings = settingsProvider();
-        var ignored = settings.DisabledContextMetrics;
         // Disabled context metrics and the idle-minute threshold come from the settings read once
         // at the top, so one derivation never mixes two settings snapshots.
-        return DerivationPipeline.Derive(new(day, rows.FocusSessions(now), rows.Minutes, rows.MediaSessions(now), rows.Events, ShippedPurposeTable.Shipped.Overlaid(purposeOverrides.Load()), settings.ValidIdleMinutes, ignored), now);
+        return DerivationPipeline.Derive(new(day, rows.FocusSessions(now), rows.Minutes, rows.MediaSessions(now), rows.Events, ShippedPurposeTable.Shipped.Overlaid(purposeOverrides.Load()), settings.ValidIdleMinutes, settings.DisabledContextMetrics), now);
     }
 
     /// <summary>Persists <paramref name="minutes"/> as the derived buckets of <paramref name="day"/>.</summary>
