@@ -5,7 +5,7 @@ using RalneTec.Core;
 namespace RalneTec.PageModels;
 
 /// <summary>
-/// Reads and derives one specific day's average minute for the history views — independent of today's coordinator state.
+/// Reads and derives one specific day's minutes for the history views — independent of today's coordinator state.
 /// </summary>
 /// <remarks>
 /// Persisted derived minutes for a day are reused only while every row carries <see cref="DerivedMinute.AlgorithmVersion"/> =
