@@ -193,16 +193,16 @@ public sealed record Calendar
     }
 
     /// <summary>True when both dates fall in the same calendar day (wall clock).</summary>
-    public bool IsDate(DateTimeOffset date1, DateTimeOffset inSameDayAs)
+    public bool IsDate(DateTimeOffset date, DateTimeOffset inSameDayAs)
     {
-        return Wall(date1).Date == Wall(inSameDayAs).Date;
+        return Wall(date).Date == Wall(inSameDayAs).Date;
     }
 
     /// <summary>True when both dates fall in the same unit of <paramref name="toGranularity"/>.</summary>
-    public bool IsDate(DateTimeOffset date1, DateTimeOffset equalTo, Component toGranularity)
+    public bool IsDate(DateTimeOffset date, DateTimeOffset equalTo, Component toGranularity)
     {
         // When both dates are out of range the two nulls compare equal, so the result is true.
-        return this.DateInterval(toGranularity, date1)?.Start == this.DateInterval(toGranularity, equalTo)?.Start;
+        return this.DateInterval(toGranularity, date)?.Start == this.DateInterval(toGranularity, equalTo)?.Start;
     }
 
     public bool IsDateInWeekend(DateTimeOffset date)
