@@ -8,7 +8,7 @@ namespace RalneTec.Storage;
 /// What the sync client remembers between runs, as byte offsets into the two JSON-lines logs.
 /// Offsets only grow: every write path appends, or drops a row and moves the cursor with it, so
 /// nothing between the cursor and the end of a file was ever uploaded. They reset only when the
-/// matching <c>pruneOldLocalActivity</c> rewrite, which is exactly when the fan-out store's resync
+/// matching <see cref="Pruner.Prune"/> rewrite, which is exactly when the fan-out store's resync
 /// makes re-uploading safe.
 /// </summary>
 /// <remarks>Stored beside the logs as <c>sync-state.json</c>. The access token is *not* in here.</remarks>
