@@ -72,7 +72,7 @@ public static class Weights
         [EfficiencyFeature.ClickRate] = 0.3
     };
 
-    // Tuning knobs consumed by TrendsCalculator.
+    // Tuning knobs consumed by SignalCalculator and MeterCalculator.
     public const double WorkEfficiencyRelevance = 1;
     /// <summary>
     /// Efficiency in non-work purposes counts half as much as in work purposes.

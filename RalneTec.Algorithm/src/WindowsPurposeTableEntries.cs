@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using RalneTec.Core;
 
 // Windows reference table content as plain data, isolated so well-known-app guesses stay separate
-// from the inference rules in PurposeTableEntries themselves.
+// from the inference rules in PurposeResolver itself.
 internal static class WindowsPurposeTableEntries
 {
     // Signing evidence groups come from the built-in signing-information catalog; display names stay
